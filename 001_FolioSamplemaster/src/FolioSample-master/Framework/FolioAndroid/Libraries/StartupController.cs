@@ -1,0 +1,20 @@
+using Cymetra;
+
+using Cyvetix.Folio;
+using Cyvetix.Folio.Api;
+using Cyvetix.Folio.Controllers;
+using Cyvetix.Folio.Event;
+
+using Norralor;
+using Norralor.Core;
+
+namespace folio_android
+{
+	class StartupController : Norralor.StartupController
+	{
+		public override void OnUpdateStatus(string text, int percent)
+		{
+			Tracing.Trace("Startup status: {0} ({1}%)", text, percent);
+		}
+	}
+}

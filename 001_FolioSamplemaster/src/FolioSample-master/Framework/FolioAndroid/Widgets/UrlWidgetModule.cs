@@ -1,0 +1,160 @@
+using System;
+
+using Android.App;
+using Android.Content;
+using Android.Widget;
+using Android.OS;
+using Android.Net.Http;
+using Android.Webkit;
+using Android.Graphics.Drawables;
+using Android.Graphics;
+using Android.Util;
+using Android.Views;
+using Android.Views.Animations;
+
+using Google.Analytics;
+
+using Cymetra;
+
+using Cyvetix.Folio.AppManager;
+using Cyvetix.Folio.Api;
+
+using MData;
+
+using Norralor;
+using Norralor.Models;
+using Norralor.Core;
+
+using folio_android.Controls;
+using folio_android.Utility;
+
+using System.IO;
+
+
+namespace folio_android.Widgets
+{
+	class UrlWidgetModule : GenericModule, Handler.ICallback
+	{
+		private static int CLICK_ON_WEBVIEW = 1;
+		private static int CLICK_ON_URL = 2;
+
+		private Activity m_activity;
+		private Handler m_handler;
+		private int m_iDownX;
+		private int m_iDownY;
+
+		public UrlWidgetModule(Activity activity, Module module) : base(activity, module)
+		{
+			m_handler = new Handler(this);
+			Init(activity, module);
+		}
+
+		public Bitmap LoadImage(string sImagePath)
+		{
+			if(!File.Exists(sImagePath))
+				return null;
+
+			BitmapFactory.Options opt = new BitmapFactory.Options();
+			opt.InJustDecodeBounds = true;
+			BitmapFactory.DecodeFile(sImagePath, opt);
+
+			float fImageScaleWidth = ((float)opt.OutWidth) / ((MyApp)m_activity.Application).ScreenWidth;
+
+			opt = new BitmapFactory.Options();
+			opt.InSampleSize = (int)(Math.Round(fImageScaleWidth + 1));
+
+			return BitmapFactory.DecodeFile(sImagePath, opt);
+		}
+
+		public void Init(Activity activity, Cyvetix.Folio.Api.Module module)
+		{
+			m_activity = activity;
+
+			RelativeLayout layout = (RelativeLayout)activity.LayoutInflater.Inflate(Resource.Layout.UrlModule, null);
+
+			string sImagePath = module.Options.GetAsString("preview-image", "");
+
+			if(!String.IsNullOrEmpty(sImagePath))
+			{
+				layout.FindViewById(Resource.Id.widgetWebView).Visibility = ViewStates.Gone;
+				layout.FindViewById(Resource.Id.imageview_widget).Visibility = ViewStates.Visible;
+
+				sImagePath = global::System.IO.Path.Combine(module.Path, sImagePath).Replace("\\", "/").Replace("//", "/");
+
+				Android.Graphics.Bitmap b = LoadImage(sImagePath);
+				if(b != null)
+				{
+					layout.FindViewById<ImageView>(Resource.Id.imageview_widget).SetImageBitmap(b);
+					b.Dispose();
+				}
+			}
+			else
+			{
+				layout.FindViewById(Resource.Id.widgetWebView).Visibility = ViewStates.Visible;
+				layout.FindViewById(Resource.Id.imageview_widget).Visibility = ViewStates.Gone;
+
+				WebView widgetWebView = layout.FindViewById<WebView>(Resource.Id.widgetWebView);
+				widgetWebView.Touch += UrlWidgetModule_Touch;
+				widgetWebView.SetWebViewClient(new UrlWebViewClient(m_handler, activity));
+			}
+
+			AddView(layout);
+		}
+
+		void UrlWidgetModule_Touch(object sender, View.TouchEventArgs e)
+		{
+			if (e.Event.Action == MotionEventActions.Down && ((View)sender).Id == Resource.Id.widgetWebView)
+			{
+				m_iDownX = (int)e.Event.RawX;
+				m_iDownY = (int)e.Event.RawY;
+			}
+
+			if (e.Event.Action == MotionEventActions.Up && ((View)sender).Id == Resource.Id.widgetWebView)
+			{
+				if (Java.Lang.Math.Abs(m_iDownX - e.Event.RawX) < 8.0 && Java.Lang.Math.Abs(m_iDownY - e.Event.RawY) < 8.0)
+				{
+					m_handler.SendEmptyMessageDelayed(CLICK_ON_WEBVIEW, 500);
+				}
+			}
+		}
+
+		public bool HandleMessage(Message msg)
+		{
+			if (msg.What == CLICK_ON_URL)
+			{
+				m_handler.RemoveMessages(CLICK_ON_WEBVIEW);
+				return true;
+			}
+
+			if (msg.What == CLICK_ON_WEBVIEW)
+			{
+                ((View)(((View)(((View)Parent)).Parent)).Parent).PerformClick();
+                return true;
+			}
+			return false;
+		}
+
+		public class UrlWebViewClient : WebViewClient
+		{
+			private Activity m_a;
+			private Handler m_handler;
+
+			public UrlWebViewClient(Handler handler, Activity activity)
+			{
+				m_handler = handler;
+				m_a = activity;
+			}
+
+			public override bool ShouldOverrideUrlLoading(WebView view, string url)
+			{
+				m_handler.SendEmptyMessage(CLICK_ON_URL);
+                return true;
+			}
+
+			public override void OnReceivedSslError(WebView view, SslErrorHandler handler, SslError error)
+			{
+				handler.Cancel();
+			}
+		}
+	}
+}

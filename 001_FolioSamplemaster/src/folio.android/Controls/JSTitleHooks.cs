@@ -1,0 +1,151 @@
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Runtime;
+using Android.Util;
+using Android.Widget;
+using Android.Webkit;
+using Android.OS;
+using Android.Views;
+using Java.Interop;
+using Java.Lang;
+using System.Net;
+using System.IO;
+using Android.App;
+using Android.Content.PM;
+
+namespace folio_android.Controls
+{
+  public class JSTitleHooks : Java.Lang.Object
+  {
+    Activity m_a = null;
+
+    public JSTitleHooks(Activity a)
+    {
+      m_a = a;
+    }
+
+    private static string EscapeForJs(string sValue)
+    {
+      return sValue.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
+    }
+
+    [JavascriptInterface]
+    [Export("setvar")]
+    public void SetVar(string sVarName, string sVarValue)
+    {
+      Android.Util.Log.Debug("Vanity", "JSHTMLHooks:SetVar: " + sVarName + " to " + sVarValue);
+      var user = Cyvetix.Folio.AppManager.Users.CurrentUser;
+      user.SetValue(sVarName, sVarValue);
+      new Cyvetix.Folio.Stores.Users().Update(user);
+    }
+
+    [JavascriptInterface]
+    [Export("getvar")]
+    public string GetVar(string sVarName)
+    {
+      Android.Util.Log.Debug("Vanity", "JSHTMLHooks:GetVar: " + sVarName);
+      var value = Cyvetix.Folio.AppManager.Users.CurrentUser.GetValue(sVarName);
+      if (value == null)
+      {
+        value = "";
+      }
+      return value;
+    }
+
+    [JavascriptInterface]
+    [Export("requests")]
+    public void Requests(string url, string callbackFunction)
+    {
+      Android.Util.Log.Debug("Norralor", "JSHTMLHooks:Request");
+      var wc = new WebClient();
+      wc.DownloadStringCompleted += (sender, e) =>
+      {
+        if (e.Error != null)
+        {
+          m_a.RunOnUiThread(new System.Action(() =>
+          {
+            m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + EscapeForJs(e.Error.Message) + "\"}')");
+          }));
+        }
+        else
+        {
+          string sSessionToken = wc.ResponseHeaders.Get("USER-SESSION-TOKEN");
+          if (!string.IsNullOrEmpty(sSessionToken))
+          {
+            Android.Util.Log.Debug("Norralor", "Found header token");
+            Cymetra.Settings.SetString("LTSession", sSessionToken);
+          }
+          string sResult = "";
+          if (!string.IsNullOrEmpty(e.Result))
+          {
+            sResult = EscapeForJs(e.Result);
+          }
+          var sCallbackJS = "javascript:" + callbackFunction + "('" + sResult + "')";
+          m_a.RunOnUiThread(new System.Action(() =>
+          {
+            m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(sCallbackJS);
+          }));
+        }
+      };
+      try
+      {
+        string sToken = Cymetra.Settings.GetString("LTSession", "");
+        if (!string.IsNullOrEmpty(sToken))
+        {
+          Android.Util.Log.Debug("Norralor", "Found session in header");
+          wc.Headers.Add("USER-SESSION-TOKEN", sToken);
+          System.Console.WriteLine("Adding session header");
+        }
+        wc.DownloadStringAsync(new Uri("http://" + url));
+      }
+      catch(System.Exception ex)
+      {
+        string sMsg = EscapeForJs(ex.Message);
+        if (ex.InnerException != null)
+        {
+            sMsg += " : Inner Exception: " + EscapeForJs(ex.InnerException.Message);
+        }
+        m_a.RunOnUiThread(new System.Action(() =>
+              {
+                  m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + sMsg + "\"}')");
+              }));
+      }
+    }
+
+    [JavascriptInterface]
+    [Export("showconfirm")]
+    public void ShowConfirm(string sMessage, string sCallback)
+    {
+      Cymetra.Threading.InvokeOnMainThread(new System.Action(() =>
+      {
+        new AlertDialog.Builder(m_a)
+          .SetTitle(Norralor.Globals.Shell.Title)          
+          .SetMessage(sMessage)
+          .SetCancelable(false)
+          .SetPositiveButton(Android.Resource.String.Ok, new System.EventHandler<DialogClickEventArgs>((a, b) =>
+          {
+            Cymetra.Threading.InvokeOnMainThread(new System.Action(() =>
+            {
+              m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + sCallback + "('" + sCallback + "')");
+            }));
+          })).Create().Show();
+      }));     
+    }
+
+    [JavascriptInterface]
+    [Export("showalert")]
+    public void ShowAlert(string sMessage)
+    {
+      Cymetra.Threading.InvokeOnMainThread(new System.Action(()=> {
+      new AlertDialog.Builder(m_a)
+          .SetTitle(Norralor.Globals.Shell.Title)          
+          .SetMessage(sMessage)
+          .SetCancelable(false)          
+          .SetPositiveButton(Android.Resource.String.Ok, new System.EventHandler<DialogClickEventArgs>((a, b) =>
+          {
+          })).Create().Show();
+      }));      
+    }
+  }
+}

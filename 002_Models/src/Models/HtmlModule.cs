@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Cyvetix.ContentParsers;
+using Cyvetix.Folio.Api;
+using Cyvetix.Folio.Stages.H2.Api;
+
+namespace Norralor.Models
+{
+	public class HtmlModule
+		: ModuleItem
+	{
+		public string Title { get; set; }
+
+		public List<string> Items { get; set; }
+	}
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Norralor.Models
+{
+	public class LocationInfo
+	{
+		public LocationAddress Address { get; set; }
+		public LocationContact Contact { get; set; }
+		public LocationAmenities Amenitites { get; set; }
+		public List<InfoOperatingTime> OperatingTimes { get; set; }
+
+		public LocationInfo()
+		{
+			Address = new LocationAddress ();
+			Contact = new LocationContact ();
+			Amenitites = new LocationAmenities ();
+			OperatingTimes = new List<InfoOperatingTime> ();
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace Norralor
+{
+	public delegate void LocationChangedHandler(object sender, LocationChangedArgs args);
+}

@@ -1,0 +1,9 @@
+namespace Cyvetix.Ios
+{
+	public enum PackagerState
+	{
+		Idle,
+		Installing,
+		Uninstalling
+	}
+}

@@ -1,0 +1,8 @@
+namespace Cyvetix.Ios
+{
+	public enum Version
+	{
+		Zero,
+		One
+	}
+}
