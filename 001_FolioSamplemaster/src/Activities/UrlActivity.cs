@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
@@ -11,11 +10,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Api.Module;
-using Cyvetix.Folio.Controller.Dialogs;
 using Norralor;
-using Norralor.Atlas;
-using Norralor.Activities;
 using Norralor.Models;
 using Android.Webkit;
 using Android.Net;
@@ -63,7 +58,7 @@ namespace folio_android.Activities
 				}
 			};
 
-			Logging.LogAction(LoggingActionEnum.Url, "");
+			Logging.LogAction(LoggingActionEnum.UrlView, "");
 		}
 
 		public void Packages_UpdatesChanged (object sender, EventArgs e)

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Graphics;
-using Android.Opengl;
 
 using Norralor.Models;
 

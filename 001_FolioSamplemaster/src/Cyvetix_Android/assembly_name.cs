@@ -2,7 +2,7 @@
 
 namespace folio_android {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
-	public class Resource {
+	public partial class Resource {
 		
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -41,7 +41,7 @@ namespace folio_android {
 		public Resource() {
 		}
 		
-		public class Animation {
+		public partial class Animation {
 			
 			// aapt resource value: 0x7f040000
 			public const int in_from_bottom = 2130968576;
@@ -63,7 +63,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Array {
+		public partial class Array {
 			
 			// aapt resource value: 0x7f090000
 			public const int notifytimes = 2131296256;
@@ -76,7 +76,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Attribute {
+		public partial class Attribute {
 			
 			// aapt resource value: 0x7f010003
 			public const int buttonSize = 2130771971;
@@ -107,7 +107,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Color {
+		public partial class Color {
 			
 			// aapt resource value: 0x7f060008
 			public const int common_google_signin_btn_text_dark = 2131099656;
@@ -147,7 +147,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Drawable {
+		public partial class Drawable {
 			
 			// aapt resource value: 0x7f020000
 			public const int arrow_outline_yellow_down = 2130837504;
@@ -403,7 +403,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Id {
+		public partial class Id {
 			
 			// aapt resource value: 0x7f0b0000
 			public const int adjust_height = 2131427328;
@@ -1439,7 +1439,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Integer {
+		public partial class Integer {
 			
 			// aapt resource value: 0x7f080000
 			public const int google_play_services_version = 2131230720;
@@ -1452,7 +1452,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Layout {
+		public partial class Layout {
 			
 			// aapt resource value: 0x7f030000
 			public const int AddEventDetails = 2130903040;
@@ -1693,7 +1693,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class String {
+		public partial class String {
 			
 			// aapt resource value: 0x7f070013
 			public const int App_Name = 2131165203;
@@ -1787,7 +1787,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Style {
+		public partial class Style {
 			
 			// aapt resource value: 0x7f0a0000
 			public const int Theme_Splash = 2131361792;
@@ -1806,7 +1806,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Xml {
+		public partial class Xml {
 			
 			// aapt resource value: 0x7f050000
 			public const int analytics = 2131034112;
@@ -1819,7 +1819,7 @@ namespace folio_android {
 			}
 		}
 		
-		public class Styleable {
+		public partial class Styleable {
 			
 			public static int[] LoadingImageView = new int[] {
 					2130771968,

@@ -16,12 +16,12 @@ using folio_android.Utility;
 using Cymetra;
 using Newtonsoft.Json;
 using Norralor;
-using Norralor.Globals;
 using Norralor.Models;
-using folio_android.ViewControllers;
 
 namespace folio_android.Activities
 {
+	using static Norralor.Globals;
+
 	public class HoursAdapter : BaseAdapter<string>
 	{
 		Activity m_context;

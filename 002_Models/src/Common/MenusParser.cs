@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cymetra;
 using Cymetra.UI;
-using Cymetra.UI.Controls;
 using Cyvetix.Ios;
 using Cyvetix.Folio.Api;
 using Cyvetix.ContentParsers;

@@ -2,10 +2,7 @@ using System;
 using Cyvetix;
 using Cyvetix.ContentParsers;
 using Cymetra;
-using Cymetra.Maths;
 using Cymetra.UI;
-using Cymetra.UI.Controls;
-using Cymetra.UI.Controls.Layouts;
 using Norralor.Models;
 using Cymetra.And;
 

@@ -1,10 +1,6 @@
 using System.Runtime.CompilerServices;
 using Cymetra;
-using Cymetra.Layout;
-using Cymetra.Maths;
 using Cymetra.UI;
-using Cymetra.UI.Controls;
-using Cymetra.UI.Controls.Layouts;
 
 
 namespace Norralor

@@ -8,7 +8,6 @@ using Cymetra.And.Loggr;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
-using Cyvetix.Folio.Views;
 using Cymetra.And.Packaging;
 using Cyvetix;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 
 namespace Norralor.Models
 {

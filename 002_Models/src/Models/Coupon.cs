@@ -1,5 +1,4 @@
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 
 namespace Norralor.Models
 {

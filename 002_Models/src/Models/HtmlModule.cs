@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cyvetix.ContentParsers;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 
 namespace Norralor.Models
 {

@@ -1,6 +1,5 @@
 using System;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api.Graphics;
 
 namespace Norralor.Models
 {

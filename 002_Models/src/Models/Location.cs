@@ -1,10 +1,5 @@
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
-using Cyvetix.Folio.Stages.H2.Api.Data;
-using Cyvetix.Folio.Stages.H2.Api.Graphics;
-using Cyvetix.Folio.Stages.H2.Client.Dialogs;
-using Cyvetix.Folio.Stages.H2.Client.GUI;
 using Newtonsoft.Json;
 using Cymetra.And;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 using Cymetra;
 
 namespace Norralor.Models

@@ -1,9 +1,7 @@
 using System.Linq;
 using Cyvetix.ContentParsers;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 using Norralor.Data;
-using Norralor.Interfaces;
 using Norralor.Services;
 
 namespace Norralor.Models

@@ -1,6 +1,5 @@
 using System;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Stages.H2.Api;
 using Norralor.Repositories;
 
 namespace Norralor.Modules

@@ -83,7 +83,7 @@ namespace folio_android.Activities
             folio_android.Utility.ReflectionUtil.SetSoftwareLayer(FindViewById(Resource.Id.SpecialsWebViewFull));
 			FindViewById<WebView>(Resource.Id.SpecialsWebViewFull).SetWebViewClient(new WebViewClient());
 
-			Logging.LogAction(LoggingActionEnum.ViewSpecials, "");
+			Logging.LogAction(LoggingActionEnum.SpecialsView, "");
 		}
 
 		public override void Packages_UpdatesChanged (object sender, EventArgs e)
@@ -316,7 +316,7 @@ namespace folio_android.Activities
 			MenuListing detail = ((SpecialsAdapter)((Gallery)FindViewById<Gallery>(Resource.Id.SpecialsGallery)).Adapter)[iPosition];
 			LinearLayout root = FindViewById<LinearLayout>(Resource.Id.SpecialsDescrPanel);
 
-			ImageUrl imageUrl = detail.FindImage(ImageUrlType.SpecialHeader);
+			ImageUrl imageUrl = detail.FindImage(ImageUrlType.Full);
 			if (imageUrl != null)
 			{
 				if (imageUrl.Url.StartsWith("http://") == false)
@@ -439,7 +439,7 @@ namespace folio_android.Activities
 				vSpecialsTextWebView.Settings.DomStorageEnabled = true;
 				vSpecialsTextWebView.Settings.JavaScriptEnabled = true;
 				vSpecialsTextWebView.SetWebViewClient(new folio_android.Controls.BrowserWebViewClient(m_context));
-				ImageUrl backgroundImage =  m_items[position].FindImage(ImageUrlType.SpecialHeader);
+				ImageUrl backgroundImage =  m_items[position].FindImage(ImageUrlType.Full);
 				if (backgroundImage != null)
 				{
 					RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, ((MyApp)m_context.Application).ScreenHeight / 6);
@@ -470,7 +470,7 @@ namespace folio_android.Activities
 				}
 			}
 			
-			ImageUrl headerImageUrl = m_items[position].FindImage(ImageUrlType.SpecialHeader);
+			ImageUrl headerImageUrl = m_items[position].FindImage(ImageUrlType.Full);
 			if (headerImageUrl != null)
 			{
 				vItemView.FindViewById<WebImage> (Resource.Id.SpecialsCellImage).SetImage(headerImageUrl.Url);

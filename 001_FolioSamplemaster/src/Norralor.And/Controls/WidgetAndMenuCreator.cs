@@ -12,23 +12,17 @@ using Android.App;
 using Android.Content;
 using Android.Webkit;
 using Android.OS;
-using Android.Database;
 using Android.Util;
 
 using com.refractored.components.stickylistheaders;
 
 using Norralor;
-using Norralor.Controls;
-using Norralor.Interfaces;
 using Norralor.Models;
-using Norralor.Data.Collections;
-using Norralor.Data.Stores;
 
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
 using Cyvetix.Ios;
-using Cyvetix.Language;
 
 using Cymetra;
 using Cymetra.And;
@@ -797,10 +791,10 @@ namespace folio_android.Controls
 					string[] data = url.Substring(9).Split(new char[] { '#' }); // Our parameters are optional for navigation actions
 					if(data.Length == 2) {	
 						if(data[0].ToLower().Equals("html")) {
-							Logging.LogAction (LoggingActionEnum.html, data[1]);
+							Logging.LogAction (LoggingActionEnum.HtmlView, data[1]);
 						}
 						if(data[0].ToLower().Equals("url")) {
-							Logging.LogAction (LoggingActionEnum.url, data[1]);
+							Logging.LogAction (LoggingActionEnum.UrlView, data[1]);
 						}
 					}
 					return true;

@@ -1,6 +1,6 @@
 using System;
 using Android.Webkit;
-using Cymetra.Network;
+using static Cymetra.Network;
 using Cymetra;
 using System.Net;
 using Android.Util;
@@ -16,6 +16,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
+using Timer = System.Timers.Timer;
 
 namespace folio_android.Activities
 {

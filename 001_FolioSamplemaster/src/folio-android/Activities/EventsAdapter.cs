@@ -9,7 +9,7 @@ namespace folio_android.Activities
 		using Android.Views;
 		using Android.Widget;
 		using Android.OS;
-		using Com.Refractored.Components;
+		using IStickyListHeadersAdapter = com.refractored.components.stickylistheaders.IStickyListHeadersAdapter;
 		using Android.Graphics;
 
 		using Norralor.Models;

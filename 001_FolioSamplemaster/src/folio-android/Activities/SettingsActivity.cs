@@ -16,7 +16,7 @@ using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
 using Cyvetix.Folio.Stores;
 using Cymetra;
-using Cymetra.Network;
+using static Cymetra.Network;
 using folio_android.Controls;
 using Android.Text;
 

@@ -10,10 +10,8 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Webkit;
-using folio_android.ViewControllers;
 using folio_android.Controls;
 using Cymetra;
-using Norralor.Globals;
 using Norralor.Models;
 using Cyvetix.Folio.Api;
 using folio_android.Utility;
@@ -83,7 +81,7 @@ namespace folio_android.Activities
 
 
 
-			Logging.LogAction(Norralor.LoggingActionEnum.vaImage, "");
+			Logging.LogAction(Norralor.LoggingActionEnum.ImagesView, "");
 		}
 
 

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
@@ -10,18 +9,13 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Api.Module;
-using Cyvetix.Folio.Controller.Dialogs;
 using Norralor;
-using Norralor.Atlas;
-using Norralor.Activities;
 using Norralor.Models;
 using Android.Webkit;
 using Android.Net;
 using folio_android.Utility;
 using Norralor.Services;
 using Cyvetix.Folio;
-using Com.Refractored.Components.Stickyheaders.Library.Sectionlistadapter;
 
 namespace folio_android.Activities
 {

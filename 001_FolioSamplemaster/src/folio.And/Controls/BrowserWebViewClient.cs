@@ -6,13 +6,11 @@ using Android.OS;
 using Android.App;
 using Android.Views;
 using Android.Text;
-using Android.Text.Method;
 using Android.Content;
 using Android.Net;
 using Android.Webkit;
 
 using Norralor.Services;
-using Norralor.Templatory;
 using Cymetra;
 using Norralor;
 

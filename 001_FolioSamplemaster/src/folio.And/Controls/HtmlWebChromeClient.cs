@@ -5,13 +5,8 @@ using Android.Content;
 using Android.OS;
 using Android.Webkit;
 
-using Norralor.Globals;
-using Norralor.Config;
-using Norralor.LocalDb;
+using static Norralor.Globals;
 using Norralor.Services;
-using Norralor.Gps;
-using Norralor.Sessions;
-using Norralor.Templatory;
 using Cymetra;
 
 namespace folio_android.Controls

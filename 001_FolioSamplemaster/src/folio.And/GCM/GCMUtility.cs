@@ -181,7 +181,7 @@ namespace folio_android.GCM
 						{
 							// Log receipt?
 							if (!String.IsNullOrEmpty(sMessageId))
-								Logging.LogAction(LoggingActionEnum.PushOpen, sMessageId);
+								Logging.LogAction(LoggingActionEnum.NotificationView, sMessageId);
 
 							// Check if the message is a uri
 							string sLwrData = sAlert.ToLower();

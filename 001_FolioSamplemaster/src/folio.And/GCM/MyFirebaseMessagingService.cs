@@ -5,13 +5,11 @@ using Android.Content;
 using Android.OS;
 using Android.Preferences;
 using Android.Util;
-using Android.Media;
 
 using Firebase.Messaging;
 using Newtonsoft.Json;
 
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Data;
 using AppManager = Cyvetix.Folio.AppManager;
 
 using Cymetra;
@@ -78,7 +76,7 @@ namespace folio_android.GCM
 			intent.AddFlags(ActivityFlags.ClearTop);
 			var pendingIntent = PendingIntent.GetActivity(this, 0 /* Request code */, intent, PendingIntentFlags.OneShot);
 
-			var notificationBuilder = new Notification.Builder(this).SetSmallIcon(Resource.Drawable.@Icon).SetContentTitle(messageTitle).SetContentText(messageBody).SetAutoCancel(true).SetContentIntent(pendingIntent);
+			var notificationBuilder = new Notification.Builder(this).SetSmallIcon(Resource.Drawable.icon).SetContentTitle(messageTitle).SetContentText(messageBody).SetAutoCancel(true).SetContentIntent(pendingIntent);
 
 
 

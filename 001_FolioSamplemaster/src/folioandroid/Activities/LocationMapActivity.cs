@@ -12,11 +12,8 @@ using Android.Net;
 using Android.Util;
 
 using Cymetra;
-using Cymetra.Packages;
 using Norralor.Models;
 using Cyvetix.Folio.Api;
-using Norralor.Controllers;
-using Norralor.Globals;
 using Android.Webkit;
 
 using Java.Interop;
@@ -27,6 +24,7 @@ using Norralor;
 using Android.Locations;
 
 namespace folio_android.Activities {
+	using static Norralor.Globals;
 
     public class LocWebViewClient : WebViewClient {
         public override void OnReceivedError (WebView view, ClientError errorCode, string description, string failingUrl){
@@ -171,7 +169,7 @@ namespace folio_android.Activities {
             if (m_client != null) {
                 m_client.ActivityIsActive = true;
             }
-            Logging.LogAction (LoggingActionEnum.BrowseLocations, "");
+            Logging.LogAction (LoggingActionEnum.LocationsView, "");
 
             DisplayCurrentLocation (true, -1);
 

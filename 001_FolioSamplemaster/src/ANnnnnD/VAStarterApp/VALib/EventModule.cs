@@ -19,7 +19,6 @@ using Cyvetix.Folio.Stores;
 using Norralor.Models;
 
 using Cymetra;
-using Cyvetix.Folio.Properties;
 
 using System.Timers;
 

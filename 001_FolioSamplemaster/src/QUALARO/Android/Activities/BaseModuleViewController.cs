@@ -1,8 +1,9 @@
 using Android.OS;
 using Android.Views;
+using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Norralor;
-using Norralor.Globals;
+using static Norralor.Globals;
 using System;
 using Android.Widget;
 using Cymetra;

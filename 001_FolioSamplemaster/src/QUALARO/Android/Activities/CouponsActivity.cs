@@ -9,7 +9,6 @@ using Cyvetix.Folio.Api;
 using Norralor;
 using Norralor.Services;
 using System;
-using Norralor.Globals;
 using folio_android.Controls;
 
 namespace folio_android.Activities
@@ -71,7 +70,7 @@ namespace folio_android.Activities
                 }, null);
 
             }
-            Logging.LogAction(Norralor.LoggingActionEnum.View, "");
+            Logging.LogAction(Norralor.LoggingActionEnum.CouponsView, "");
         }
         #endregion
 

@@ -30,22 +30,13 @@ using Cymetra.And;
 using Cymetra.And.Packaging;
 using Norralor;
 using Norralor.Models;
-using LettuCommon;
 using Cyvetix.And;
 using Cyvetix.Ios;
-using Cyvetix.ViewModels;
-using Cyvetix.Services;
-using Cymetra.Loggr;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Viewer;
-using Cyvetix.Folio.Controls;
 using folio_android.Adapters;
 using folio_android.Controls;
 using folio_android.Utility;
-using Cymetra.And.Asset;
-using Cymetra.And.Asset.Js;
-using Cymetra.And.Asset.Css;
  
 namespace folio_android.Activities
 {
@@ -388,7 +379,7 @@ namespace folio_android.Activities
 				
 				for(int i = 0; i < count; i++)
 				{
-					MyMenuItem mmi = ((FlyoutAdapter)m_drawerList.Adapter)[i];
+					Adapters.MyMenuItem mmi = ((FlyoutAdapter)m_drawerList.Adapter)[i];
 					if(mmi.Title != null && mmi.Title.Equals("Notifications"))
 					{
 						
@@ -515,7 +506,7 @@ namespace folio_android.Activities
 		
 		public void CheckForNewFeaturesImage()
 		{
-			PackageInfo pInfo = PackageManager.GetPackageInfo (PackageName, 0);
+			Android.Content.PM.PackageInfo pInfo = PackageManager.GetPackageInfo (PackageName, 0);
 			int icurrVersion = pInfo.VersionCode;
 			
 			if(icurrVersion != Cymetra.Settings.GetInt ("Version", -1))
@@ -930,19 +921,19 @@ namespace folio_android.Activities
 		public void StartActivityPerType(Type type)
 		{
 			if(type == typeof(SettingsActivity))
-				StartActivityForResult (type, (int)NotificationCode.settings);
+				StartActivityForResult (type, (int)ModuleReturnID.Settings);
 			else if(type == typeof(SpecialsActivity))
-				StartActivityForResult (type, (int)NotificationCode.specials);
+				StartActivityForResult (type, (int)ModuleReturnID.Specials);
 			else if(type == typeof(MenusActivity))
-				StartActivityForResult (type, (int)NotificationCode.menus);
+				StartActivityForResult (type, (int)ModuleReturnID.Menus);
 			else if(type == typeof(CouponsActivity))
-				StartActivityForResult (type, (int)NotificationCode.coupons);
+				StartActivityForResult (type, (int)ModuleReturnID.Coupons);
 			else if(type == typeof(PunchcardsActivity))
-				StartActivityForResult (type, (int)NotificationCode.punchcards);
+				StartActivityForResult (type, (int)ModuleReturnID.Punchcards);
 			else if(type == typeof(LocationsActivity))
-				StartActivityForResult (type, (int)NotificationCode.locations);
+				StartActivityForResult (type, (int)ModuleReturnID.Locations);
 			else if(type == typeof(NotificationsActivity))
-				StartActivityForResult (type, (int)NotificationCode.notifications);
+				StartActivityForResult (type, (int)ModuleReturnID.Notifications);
 			else
 				StartActivity (type);
 
@@ -1006,7 +997,7 @@ namespace folio_android.Activities
 		
 		void MenuItemClicked (object sender, AdapterView.ItemClickEventArgs e)
 		{
-			MyMenuItem mmi = ((FlyoutAdapter)m_drawerList.Adapter)[e.Position];
+			Adapters.MyMenuItem mmi = ((FlyoutAdapter)m_drawerList.Adapter)[e.Position];
 			if (mmi.IsHeader)
 				return;
 			
@@ -1020,11 +1011,11 @@ namespace folio_android.Activities
 			else
 			{			
 				if(mmi.Title.Equals ("Settings")){
-					StartActivityForResult (typeof (SettingsActivity), (int)NotificationCode.settings);
+					StartActivityForResult (typeof (SettingsActivity), (int)ModuleReturnID.Settings);
 				}
 				
 				if(mmi.Title.Equals ("Notifications")){
-					StartActivityForResult (typeof (NotificationsActivity), (int)NotificationCode.notifications);						
+					StartActivityForResult (typeof (NotificationsActivity), (int)ModuleReturnID.Notifications);						
 				}
 				
 				if(mmi.Title.Equals ("Help"))
@@ -1118,7 +1109,7 @@ namespace folio_android.Activities
 		protected override void OnActivityResult (int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 		{
 			base.OnActivityResult (requestCode, resultCode, data);
-			if(requestCode == (int)NotificationCode.locations)
+			if(requestCode == (int)ModuleReturnID.Locations)
 			{
 				if(resultCode == Result.Ok)
 				{
@@ -1127,7 +1118,7 @@ namespace folio_android.Activities
 					folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				}
 			}
-			else if(requestCode == (int)NotificationCode.punchcards)
+			else if(requestCode == (int)ModuleReturnID.Punchcards)
 			{
 				if(resultCode == Result.Ok)
 				{
@@ -1139,7 +1130,7 @@ namespace folio_android.Activities
 					}
 				}
 			}
-			else if(requestCode == (int)NotificationCode.coupons)
+			else if(requestCode == (int)ModuleReturnID.Coupons)
 			{
 				if(resultCode == Result.Ok)
 				{
@@ -1151,7 +1142,7 @@ namespace folio_android.Activities
 					}
 				}
 			}
-			else if(requestCode == (int)NotificationCode.settings)
+			else if(requestCode == (int)ModuleReturnID.Settings)
 			{
 				if(resultCode == Result.Ok)
 				{
@@ -1182,7 +1173,7 @@ namespace folio_android.Activities
 					}
 				}
 			}
-			else if(requestCode == (int)NotificationCode.notifications)
+			else if(requestCode == (int)ModuleReturnID.Notifications)
 			{
 				if(resultCode == Result.Ok)
 				{

@@ -95,7 +95,7 @@ namespace folio_android.Activities
 			FindViewById<WebView>(Resource.Id.webFoodPreference).SetWebViewClient (new WebViewClient ());
 			ReflectionUtil.SetSoftwareLayer (FindViewById (Resource.Id.webFoodPreference));
 
-			Norralor.Logging.LogAction (Norralor.LoggingActionEnum.ViewMenu, "");
+			Norralor.Logging.LogAction (Norralor.LoggingActionEnum.ProductsView, "");
 		}
 			
 		public override void Packages_UpdatesChanged(object sender, EventArgs e) {
@@ -426,7 +426,7 @@ namespace folio_android.Activities
 
 			ProductListing listing = listItem.menuItem;
 
-			ImageUrl imageUrl = listing.FindImage(ImageUrlType.DetailImage);
+			ImageUrl imageUrl = listing.FindImage(ImageUrlType.Full);
 			if (imageUrl != null) {
 				if (!imageUrl.Url.StartsWith ("http://")) {
 					var path = new File(Globals.ContentPath, imageUrl.Url).AbsolutePath.Replace ("\\", "/");

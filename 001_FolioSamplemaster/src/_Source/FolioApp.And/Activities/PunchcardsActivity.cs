@@ -24,6 +24,7 @@ using Console = System.Console;
 using Exception = System.Exception;
 using Math = System.Math;
 using Uri = System.Uri;
+using Result = Android.App.Result;
 using ZXing;
 
 namespace folio_android.Activities
@@ -138,7 +139,7 @@ namespace folio_android.Activities
 
             FindViewById<PopupMenuList> (Resource.Id.punchmenu_button).Click+= TogglePunchMenu;
 
-            Norralor.Logging.LogAction (LoggingActionEnum.ModuleButtonTapAttempt, "");
+            Norralor.Logging.LogAction (LoggingActionEnum.PunchcardsView, "");
         }
 
         public override void Packages_UpdatesChanged (object sender, EventArgs e)
@@ -270,7 +271,7 @@ namespace folio_android.Activities
 				if (AppManager.Packages.IsMultiPartPackage (AppManager.Config.ShellPackageKey))
 				{
 					Android.Util.Log.Debug ("Vanity", "This is a multi part package");
-					if (!AppManager.Packages.IsPackageTypeInstalled (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Vapunch))
+					if (!AppManager.Packages.IsPackageTypeInstalled (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Punchcards))
 					{
 						Android.Util.Log.Debug ("Vanity", "The package has NOT yet been installed");
 						Toast.MakeText (this, "Downloading additional content. This screen will refresh when the download is complete, please wait", ToastLength.Long).Show ();
@@ -286,7 +287,7 @@ namespace folio_android.Activities
 							// check for multipart shell packages here
 							m_bIsLoading = true;
 							Android.Util.Log.Debug ("Vanity", "Installing punchcard package");
-							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Vapunch);
+							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Punchcards);
 						}, () => {
 							Module.ParseItems();
 							OnLoadItems ();

@@ -9,7 +9,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Gms.Analytics;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
@@ -19,15 +18,9 @@ using Android.Net;
 using Android.Webkit;
 
 using Norralor;
-using Norralor.Content;
 using Norralor.Models;
 
 using Cyvetix.Folio.Api;
-using Cymetra.Collections;
-using Cymetra.Controls;
-using Cymetra.HtmlLib;
-using Cymetra.IO;
-using Cymetra.Service;
 
 using com.refractored.components.stickylistheaders;
 
@@ -381,13 +374,13 @@ namespace folio_android.Activities
 		{
 		}
 
-		public MenusActivity(Module module) : base(module)
+		public MenusActivity(Cyvetix.Folio.Api.Module module) : base(module)
 		{
 		}
 
 		protected override void OnCreate(Bundle bundle)
 		{
-			base.OnCreate (bundle, Resource.Layout.menus, null, Resource.Drawable.menus);
+			base.OnCreate (bundle, Resource.Layout.menus, null, Resource.Drawable.menus, false, false);
 
 			// Set our bottom menu buttons click listener
 			this.FindViewById(Resource.Id.btnBottomMenu1).Click += this.btnBottomMenuButton_Click;
@@ -452,7 +445,7 @@ namespace folio_android.Activities
 			ReflectionUtil.SetSoftwareLayer (this.FindViewById (Resource.Id.webPanelAddItems));
 			FindViewById<WebView> (Resource.Id.webPanelAddItems).SetWebChromeClient (new HtmlWebChromeClient (this));
 
-			Logging.LogAction (LoggingActionEnum.AccessMenus, "");	
+			Logging.LogAction (LoggingActionEnum.MenuView, "");	
 		}
 
 		public override void Packages_UpdatesChanged (object sender, EventArgs e)
@@ -765,7 +758,7 @@ namespace folio_android.Activities
 			var menu = item.menuItem;
 
 			// if we have an image that isnt a webapi image then crop and fit it in place
-			var img = menu.FindImage(ImageUrlType.Normal);
+			var img = menu.FindImage(ImageUrlType.Full);
 
 			if (img != null)
 			{

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Webkit;
-using Folio;
 using Java.Interop;
 using Cymetra.And.Controls;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using Android.App;
-using Android.Database;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;

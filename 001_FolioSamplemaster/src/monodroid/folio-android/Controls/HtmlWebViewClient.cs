@@ -347,10 +347,10 @@ namespace folio_android.Controls
                     switch (sData[0].ToLower())
                     {
                         case "html":
-                            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.ClickedHyperLinkedField, sData[1]);
+                            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.HtmlView, sData[1]);
                             break;
                         case "url":
-                            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.UserViewedPage, sData[1]);
+                            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.UrlView, sData[1]);
                             break;
                     }
                 }

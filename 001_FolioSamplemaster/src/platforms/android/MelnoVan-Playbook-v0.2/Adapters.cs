@@ -20,7 +20,6 @@ using Cymetra;
 using Cymetra.UI;
 
 using Cyvetix.Folio;
-using Norralor.Controllers;
 
 using folio_android.Activities;
 

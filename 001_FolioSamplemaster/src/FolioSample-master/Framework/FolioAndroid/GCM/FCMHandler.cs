@@ -4,7 +4,6 @@ using System.Net;
 using Android.App;
 using Android.Content;
 using Android.Net;
-using Android.Nfc;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
@@ -14,14 +13,11 @@ using Android.Webkit;
 using Firebase.Iid;
 
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.AppManager;
 
 using Norralor.Models;
 
 using Cymetra;
-using Cymetra.IO;
 using Cymetra.UI;
-using Cymetra.Platform;
 
 
 // Firebase Cloud Messaging

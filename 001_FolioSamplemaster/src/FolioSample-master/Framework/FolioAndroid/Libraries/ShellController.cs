@@ -6,15 +6,11 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 
 using Cymetra;
-using Cymetra.Animation;
-using Cymetra.Drawing;
 using Cymetra.Interfaces;
 using Cymetra.UI;
-using Cymetra.Utility;
 
 using Norralor;
 using Norralor.Models;
-using Norralor.Core;
 
 namespace folio_android
 {

@@ -3,10 +3,8 @@ using Cymetra;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Controllers;
-using Cyvetix.Folio.Event;
 
 using Norralor;
-using Norralor.Core;
 
 namespace folio_android
 {

@@ -9,7 +9,6 @@ using Android.Support.V4.Widget;
 using Android.Graphics;
 
 using Cyvetix.Folio;
-using Cyvetix.Folio.AppManager;
 using Cyvetix.Folio.Api;
 
 using Norralor.Models;

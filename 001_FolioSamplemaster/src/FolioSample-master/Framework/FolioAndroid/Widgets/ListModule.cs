@@ -10,7 +10,6 @@ using Android.Views;
 using Cymetra;
 
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.AppManager;
 
 using Norralor.Models;
 

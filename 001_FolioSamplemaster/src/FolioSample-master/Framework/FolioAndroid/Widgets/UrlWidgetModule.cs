@@ -12,18 +12,15 @@ using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
 
-using Google.Analytics;
 
 using Cymetra;
 
-using Cyvetix.Folio.AppManager;
 using Cyvetix.Folio.Api;
 
 using MData;
 
 using Norralor;
 using Norralor.Models;
-using Norralor.Core;
 
 using folio_android.Controls;
 using folio_android.Utility;

@@ -54,7 +54,7 @@ namespace folio_android.Controls
             RelativeLayout rl = (RelativeLayout)activity.LayoutInflater.Inflate(Resource.Layout.specials_module, null);
 			if (ml != null)
 			{
-				ImageUrl iu = ml.FindImage(ImageUrlType.Thumb);
+				ImageUrl iu = ml.FindImage(ImageUrlType.Thumbnail);
                 if (iu != null)
                 {
                     string path = Globals.ContentPath + iu.Url.Replace("\\", "/");
@@ -101,7 +101,7 @@ namespace folio_android.Controls
                     {
                         if (m_iItemCounter < m_listing.Count)
                         {
-                            ImageUrl iu = m_listing[m_iItemCounter].FindImage(ImageUrlType.Thumb);
+                            ImageUrl iu = m_listing[m_iItemCounter].FindImage(ImageUrlType.Thumbnail);
                             if (iu != null)
                             {
                                 string path = Globals.ContentPath + iu.Url.Replace("\\", "/");

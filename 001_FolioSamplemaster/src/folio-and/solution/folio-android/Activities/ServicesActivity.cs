@@ -14,7 +14,6 @@ using System.Text.RegularExpressions;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Android.Support.V4.Widget;
-using Android.Gms.Analytics;
 using Cyvetix.And;
 using Norralor;
 using Norralor.Models;
@@ -241,7 +240,7 @@ namespace folio_android.Activities
 					view.FindViewById ( Resource.Id.station_menu_item_price ).Visibility = ViewStates.Visible;
 				}
 
-				ImageUrl vOrderImage = items [position].menuItem.FindImage ( ImageUrlType.ListingList );
+				ImageUrl vOrderImage = items [position].menuItem.FindImage ( ImageUrlType.Thumbnail );
 				if (vOrderImage != null)
 				{
 					if (!vOrderImage.Url.ToLower ().StartsWith ("http://")) {
@@ -370,7 +369,7 @@ namespace folio_android.Activities
 
 			FindViewById<WebView>(Resource.Id.webViewMenuContent).SetWebViewClient(new WebViewClient());
 			ReflectionUtil.SetSoftwareLayer( FindViewById( Resource.Id.webViewMenuContent ) );
-			Norralor.Logging.LogAction(LoggingActionEnum.Open, "");
+			Norralor.Logging.LogAction(LoggingActionEnum.ServicesView, "");
 		}
 
 		public override void Packages_UpdatesChanged(object sender, System.EventArgs e)
@@ -609,7 +608,7 @@ namespace folio_android.Activities
 				return;
 
 			ServiceListing vListing = vMyItem.menuItem ;
-			ImageUrl vOrderImage = vListing.FindImage ( ImageUrlType.ListingDetail );
+			ImageUrl vOrderImage = vListing.FindImage ( ImageUrlType.Full );
 			if (vOrderImage != null)
 			{
 				if ( !vOrderImage.Url.StartsWith ( "http://" ) )

@@ -13,11 +13,11 @@ using Android.App;
 
 using Cyvetix.Folio.Api;
 
-using Norralor.Globals;
+using static Norralor.Globals;
 
 using Cymetra;
 
-using Cyvetix.Folio.AppManager;
+using static Cyvetix.Folio.AppManager;
 
 namespace folio_android.Controls
 {

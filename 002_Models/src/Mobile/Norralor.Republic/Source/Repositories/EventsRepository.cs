@@ -13,7 +13,6 @@ using Android.Views;
 using Android.Widget;
 using System.Timers;
 using Cyvetix.Folio.Api;
-using Norralor.Controls;
 using Norralor.Models;
 
 namespace Norralor.Repositories

@@ -14,7 +14,6 @@ using Android.Widget;
 using System.Timers;
 using Java.IO;
 using Cyvetix.Folio.Api;
-using Norralor.Controls;
 using Norralor.Models;
 
 namespace Norralor.Repositories

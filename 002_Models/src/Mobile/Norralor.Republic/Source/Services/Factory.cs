@@ -1,11 +1,8 @@
 using System;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Services;
 using Cymetra;
-using Cymetra.Network;
 using Norralor.Services;
-using Norralor.UI;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Norralor.Services

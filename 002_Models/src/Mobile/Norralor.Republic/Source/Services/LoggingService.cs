@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Text;
-using Cymetra.Network;
+using static Cymetra.Network;
 using Cyvetix.Folio;
 
 namespace Norralor.Services

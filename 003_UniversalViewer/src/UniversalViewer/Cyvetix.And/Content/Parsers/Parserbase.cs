@@ -100,7 +100,7 @@ namespace Cyvetix.ContentParsers
 			return def;
 		}
 
-		public string LoadAttribute(XElement item, string attribute, bool required, string def = "")
+		public string LoadAttribute(XElement item, string attribute, bool required = true, string def = "")
 		{
 			string value = "";
 
@@ -120,7 +120,7 @@ namespace Cyvetix.ContentParsers
 			return value;
 		}
 
-		public string LoadChildValue(XElement item, string key, bool required, string def = "")
+		public string LoadChildValue(XElement item, string key, bool required = true, string def = "")
 		{
 			string value = "";
 
@@ -244,7 +244,7 @@ namespace Cyvetix.ContentParsers
 			return Enumerable.Empty<XElement>();
 		}
 
-		public string MakePathValue(string rootPath, string val, string root, bool required)
+		public string MakePathValue(string rootPath, string val, string root, bool required = true)
 		{
 			if (!string.IsNullOrEmpty (val)) {
 				val = this.Lower (val);
@@ -286,7 +286,7 @@ namespace Cyvetix.ContentParsers
 			return val;
 		}
 
-		public string MakeFileValue(string rootPath, string val, string root, bool required)
+		public string MakeFileValue(string rootPath, string val, string root, bool required = true)
 		{
 			if (!string.IsNullOrEmpty (val)) {
 				val = this.Lower (val);

@@ -15,7 +15,6 @@ using Cyvetix.Folio.Api;
 
 using Norralor;
 using Norralor.Models;
-using Norralor.Helpers;
 
 using folio_android.Controls;
 using System.IO;
@@ -65,7 +64,7 @@ namespace folio_android.Activities
 			// Init CookieSyncManager. This fix the auto logout issue.
 			CookieSyncManager.CreateInstance (this);
 
-            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.OpenHtml);
+            Norralor.Logging.LogAction(Norralor.LoggingActionEnum.HtmlView);
 
 			WebView webView = this.FindViewById<WebView>(Resource.Id.webview);
 			ReflectionUtil.SetSoftwareLayer(webView);

@@ -10,14 +10,11 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 
-using folio_android.Layout;
 
 using Cyvetix.Folio.Api;
 
 using Norralor;
 using Norralor.Models;
-using Norralor.Helpers;
-using Norralor.Controls2;
 
 using Cyvetix.And;
 

@@ -15,7 +15,6 @@ using Android.Webkit;
 
 using Java.Interop;
 
-using folio_android.Layout;
 
 using Cyvetix.And;
 using Cyvetix.Folio.Api;
@@ -24,12 +23,10 @@ using Newtonsoft.Json;
 
 using Norralor;
 using Norralor.Models;
-using Norralor.Helpers;
-using Norralor.Controls2;
 
 using folio_android.Controls;
 
-using folio_android.Controls.LocationModule;
+using static folio_android.Controls.LocationModule;
 
 namespace folio_android.Activities
 {

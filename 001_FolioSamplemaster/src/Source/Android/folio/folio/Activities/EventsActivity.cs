@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Norralor.Models;
 using com.refractored.components.stickylistheaders;
 using folio_android.Controls;
-using folio_android.Fragments;
 using folio_android.Utility;
 using ZXing.Mobile;
 using AppActivity = Android.App.Activity;
@@ -16,14 +15,12 @@ using Android.Views;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Method;
 using Norralor;
 using Cyvetix.Folio.Api;
 using Android.Webkit;
 using Android.Views.Animations;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Graphics.Drawables.Shapes;
 using Java.Text;
 
 namespace folio_android.Activities
@@ -90,7 +87,7 @@ namespace folio_android.Activities
 					Notification_Click( evs[m_iLastSelectedItem] );
 				}
 			};
-			Logging.LogAction(LoggingActionEnum.TapViewCalendar);
+			Logging.LogAction(LoggingActionEnum.EventsView);
 		}
 
 		public override void Packages_UpdatesChanged (object sender, EventArgs e)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyvetix.Folio.Api;
-using Norralor.Controls;
 using Norralor.Models;
 
 namespace Norralor.Repositories

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
-using Cymetra.Network;
-using Cymetra.Network.Parsing;
+using static Cymetra.Network;
 using Newtonsoft.Json;
 using Norralor.Models;
 using Cyvetix.Folio;

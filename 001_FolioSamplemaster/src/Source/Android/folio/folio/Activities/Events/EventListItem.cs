@@ -7,7 +7,6 @@ using Android.Widget;
 using Cyvetix.And;
 using Cymetra.And;
 using Cymetra.And.Packaging;
-using Xamarin.Android.Net;
 using folio_android.Controls;
 using folio_android.Utility;
 using Java.Text;

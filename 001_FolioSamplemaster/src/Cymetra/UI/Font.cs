@@ -1,0 +1,6 @@
+namespace Cymetra.UI
+{
+	public class Font
+	{
+	}
+}

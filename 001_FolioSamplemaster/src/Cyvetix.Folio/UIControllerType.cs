@@ -1,0 +1,9 @@
+namespace Cyvetix.Folio
+{
+	public enum UIControllerType
+	{
+		Custom,
+		Startup,
+		Primary
+	}
+}

@@ -1,0 +1,7 @@
+<?xml version="1.0" encoding="utf-8"?>
+<package>
+	<metadata>
+		<id>samplepackage10001-v2</id>
+		<version>1.0.0</version>
+	</metadata>
+</package>
