@@ -1,4 +1,4 @@
-// Stand-in for Android.App's dialogs (no Android device here): dialogs that keep their content, texts and buttons, and whether they show.
+// Stand-in for Android.App's dialogs (no Android device here): dialogs that keep their content, texts and buttons, and show on top of their activity's screen.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -64,14 +64,20 @@ namespace Android.App
 			Cancelable = flag;
 		}
 
+		/// <summary>The activity whose screen the dialog shows on while it is showing.</summary>
+		internal Activity Owner;
+
+		/// <summary>Puts the dialog on top of its activity's screen (the current activity when made with another context).</summary>
 		public virtual void Show()
 		{
 			IsShowing = true;
+			Host.ShowDialog(this);
 		}
 
 		public void Dismiss()
 		{
 			IsShowing = false;
+			Host.DismissDialog(this);
 		}
 	}
 

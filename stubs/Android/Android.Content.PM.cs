@@ -136,9 +136,13 @@ namespace Android.Content.Res
 			}
 		}
 
+		/// <summary>The app's drawable of that id (a file in its Resources/drawable folder).</summary>
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id)
 		{
-			throw new NotImplementedException();
+			string name = NameOf("Drawable", id);
+			if (name == null || Directory.GetFiles(Path.Combine(Context.AppPath, "Resources", "drawable"), name + ".*").Length == 0)
+				throw new KeyNotFoundException("No drawable resource 0x" + id.ToString("x8"));
+			return new Android.Graphics.Drawables.ResourceDrawable(name);
 		}
 
 		public string GetString(int id)
@@ -154,6 +158,16 @@ namespace Android.Content.Res
 					return element.Value;
 			}
 			throw new KeyNotFoundException("No string resource 0x" + id.ToString("x8"));
+		}
+
+		/// <summary>The value of a name in the app's Resource class (nested class kind: "Id", "String"...).</summary>
+		internal static int ValueOf(string kind, string name)
+		{
+			Type type = Host.AppAssembly.GetType(Host.AppAssembly.GetName().Name + ".Resource+" + kind);
+			FieldInfo field = type == null ? null : type.GetField(name, BindingFlags.Public | BindingFlags.Static);
+			if (field == null)
+				throw new KeyNotFoundException("No resource " + kind + "." + name);
+			return (int)field.GetValue(null);
 		}
 
 		/// <summary>The name the app's Resource class gives an id of a kind (its nested class: "String", "Layout", "Id"...), or null.</summary>

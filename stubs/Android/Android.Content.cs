@@ -156,11 +156,15 @@ namespace Android.Content
 			m_attrs = attrs;
 		}
 
+		/// <summary>The value the layout gave the attribute (by its name in the app's Resource.Attribute, in the app's namespace), or null.</summary>
 		public string GetString(int index)
 		{
 			if (m_set == null)
 				return null;
-			throw new NotImplementedException();
+			string name = Resources.NameOf("Attribute", m_attrs[index]);
+			XAttribute attribute = ((Android.Views.LayoutAttributes)m_set).Element.Attributes()
+				.FirstOrDefault(a => a.Name.LocalName == name && a.Name.Namespace != Android.Views.LayoutInflater.AndroidNs);
+			return attribute == null ? null : attribute.Value;
 		}
 	}
 

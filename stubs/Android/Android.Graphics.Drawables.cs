@@ -13,6 +13,17 @@ namespace Android.Graphics.Drawables
 	{
 	}
 
+	/// <summary>A drawable of the app's resources (Resources.GetDrawable): it keeps the resource's name.</summary>
+	sealed class ResourceDrawable : Drawable
+	{
+		public ResourceDrawable(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; private set; }
+	}
+
 	public class ColorDrawable : Drawable
 	{
 		public ColorDrawable(Color color)

@@ -1,6 +1,10 @@
 // Stand-in for Android.Views (no Android SDK here): plain views that keep what is set and raise their events.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -209,10 +213,10 @@ namespace Android.Views
 			return Clickable;
 		}
 
-		// Runs on the UI thread's message loop, which belongs to the host (a later stage).
 		public bool Post(Action action)
 		{
-			throw new NotImplementedException();
+			Host.Post(action);
+			return true;
 		}
 
 		public bool RequestFocus()
@@ -510,8 +514,11 @@ namespace Android.Views
 		}
 	}
 
+	/// <summary>Builds views from the app's layout files (Resources/layout/NAME.xml, NAME from the app's Resource.Layout).</summary>
 	public class LayoutInflater : Java.Lang.Object
 	{
+		internal static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+
 		public LayoutInflater(Context context)
 		{
 			Context = context;
@@ -519,10 +526,115 @@ namespace Android.Views
 
 		public Context Context { get; private set; }
 
+		/// <summary>As Android: with a root the view is added to it and the root returned, else the view.</summary>
 		public View Inflate(int resource, ViewGroup root)
 		{
-			throw new NotImplementedException("Layout inflation comes with the host stage.");
+			string name = Android.Content.Res.Resources.NameOf("Layout", resource);
+			if (name == null)
+			{
+				throw new KeyNotFoundException("No layout resource 0x" + resource.ToString("x8"));
+			}
+			View view = Create(XDocument.Load(Path.Combine(Context.AppPath, "Resources", "layout", name + ".xml")).Root, null);
+			if (root == null)
+			{
+				return view;
+			}
+			root.AddView(view);
+			return root;
 		}
+
+		// As Android: the element names a view class (short names in android.widget, android.view, android.webkit); it is made with
+		// its (Context, IAttributeSet) constructor, its children added with layout params of the parent's kind.
+		View Create(XElement element, ViewGroup parent)
+		{
+			string typeName = element.Name.LocalName;
+			Assembly stub = typeof(View).Assembly;
+			Type type = typeName.Contains('.') ? Host.AppAssembly.GetType(typeName) ?? stub.GetType(typeName)
+				: stub.GetType("Android.Widget." + typeName) ?? stub.GetType("Android.Views." + typeName) ?? stub.GetType("Android.Webkit." + typeName);
+			if (type == null)
+			{
+				throw new InvalidOperationException("Error inflating class " + typeName);
+			}
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			ConstructorInfo withAttributes = type.GetConstructor(all, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
+			View view = (View)(withAttributes != null
+				? withAttributes.Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context, new LayoutAttributes(element) }, null)
+				: type.GetConstructor(all, null, new[] { typeof(Context) }, null).Invoke(BindingFlags.DoNotWrapExceptions, null, new object[] { Context }, null));
+
+			string id = Attribute(element, "id");
+			if (id != null)
+			{
+				view.Id = Android.Content.Res.Resources.ValueOf("Id", id.Substring(id.IndexOf('/') + 1));
+			}
+			string visibility = Attribute(element, "visibility");
+			if (visibility != null)
+			{
+				view.Visibility = visibility == "gone" ? ViewStates.Gone : visibility == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+			}
+			string text = Attribute(element, "text");
+			if (text != null)
+			{
+				((Android.Widget.TextView)view).Text = text.StartsWith("@string/")
+					? Context.Resources.GetString(Android.Content.Res.Resources.ValueOf("String", text.Substring(8))) : text;
+			}
+			string entries = Attribute(element, "entries");
+			if (entries != null)
+			{
+				((Android.Widget.AdapterView)view).Adapter = new Android.Widget.EntriesAdapter(StringArray(entries.Substring(entries.IndexOf('/') + 1)));
+			}
+
+			if (parent != null)
+			{
+				int width = Dimension(Attribute(element, "layout_width")), height = Dimension(Attribute(element, "layout_height"));
+				parent.AddView(view, parent is Android.Widget.RelativeLayout ? new Android.Widget.RelativeLayout.LayoutParams(width, height)
+					: parent is Android.Widget.LinearLayout ? new Android.Widget.LinearLayout.LayoutParams(width, height)
+					: new ViewGroup.MarginLayoutParams(width, height));
+			}
+			foreach (XElement child in element.Elements())
+			{
+				Create(child, (ViewGroup)view);
+			}
+			return view;
+		}
+
+		static string Attribute(XElement element, string name)
+		{
+			return (string)element.Attribute(AndroidNs + name);
+		}
+
+		static int Dimension(string value)
+		{
+			switch (value)
+			{
+				case "match_parent":
+				case "fill_parent":
+					return ViewGroup.LayoutParams.MatchParent;
+				case "wrap_content":
+					return ViewGroup.LayoutParams.WrapContent;
+				default:
+					throw new NotImplementedException("Layout size " + value);
+			}
+		}
+
+		// The items of a <string-array> in the app's Resources/values files.
+		static string[] StringArray(string name)
+		{
+			return Directory.GetFiles(Path.Combine(Context.AppPath, "Resources", "values"), "*.xml")
+				.SelectMany(file => XDocument.Load(file).Root.Elements("string-array"))
+				.First(array => (string)array.Attribute("name") == name)
+				.Elements("item").Select(item => item.Value).ToArray();
+		}
+	}
+
+	/// <summary>The attributes of a view's element in a layout file, as its constructor receives them.</summary>
+	sealed class LayoutAttributes : IAttributeSet
+	{
+		public LayoutAttributes(XElement element)
+		{
+			Element = element;
+		}
+
+		public XElement Element { get; private set; }
 	}
 
 	public class Window : Java.Lang.Object
@@ -591,6 +703,33 @@ namespace Android.Views
 	{
 		int ItemId { get; }
 		IMenuItem SetIcon(int iconRes);
+	}
+
+	/// <summary>The options menu the host fills through the activity's OnCreateOptionsMenu.</summary>
+	sealed class OptionsMenu : Java.Lang.Object, IMenu
+	{
+		public readonly List<OptionsMenuItem> Items = new List<OptionsMenuItem>();
+
+		public IMenuItem Add(int groupId, int itemId, int order, string title)
+		{
+			OptionsMenuItem item = new OptionsMenuItem { ItemId = itemId, Order = order, Title = title };
+			Items.Add(item);
+			return item;
+		}
+	}
+
+	sealed class OptionsMenuItem : Java.Lang.Object, IMenuItem
+	{
+		public int ItemId { get; set; }
+		public int Order { get; set; }
+		public string Title { get; set; }
+		public int IconId { get; private set; }
+
+		public IMenuItem SetIcon(int iconRes)
+		{
+			IconId = iconRes;
+			return this;
+		}
 	}
 
 	public class GestureDetector : Java.Lang.Object

@@ -1,7 +1,9 @@
-// Stand-in for Android.Webkit (no Android SDK here): a web view that records what it was asked to load and keeps its clients and JavaScript interfaces.
+// Stand-in for Android.Webkit (no Android SDK here): a web view that records what it was asked to load, fetches pages as text (no script runs) and keeps its clients and JavaScript interfaces.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Graphics;
 using Android.Net.Http;
@@ -227,12 +229,12 @@ namespace Android.Webkit
 
 		public void LoadData(string data, string mimeType, string encoding)
 		{
-			ShowPage(new Load { Url = "about:blank", Data = data, MimeType = mimeType, Encoding = encoding });
+			ShowPage(new Load { Url = "about:blank", Data = data, MimeType = mimeType, Encoding = encoding, Content = data });
 		}
 
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
-			ShowPage(new Load { Url = historyUrl ?? "about:blank", BaseUrl = baseUrl, Data = data, MimeType = mimeType, Encoding = encoding });
+			ShowPage(new Load { Url = historyUrl ?? "about:blank", BaseUrl = baseUrl, Data = data, MimeType = mimeType, Encoding = encoding, Content = data });
 		}
 
 		public void EvaluateJavascript(string script, IValueCallback resultCallback)
@@ -246,7 +248,77 @@ namespace Android.Webkit
 			m_history.RemoveRange(m_current + 1, m_history.Count - m_current - 1);
 			m_history.Add(page);
 			m_current = m_history.Count - 1;
+			Open(page);
+		}
+
+		// As Android: the page loads after the call, on the UI thread; the client hears of its start, any error, and its end.
+		void Open(Load page)
+		{
 			Title = null;
+			Host.Post(() =>
+			{
+				if (page != Page)
+				{
+					return;
+				}
+				if (WebViewClient != null)
+				{
+					WebViewClient.OnPageStarted(this, page.Url, null);
+				}
+				try
+				{
+					page.Content = page.Data ?? Fetch(page.Url);
+				}
+				catch (Exception e)
+				{
+					page.Content = null;
+					if (WebViewClient != null)
+					{
+						WebViewClient.OnReceivedError(this, ClientError.Unknown, e.Message, page.Url);
+					}
+				}
+				Match title = Regex.Match(page.Content ?? "", @"<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+				Title = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : page.Url;
+				if (WebViewClient != null)
+				{
+					WebViewClient.OnPageFinished(this, page.Url);
+				}
+			});
+		}
+
+		// http(s) through the default proxy; file urls from disk, file:///android_asset/ from the app's Assets.
+		static string Fetch(string url)
+		{
+			Uri uri = new Uri(url);
+			if (uri.Scheme == Uri.UriSchemeFile)
+			{
+				const string assets = "/android_asset/";
+				string path = uri.LocalPath;
+				return File.ReadAllText(path.StartsWith(assets) ? Path.Combine(Context.AppPath, "Assets", path.Substring(assets.Length)) : path);
+			}
+			if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+			{
+				throw new NotSupportedException("net::ERR_UNKNOWN_URL_SCHEME");
+			}
+#pragma warning disable SYSLIB0014
+			using (WebClient client = new WebClient())
+			{
+				return client.DownloadString(uri);
+			}
+#pragma warning restore SYSLIB0014
+		}
+
+		/// <summary>A tap on a link: the client may take it (ShouldOverrideUrlLoading); with no client Android gives it to the system's browser.</summary>
+		internal void Follow(string url)
+		{
+			if (WebViewClient == null)
+			{
+				Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+			}
+			else if (!WebViewClient.ShouldOverrideUrlLoading(this, url))
+			{
+				LoadUrl(url);
+			}
 		}
 
 		public bool CanGoBack()
@@ -259,7 +331,7 @@ namespace Android.Webkit
 			if (CanGoBack())
 			{
 				m_current--;
-				Title = null;
+				Open(Page);
 			}
 		}
 
@@ -273,15 +345,19 @@ namespace Android.Webkit
 			if (CanGoForward())
 			{
 				m_current++;
-				Title = null;
+				Open(Page);
 			}
 		}
 
-		// Nothing is fetched or drawn yet, so reloading or clearing the view changes nothing that is kept.
 		public void Reload()
 		{
+			if (Page != null)
+			{
+				Open(Page);
+			}
 		}
 
+		// Nothing is drawn, so clearing the view changes nothing that is kept.
 		public void ClearView()
 		{
 		}
@@ -294,6 +370,9 @@ namespace Android.Webkit
 			public string MimeType { get; internal set; }
 			public string Encoding { get; internal set; }
 			public string Script { get; internal set; }
+
+			// The page's text (html) as loaded, or null when it could not be loaded.
+			public string Content { get; internal set; }
 		}
 	}
 

@@ -419,6 +419,39 @@ namespace Android.Widget
 		}
 	}
 
+	/// <summary>The adapter Android gives an adapter view whose layout sets android:entries: one text row per item.</summary>
+	sealed class EntriesAdapter : BaseAdapter
+	{
+		readonly string[] m_items;
+
+		public EntriesAdapter(string[] items)
+		{
+			m_items = items;
+		}
+
+		public override int Count
+		{
+			get { return m_items.Length; }
+		}
+
+		public override object GetItem(int position)
+		{
+			return m_items[position];
+		}
+
+		public override long GetItemId(int position)
+		{
+			return position;
+		}
+
+		public override View GetView(int position, View convertView, ViewGroup parent)
+		{
+			TextView view = new TextView(parent.Context);
+			view.Text = m_items[position];
+			return view;
+		}
+	}
+
 	public abstract class BaseAdapter<T> : BaseAdapter
 	{
 		public abstract T this[int position] { get; }

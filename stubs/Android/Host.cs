@@ -20,7 +20,7 @@ namespace Android
 	/// UI-thread code runs from its message queue while that thread is in <see cref="RunUntilIdle"/> or <see cref="Wait"/>,
 	/// and Start installs there a SynchronizationContext that posts to that queue (await and WebClient events come back to it).
 	/// </summary>
-	public static class Host
+	public static partial class Host
 	{
 		sealed class Entry
 		{
@@ -112,6 +112,8 @@ namespace Android
 				Killed = false;
 			}
 			s_stack.Clear();
+			s_dialogs.Clear();
+			s_toastMark = Android.Widget.Toast.Shown.Count;
 			AndroidEnvironment.Reset();
 			lock (s_services)
 				s_services.Clear();
@@ -137,12 +139,19 @@ namespace Android
 			});
 		}
 
-		/// <summary>Presses the back key on the current activity.</summary>
+		/// <summary>Presses the back key: it cancels the dialog on top when it is cancelable (one that is not keeps it), else goes to the current activity.</summary>
 		public static void Back()
 		{
+			s_toastMark = Android.Widget.Toast.Shown.Count;
 			Post(() =>
 			{
-				if (CurrentActivity != null)
+				Dialog dialog = TopDialog;
+				if (dialog != null)
+				{
+					if (dialog.Cancelable)
+						dialog.Dismiss();
+				}
+				else if (CurrentActivity != null)
 					CurrentActivity.OnBackPressed();
 			});
 		}

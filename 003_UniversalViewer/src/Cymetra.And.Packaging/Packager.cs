@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MData;
 
@@ -10,13 +11,11 @@ namespace Cymetra.And.Packaging
 	/// </summary>
 	public class Packager : Disposable
 	{
-		private readonly string _serverUrl;
-		private readonly bool _wifiOnly;
+		// MData's installer, over the server and main package of Config.xml
+		private readonly MPackages _packages = new MPackages(Android.App.Application.Context);
 
 		public Packager(string serverUrl, bool wifiOnly)
 		{
-			_serverUrl = serverUrl;
-			_wifiOnly = wifiOnly;
 		}
 
 		/// <summary>Triggered when log messages are written.</summary>
@@ -48,39 +47,84 @@ namespace Cymetra.And.Packaging
 			return GetInstalledPackages().Any(p => p.Id == id && (version == null || p.Version == new SemanticVersion(version)));
 		}
 
+		/// <summary>The packages of the server's list (one version each).</summary>
 		public IEnumerable<PackageRef> GetAvailablePackages(bool latestOnly)
 		{
-			throw new NotImplementedException();
+			return (_packages.GetRemoteAllPackagesInfo() ?? new List<PackageInfo>())
+				.Select(info => new PackageRef(info.ID, new SemanticVersion(info.Version)))
+				.ToList();
 		}
 
+		/// <summary>Whether the server lists a later version than the given one (or else the installed one).</summary>
 		public bool IsUpdateAvailable(string id, SemanticVersion version, bool includePrerelease)
 		{
-			throw new NotImplementedException();
+			PackageRef installed = GetInstalledPackages().FirstOrDefault(p => p.Id == id);
+			PackageRef available = GetAvailablePackages(true).FirstOrDefault(p => p.Id == id);
+			version = version ?? (installed != null ? installed.Version : null);
+			return version != null && available != null && available.Version > version;
 		}
 
+		/// <summary>
+		/// Downloads the package of the server's list and installs it; a part package's contents go into the main package
+		/// (MPackages does that), which leaves its own contents folder empty.
+		/// </summary>
 		public bool InstallPackage(string id, SemanticVersion version, bool ignoreDependencies)
 		{
-			throw new NotImplementedException();
+			WriteLog("Downloading '" + id + "'");
+			PackageInfo info = (_packages.GetRemoteAllPackagesInfo() ?? new List<PackageInfo>())
+				.FirstOrDefault(p => p.ID == id && (version == null || new SemanticVersion(p.Version) == version));
+			bool installed = info != null && _packages.InstallPackage(info);
+			if (installed)
+			{
+				Directory.CreateDirectory(Path.Combine(PackageFolder, id, "contents"));
+			}
+			WriteStatus(installed ? "Installed '" + id + "'" : "Unable to install '" + id + "'", installed ? 100 : -1);
+			return installed;
 		}
 
 		public void InstallPackageFromFile(string id, string version, string file)
 		{
-			throw new NotImplementedException();
+			WriteLog("Extracting '" + id + "'");
+			if (!_packages.InstallPackageFromFile(id, file))
+			{
+				throw new FileNotFoundException("Unable to install '" + id + "'", file);
+			}
+			WriteStatus("Installed '" + id + "'", 100);
 		}
 
+		/// <summary>Installs the server's version of the package over the installed one.</summary>
 		public bool UpdatePackage(string id, bool updateDependencies)
 		{
-			throw new NotImplementedException();
+			return InstallPackage(id, null, !updateDependencies);
 		}
 
 		public void UninstallPackage(string id, SemanticVersion version)
 		{
-			throw new NotImplementedException();
+			WriteLog("Removing '" + id + "'");
+			_packages.RecursiveDeleteDirectory(Path.Combine(PackageFolder, id));
 		}
 
+		/// <summary>Removes every installed package.</summary>
 		public void ResetCache()
 		{
-			throw new NotImplementedException();
+			WriteLog("Removing all packages");
+			_packages.RecursiveDeleteDirectory(PackageFolder);
+		}
+
+		private void WriteLog(string text)
+		{
+			if (LogMessage != null)
+			{
+				LogMessage(this, new LogMessageEventArgs(text));
+			}
+		}
+
+		private void WriteStatus(string status, int percentComplete)
+		{
+			if (StatusChange != null)
+			{
+				StatusChange(this, new StatusChangeEventArgs(status, percentComplete, -1));
+			}
 		}
 
 		/// <summary>

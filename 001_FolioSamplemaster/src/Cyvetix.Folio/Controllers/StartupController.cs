@@ -1,3 +1,5 @@
+using System;
+
 namespace Cyvetix.Folio.Controllers
 {
 	// Told of the stages of the startup (package install, then content loading) and of its errors.
@@ -21,6 +23,28 @@ namespace Cyvetix.Folio.Controllers
 
 		protected virtual void OnEndLoadContent()
 		{
+		}
+
+		// Runs the startup's stages (Norralor.Globals.Init): the package install, then, when it succeeded, the content loading.
+		internal bool Load(Func<bool> install, Action loadContent)
+		{
+			OnBeginLoad();
+			bool installed = install();
+			OnEndLoad();
+
+			if (installed)
+			{
+				OnBeginLoadContent();
+				loadContent();
+				OnEndLoadContent();
+			}
+
+			return installed;
+		}
+
+		internal void Fail(Exception error)
+		{
+			OnError("Unable to start", error.Message, true);
 		}
 	}
 }
