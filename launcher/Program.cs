@@ -20,8 +20,15 @@ namespace Launcher
 			}
 			string app = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "../../../../001_FolioSamplemaster");
 			Host.Start(typeof(folio_android.MyApp).Assembly, Path.GetFullPath(app), Path.GetFullPath(args[0]));
-			Host.RunUntilIdle();
-			Console.WriteLine(Host.Screen());
+			// the splash's progress: each new screen while the app starts
+			string screen = null;
+			while (!Host.RunUntilIdle(0.2) || screen == null)
+			{
+				if (Host.Screen() != screen)
+					Console.WriteLine(screen = Host.Screen());
+			}
+			if (Host.Screen() != screen)
+				Console.WriteLine(Host.Screen());
 			Console.WriteLine(Help);
 			string line;
 			while (!Host.Killed && (line = Console.ReadLine()) != null)

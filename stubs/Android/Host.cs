@@ -64,6 +64,8 @@ namespace Android
 		static UiContext s_context = new UiContext();
 		static Thread s_uiThread;
 		static int s_work;
+		// pool threads busy with work of the host's own process (a test runner's, say): the fewest seen since Start
+		static int s_poolBaseline;
 		static int s_startId;
 
 		internal static Assembly AppAssembly { get; private set; }
@@ -125,6 +127,9 @@ namespace Android
 			Context.DeviceDataPath = dataPath;
 			AppAssembly = appAssembly;
 			s_uiThread = Thread.CurrentThread;
+			s_poolBaseline = int.MaxValue;
+			for (int i = 0; i < 5; i++, Thread.Sleep(10))
+				_ = Busy;
 			s_context = new UiContext();
 			SynchronizationContext.SetSynchronizationContext(s_context);
 
@@ -311,8 +316,9 @@ namespace Android
 				ThreadPool.GetMaxThreads(out max, out io);
 				ThreadPool.GetAvailableThreads(out free, out io);
 				int pool = max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+				s_poolBaseline = Math.Min(s_poolBaseline, pool);
 				lock (s_queue)
-					return s_queue.Count > 0 || s_work > 0 || s_context.Operations > 0 || pool > 0 || ThreadPool.PendingWorkItemCount > 0;
+					return s_queue.Count > 0 || s_work > 0 || s_context.Operations > 0 || pool > s_poolBaseline || ThreadPool.PendingWorkItemCount > 0;
 			}
 		}
 

@@ -27,10 +27,13 @@ namespace Servers
 			builder.WebHost.UseUrls("http://127.0.0.1:" + port);
 			var app = builder.Build();
 			var packages = new PackageServer(Path.Combine(store, "packages"));
+			var notifications = new NotificationServer(Path.Combine(store, "notifications.json"));
 			app.Run(context =>
 			{
 				if (context.Request.Host.Host == PackageServer.Host)
 					return packages.Handle(context);
+				if (NotificationServer.Serves(context.Request))
+					return notifications.Handle(context);
 				context.Response.StatusCode = 404;
 				return context.Response.WriteAsync("no such host: " + context.Request.Host.Host);
 			});

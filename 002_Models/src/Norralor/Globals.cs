@@ -55,6 +55,7 @@ namespace Norralor
 		public static void Init(string deviceId, Context context, Action<AppConfig> configure, Action<bool> done, Action<int, int, string> progress)
 		{
 			DeviceID = deviceId;
+			GPSLocation = new LLocation();
 			AppManager.Config = ContentLoader.LoadConfig(context);
 			configure(AppManager.Config);
 
@@ -133,29 +134,75 @@ namespace Norralor
 
 		#region Notifications
 
+		// Calls the notification service for this device on a worker thread: GET {NotificationRootURL}/vanity/1.0/notifications/{gid}
+		// lists its notifications, POST .../{action} changes them; done gets the list it answers on the main thread, or null when the call failed
+		private static void CallNotificationService(string action, Action<List<ANotification>> done)
+		{
+			string url = Services.Factory.NotificationRootURL + "/vanity/1.0/notifications/" + (string.IsNullOrEmpty(DeviceID) ? "nil" : DeviceID);
+			List<ANotification> notifications = null;
+			Threading.InvokeOnWorkerThread(() =>
+			{
+				try
+				{
+					using (var client = new System.Net.WebClient())
+					{
+						string reply = action == null ? client.DownloadString(url) : client.UploadString(url + "/" + action, "");
+						notifications = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ANotification>>(reply);
+					}
+				}
+				catch (Exception ex)
+				{
+					Android.Util.Log.Debug("Vanity", "Notification service: " + ex.Message);
+				}
+			}, () => done(notifications));
+		}
+
+		// Fetches the notifications in the background, then reports the unread count
 		public static void GetNotifications()
 		{
-			throw new NotImplementedException();
+			CallNotificationService(null, (notifications) =>
+			{
+				if (notifications == null)
+					return;
+				Notifications = notifications;
+				if (NotificationIconUpdate != null)
+					NotificationIconUpdate(notifications.FindAll(n => !n.DateAcknowledged.HasValue).Count);
+			});
 		}
 
 		public static void GetNotificationsNow(Action<List<ANotification>> done)
 		{
-			throw new NotImplementedException();
+			CallNotificationService(null, (notifications) =>
+			{
+				if (notifications != null)
+					Notifications = notifications;
+				done(Notifications ?? new List<ANotification>());
+			});
 		}
 
 		public static void AckNotification(long id)
 		{
-			throw new NotImplementedException();
+			CallNotificationService("ack/" + id, (notifications) => { });
 		}
 
 		public static void DismissNotification(long id, Action done)
 		{
-			throw new NotImplementedException();
+			CallNotificationService("dismiss/" + id, (notifications) =>
+			{
+				if (notifications != null)
+					Notifications = notifications;
+				done();
+			});
 		}
 
 		public static void DismissAllNotifications(Action done)
 		{
-			throw new NotImplementedException();
+			CallNotificationService("dismissall", (notifications) =>
+			{
+				if (notifications != null)
+					Notifications = notifications;
+				done();
+			});
 		}
 
 		#endregion

@@ -462,7 +462,7 @@ namespace MData
 											}
 										}
 										if (depCounter == depsLength) { bSuccess =  true; }
-									}
+									} else { bSuccess = true; }
 								}
 							}
 						}
@@ -490,6 +490,7 @@ namespace MData
 						}
 						List<PackageInfo> remotePackages = GetRemoteAllPackagesInfo();
 						if (remotePackages != null) {
+							bSuccess = true;
 							foreach (AsyncDependency dependency in deps) {
 								PackageInfo pi = localPackages.FirstOrDefault(q=>q.ID.Equals(dependency.ID));
 								if (pi == null) {

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Android;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Folio.Tests
+{
+	/// <summary>Starts the app the way the launcher does: the stand-in servers on a free port as the proxy, a fresh data folder.</summary>
+	public sealed class AppHost : IDisposable
+	{
+		static readonly string Root = FindRoot();
+
+		public readonly string Store;
+		public readonly string Data;
+		WebApplication _server;
+
+		public AppHost(string store = null)
+		{
+			Store = Directory.CreateTempSubdirectory().FullName;
+			CopyFolder(store ?? Path.Combine(Root, "stubs", "Servers", "store"), Store);
+			Data = Directory.CreateTempSubdirectory().FullName;
+			StartServer();
+		}
+
+		public void StartServer()
+		{
+			var port = FreePort();
+			_server = Servers.Program.Start(port, Store);
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+		}
+
+		public void StopServer()
+		{
+			// off the host's UI thread, whose SynchronizationContext nothing pumps here
+			Task.Run(() => _server.StopAsync()).Wait();
+			_server = null;
+		}
+
+		/// <summary>A new process of the app: its static state is gone, its data folder stays.</summary>
+		public string Launch()
+		{
+			Norralor.Globals.IsInitialized = false;
+			Host.Start(typeof(folio_android.MyApp).Assembly, Path.Combine(Root, "001_FolioSamplemaster"), Data);
+			Host.RunUntilIdle(60);
+			return Host.Screen();
+		}
+
+		public string PackagesFolder
+		{
+			get { return Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "packages"); }
+		}
+
+		public void Dispose()
+		{
+			if (_server != null)
+				StopServer();
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static void CopyFolder(string from, string to)
+		{
+			foreach (var dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+				Directory.CreateDirectory(dir.Replace(from, to));
+			foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+				File.Copy(file, file.Replace(from, to));
+		}
+
+		static string FindRoot()
+		{
+			var dir = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Folio.sln")))
+				dir = Path.GetDirectoryName(dir);
+			return dir;
+		}
+	}
+}
