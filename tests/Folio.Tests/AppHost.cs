@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android;
 using Microsoft.AspNetCore.Builder;
@@ -79,12 +80,10 @@ namespace Folio.Tests
 				File.Copy(file, file.Replace(from, to));
 		}
 
-		static string FindRoot()
+		/// <summary>The checkout: two folders above this file's tests/Folio.Tests.</summary>
+		static string FindRoot([CallerFilePath] string file = null)
 		{
-			var dir = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Folio.sln")))
-				dir = Path.GetDirectoryName(dir);
-			return dir;
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
 		}
 	}
 }
