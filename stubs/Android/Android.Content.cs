@@ -356,6 +356,7 @@ namespace Android.Content
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class BroadcastReceiverAttribute : Attribute
 	{
+		public string Permission { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -367,6 +368,7 @@ namespace Android.Content
 		}
 
 		public string[] Actions { get; private set; }
+		public string[] Categories { get; set; }
 	}
 
 	public interface ISharedPreferences

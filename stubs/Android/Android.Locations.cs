@@ -1,6 +1,8 @@
 // Stand-in for Android.Locations (no GPS here): one "gps" provider whose position the host sets.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using Android.OS;
 
 namespace Android.Locations
@@ -49,7 +51,7 @@ namespace Android.Locations
 		void OnStatusChanged(string provider, Availability status, Bundle extras);
 	}
 
-	/// <summary>Keeps the listeners and the last position; the host sets the position.</summary>
+	/// <summary>Keeps the listeners and the last position (in the device's data folder, as a device keeps its last fix between runs); the host sets the position.</summary>
 	public sealed class LocationManager : Java.Lang.Object
 	{
 		public const string GpsProvider = "gps";
@@ -59,6 +61,14 @@ namespace Android.Locations
 
 		internal LocationManager()
 		{
+			string[] fix = File.Exists(FixFile) ? File.ReadAllText(FixFile).Split(' ') : null;
+			if (fix != null)
+				m_last = new Location(GpsProvider) { Latitude = double.Parse(fix[0], CultureInfo.InvariantCulture), Longitude = double.Parse(fix[1], CultureInfo.InvariantCulture), Accuracy = float.Parse(fix[2], CultureInfo.InvariantCulture) };
+		}
+
+		static string FixFile
+		{
+			get { return Path.Combine(Content.Context.DeviceDataPath, "gps"); }
 		}
 
 		public string GetBestProvider(Criteria criteria, bool enabledOnly)
@@ -96,6 +106,8 @@ namespace Android.Locations
 				m_last = location;
 				listeners = m_listeners.ToArray();
 			}
+			Directory.CreateDirectory(Content.Context.DeviceDataPath);
+			File.WriteAllText(FixFile, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", latitude, longitude, accuracy));
 			foreach (ILocationListener listener in listeners)
 				listener.OnLocationChanged(location);
 		}

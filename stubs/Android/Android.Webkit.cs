@@ -221,7 +221,7 @@ namespace Android.Webkit
 		{
 			if (url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
 			{
-				Loads.Add(new Load { Script = url.Substring("javascript:".Length) });
+				Record(new Load { Script = url.Substring("javascript:".Length) });
 				return;
 			}
 			ShowPage(new Load { Url = url });
@@ -239,16 +239,28 @@ namespace Android.Webkit
 
 		public void EvaluateJavascript(string script, IValueCallback resultCallback)
 		{
-			Loads.Add(new Load { Script = script });
+			Record(new Load { Script = script });
 		}
 
 		void ShowPage(Load page)
 		{
-			Loads.Add(page);
+			Record(page);
 			m_history.RemoveRange(m_current + 1, m_history.Count - m_current - 1);
 			m_history.Add(page);
 			m_current = m_history.Count - 1;
 			Open(page);
+		}
+
+		static int s_recorded;
+
+		// How many loads all web views have had.
+		public static int Recorded { get { return s_recorded; } }
+
+		// Numbers the loads of all web views in order, so the host can tell which came after a time.
+		void Record(Load load)
+		{
+			load.Number = System.Threading.Interlocked.Increment(ref s_recorded);
+			Loads.Add(load);
 		}
 
 		// As Android: the page loads after the call, on the UI thread; the client hears of its start, any error, and its end.
@@ -267,7 +279,7 @@ namespace Android.Webkit
 				}
 				try
 				{
-					page.Content = page.Data ?? Fetch(page.Url);
+					page.Content = page.Data ?? Intercepted(page.Url) ?? Fetch(page.Url);
 				}
 				catch (Exception e)
 				{
@@ -284,6 +296,20 @@ namespace Android.Webkit
 					WebViewClient.OnPageFinished(this, page.Url);
 				}
 			});
+		}
+
+		// As Android: the client may answer a request itself before it goes to the network or the disk.
+		string Intercepted(string url)
+		{
+			WebResourceResponse response = WebViewClient == null ? null : WebViewClient.ShouldInterceptRequest(this, url);
+			if (response == null || response.Data == null)
+			{
+				return null;
+			}
+			using (StreamReader reader = new StreamReader(response.Data))
+			{
+				return reader.ReadToEnd();
+			}
 		}
 
 		// http(s) through the default proxy; file urls from disk, file:///android_asset/ from the app's Assets.
@@ -370,6 +396,7 @@ namespace Android.Webkit
 			public string MimeType { get; internal set; }
 			public string Encoding { get; internal set; }
 			public string Script { get; internal set; }
+			public int Number { get; internal set; }
 
 			// The page's text (html) as loaded, or null when it could not be loaded.
 			public string Content { get; internal set; }

@@ -413,9 +413,15 @@ namespace Android.Widget
 		public abstract long GetItemId(int position);
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-		// The stand-in's list views ask their adapter for rows when they are read, so there is nothing to refresh.
+		// Adapter views that lay out their rows (the gallery) hear of it; the others ask their adapter for rows when read.
+		internal event Action Changed;
+
 		public void NotifyDataSetChanged()
 		{
+			if (Changed != null)
+			{
+				Changed();
+			}
 		}
 	}
 
@@ -478,7 +484,7 @@ namespace Android.Widget
 
 		public virtual IListAdapter Adapter { get; set; }
 		public IOnItemClickListener OnItemClickListener { get; set; }
-		public int SelectedItemPosition { get; private set; }
+		public int SelectedItemPosition { get; internal set; }
 		public int FirstVisiblePosition { get; private set; }
 
 		public int Count
@@ -504,9 +510,17 @@ namespace Android.Widget
 		{
 			bool changed = position != SelectedItemPosition;
 			SelectedItemPosition = position;
-			if (changed && ItemSelected != null)
+			if (changed)
 			{
-				ItemSelected(this, new ItemSelectedEventArgs(this, SelectedView, position, Adapter != null ? Adapter.GetItemId(position) : position));
+				FireItemSelected();
+			}
+		}
+
+		internal void FireItemSelected()
+		{
+			if (ItemSelected != null)
+			{
+				ItemSelected(this, new ItemSelectedEventArgs(this, SelectedView, SelectedItemPosition, Adapter != null ? Adapter.GetItemId(SelectedItemPosition) : SelectedItemPosition));
 			}
 		}
 
@@ -698,6 +712,27 @@ namespace Android.Widget
 		public AbsSpinner(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
 		{
 		}
+
+		// As Android: a new adapter's first item is selected, and ItemSelected fires once it is laid out (after the current work).
+		public override IListAdapter Adapter
+		{
+			get { return base.Adapter; }
+			set
+			{
+				base.Adapter = value;
+				SelectedItemPosition = value != null && value.Count > 0 ? 0 : -1;
+				if (SelectedItemPosition == 0)
+				{
+					Host.Post(() =>
+					{
+						if (Adapter == value)
+						{
+							FireItemSelected();
+						}
+					});
+				}
+			}
+		}
 	}
 
 	public class Spinner : AbsSpinner
@@ -723,6 +758,41 @@ namespace Android.Widget
 
 		public Gallery(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
 		{
+		}
+
+		// As Android's gallery: the items' views are laid out as its children (the selected one is SelectedView), again when the adapter's data change.
+		public override IListAdapter Adapter
+		{
+			get { return base.Adapter; }
+			set
+			{
+				if (base.Adapter is BaseAdapter old)
+				{
+					old.Changed -= LayOut;
+				}
+				RemoveAllViews();
+				base.Adapter = value;
+				if (value is BaseAdapter adapter)
+				{
+					adapter.Changed += LayOut;
+				}
+				LayOut();
+			}
+		}
+
+		// Each item's view, given the one laid out before at its position to reuse.
+		void LayOut()
+		{
+			List<View> before = new List<View>();
+			for (int i = 0; i < ChildCount; i++)
+			{
+				before.Add(GetChildAt(i));
+			}
+			RemoveAllViews();
+			for (int i = 0; Adapter != null && i < Adapter.Count; i++)
+			{
+				AddView(Adapter.GetView(i, i < before.Count ? before[i] : null, this));
+			}
 		}
 
 		public void SetSpacing(int spacing)

@@ -21,6 +21,7 @@ namespace Android
 	{
 		static readonly List<Dialog> s_dialogs = new List<Dialog>();
 		static int s_toastMark;
+		static int s_scriptMark;
 		static OptionsMenu s_menu;
 		static Activity s_menuOwner;
 
@@ -54,7 +55,7 @@ namespace Android
 
 		/// <summary>
 		/// What the screen shows: the current activity's class and title, its visible views one a line indented by depth
-		/// (id name, or type name for a view with no id; containers with no id are left out), the dialogs on it, and the last toast
+		/// (id name, or type name for a view with no id; containers with no id are left out), the dialogs on it, the scripts web views ran and the last toast
 		/// shown since the last command.
 		/// </summary>
 		public static string Screen()
@@ -62,6 +63,8 @@ namespace Android
 			Activity activity = CurrentActivity;
 			if (activity == null)
 				return Killed ? "(the app has ended)" : "(no activity)";
+			if (s_background)
+				return "(the home screen: the app is in the background)";
 			StringBuilder text = new StringBuilder();
 			ActivityAttribute declared = activity.GetType().GetCustomAttribute<ActivityAttribute>();
 			string title = activity.Title ?? (declared == null ? null : declared.Label);
@@ -102,14 +105,25 @@ namespace Android
 			int inner = shown ? depth + 1 : depth;
 			if (list != null && list.Adapter != null)
 			{
+				// a sticky-header list shows its section's header above the section's first row
+				var headers = list.Adapter as com.refractored.components.stickylistheaders.IStickyListHeadersAdapter;
 				for (int i = 0; i < list.Adapter.Count; i++)
-					Line(text, inner, i + (list is AbsSpinner && i == list.SelectedItemPosition ? "*" : "") + ": " + RowText(list.Adapter.GetView(i, null, list)));
+				{
+					if (headers != null && (i == 0 || headers.GetHeaderId(i) != headers.GetHeaderId(i - 1)))
+						Line(text, inner, "header: " + RowText(headers.GetHeaderView(i, null, list)));
+					Line(text, inner, i + (list is AbsSpinner && i == list.SelectedItemPosition ? "*" : "") + ": " + RowText((list is Gallery ? list.GetChildAt(i) : null) ?? list.Adapter.GetView(i, null, list)));
+				}
+				// a gallery shows its selected item whole
+				if (list is Gallery && list.SelectedView != null)
+					Render(text, list.SelectedView, inner);
 			}
 			else if (web != null && web.Page != null)
 			{
 				Line(text, inner, web.Page.Content == null ? "(no page)" : "text: " + Shorten(PageText(web.Page.Content)));
 				foreach (string link in Links(web.Page))
 					Line(text, inner, "link: " + link);
+				foreach (WebView.Load script in web.Loads.Where(l => l.Script != null && l.Number > s_scriptMark))
+					Line(text, inner, "script: " + Shorten(OneLine(script.Script)));
 			}
 			else if (group != null)
 			{
@@ -141,11 +155,12 @@ namespace Android
 			return "";
 		}
 
-		/// <summary>A list row's visible texts (web views' page text included) on one line.</summary>
+		/// <summary>A list row's visible texts (web views' page text included) on one line, then its pictures from files.</summary>
 		static string RowText(View row)
 		{
 			List<string> parts = new List<string>();
 			CollectTexts(row, parts);
+			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageBitmap != null && i.ImageBitmap.SourcePath != null).Select(i => i.ImageBitmap.SourcePath));
 			return string.Join(" | ", parts);
 		}
 
@@ -321,6 +336,7 @@ namespace Android
 			object[] values = called.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
 			object result = null;
 			s_toastMark = Toast.Shown.Count;
+			s_scriptMark = WebView.Recorded;
 			RunInBackground(Task.CompletedTask, () => result = called.Invoke(target, BindingFlags.DoNotWrapExceptions, null, values, null));
 			RunUntilIdle();
 			return result == null ? null : result.ToString();
@@ -329,17 +345,20 @@ namespace Android
 		static void Command(Action action)
 		{
 			s_toastMark = Toast.Shown.Count;
+			s_scriptMark = WebView.Recorded;
 			Post(action);
 			RunUntilIdle();
 		}
 
-		/// <summary>The visible view with that id name on the dialog on top, else on the current activity.</summary>
+		/// <summary>The visible view with that id name (a view with none: its type name, as the screen shows it) on the dialog on top, else on the current activity; else the first one in a row of a list there.</summary>
 		static View Find(string name)
 		{
 			Dialog dialog = TopDialog;
 			if (dialog == null && CurrentActivity == null)
 				throw new InvalidOperationException("No activity is open");
-			View found = Visible(dialog != null ? dialog.Window.DecorView : CurrentActivity.Window.DecorView).FirstOrDefault(v => IdName(v) == name);
+			View root = dialog != null ? dialog.Window.DecorView : CurrentActivity.Window.DecorView;
+			View found = Visible(root).FirstOrDefault(v => (IdName(v) ?? v.GetType().Name) == name) ?? Visible(root).OfType<AdapterView>().Where(l => l.Adapter != null)
+				.SelectMany(l => Enumerable.Range(0, l.Adapter.Count).Select(i => l.Adapter.GetView(i, null, l))).SelectMany(Visible).FirstOrDefault(v => IdName(v) == name);
 			if (found == null)
 				throw new ArgumentException("No visible view " + name + " on the screen");
 			return found;

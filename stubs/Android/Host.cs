@@ -67,6 +67,8 @@ namespace Android
 		// pool threads busy with work of the host's own process (a test runner's, say): the fewest seen since Start
 		static int s_poolBaseline;
 		static int s_startId;
+		// the home key sent the app to the background: its front activity is paused and stopped until another starts
+		static bool s_background;
 
 		internal static Assembly AppAssembly { get; private set; }
 
@@ -114,8 +116,10 @@ namespace Android
 				Killed = false;
 			}
 			s_stack.Clear();
+			s_background = false;
 			s_dialogs.Clear();
 			s_toastMark = Android.Widget.Toast.Shown.Count;
+			s_scriptMark = Android.Webkit.WebView.Recorded;
 			AndroidEnvironment.Reset();
 			lock (s_services)
 				s_services.Clear();
@@ -148,6 +152,7 @@ namespace Android
 		public static void Back()
 		{
 			s_toastMark = Android.Widget.Toast.Shown.Count;
+			s_scriptMark = Android.Webkit.WebView.Recorded;
 			Post(() =>
 			{
 				Dialog dialog = TopDialog;
@@ -158,6 +163,19 @@ namespace Android
 				}
 				else if (CurrentActivity != null)
 					CurrentActivity.OnBackPressed();
+			});
+		}
+
+		/// <summary>Presses the home key: the activity in front pauses and stops; an activity started later (from a notification, say) brings the app back.</summary>
+		public static void Home()
+		{
+			Post(() =>
+			{
+				if (CurrentActivity == null || s_background)
+					return;
+				s_background = true;
+				CurrentActivity.PerformPause();
+				CurrentActivity.PerformStop();
 			});
 		}
 
@@ -364,14 +382,16 @@ namespace Android
 				activity.ResultTo = caller;
 				activity.RequestCode = requestCode;
 			}
-			if (top != null)
+			bool shown = !s_background;
+			s_background = false;
+			if (top != null && shown)
 				top.PerformPause();
 			s_stack.RemoveAll(ending.Contains);
 			s_stack.Add(activity);
 			activity.PerformCreate();
 			activity.PerformStart();
 			activity.PerformResume();
-			if (top != null)
+			if (top != null && shown)
 				top.PerformStop();
 			foreach (Activity gone in ending)
 				gone.PerformDestroy();
@@ -439,16 +459,20 @@ namespace Android
 				&& t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action))));
 		}
 
-		/// <summary>Delivers a broadcast to the receiver class it names, on the UI thread; one naming none goes to the system.</summary>
-		internal static void SendBroadcast(Intent intent)
+		/// <summary>Delivers a broadcast on the UI thread to the receiver class it names, or else to the app's [BroadcastReceiver]s
+		/// whose [IntentFilter] takes its action (the system's broadcasts, e.g. GCM's or boot's, come this way); one that none takes goes to the system.</summary>
+		public static void SendBroadcast(Intent intent)
 		{
-			if (intent.ComponentType == null)
+			List<Type> receivers = intent.ComponentType != null ? new List<Type> { intent.ComponentType } : AppAssembly.GetTypes().Where(t => t.IsDefined(typeof(BroadcastReceiverAttribute))
+				&& t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))).ToList();
+			if (receivers.Count == 0)
 			{
 				lock (s_sent)
 					s_sent.Add(intent);
 				return;
 			}
-			Post(() => ((BroadcastReceiver)Activator.CreateInstance(intent.ComponentType, true)).OnReceive(Application.Context, intent));
+			foreach (Type receiver in receivers)
+				Post(() => ((BroadcastReceiver)Activator.CreateInstance(receiver, true)).OnReceive(Application.Context, intent));
 		}
 
 		#endregion

@@ -28,12 +28,24 @@ namespace Servers
 			var app = builder.Build();
 			var packages = new PackageServer(Path.Combine(store, "packages"));
 			var notifications = new NotificationServer(Path.Combine(store, "notifications.json"));
+			var rewards = new RewardServer(Path.Combine(store, "rewards.json"));
+			var directLog = new DirectLogServer(Path.Combine(store, "directory.json"));
+			var schedule = new ScheduleServer(Path.Combine(store, "schedule.json"));
+			var sites = new SiteServer(Path.Combine(store, "sites"));
 			app.Run(context =>
 			{
 				if (context.Request.Host.Host == PackageServer.Host)
 					return packages.Handle(context);
 				if (NotificationServer.Serves(context.Request))
 					return notifications.Handle(context);
+				if (RewardServer.Serves(context.Request))
+					return rewards.Handle(context);
+				if (DirectLogServer.Serves(context.Request))
+					return directLog.Handle(context);
+				if (ScheduleServer.Serves(context.Request))
+					return schedule.Handle(context);
+				if (sites.Serves(context.Request))
+					return sites.Handle(context);
 				context.Response.StatusCode = 404;
 				return context.Response.WriteAsync("no such host: " + context.Request.Host.Host);
 			});

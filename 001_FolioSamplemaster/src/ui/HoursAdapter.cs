@@ -30,7 +30,7 @@ namespace folio_android.Activities
 
 		int		m_iSelectPos = -1;
 
-		public HoursAdapter(Activity context)
+		public HoursAdapter(Activity context, Location location)
 		{
 			m_context = context;
 
@@ -38,7 +38,7 @@ namespace folio_android.Activities
 			++iWeekDay;
 
 
-			var grouped = (from p in Locations.Current.Info.OperatingTimes
+			var grouped = (from p in location.Info.OperatingTimes
 					   group p by p.WeekDay).ToArray();
 
 

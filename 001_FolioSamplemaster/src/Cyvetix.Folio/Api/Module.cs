@@ -39,9 +39,13 @@ namespace Cyvetix.Folio.Api
 			return Items.OfType<T>().ToList();
 		}
 
-		// Reads the items again through the repository of the module's type.
+		// Reads the items again through the repository of the module's type (a type the app does not define has none).
 		public void ParseItems()
 		{
+			if (AppManager.Modules.Find(Type) == null)
+			{
+				return;
+			}
 			using (ModuleItemRepository repository = AppManager.Modules.Find(Type).LoadItemRepository())
 			{
 				Items = repository.ParseItems(this);

@@ -7,6 +7,7 @@ using Android.OS;
 namespace folio_android {
 
 	[BroadcastReceiver()]
+	[IntentFilter(new[] { "android.intent.action.BOOT_COMPLETED" })]
 	public class MyGCMBootReceiver : BroadcastReceiver {
 
 		public override void OnReceive(Context context, Intent intent) {

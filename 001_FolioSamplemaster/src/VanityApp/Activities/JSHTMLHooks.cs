@@ -189,7 +189,7 @@ namespace folio_android.Activities
 				if (e.Error != null) {
 					m_a.RunOnUiThread(() =>
 						{
-							m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+							m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 								"javascript:" + callbackFunction + "('{\"error\":\"" + e.Error.Message.Replace("'","\\'") + "\"}')"
 							);
 						});
@@ -202,7 +202,7 @@ namespace folio_android.Activities
 				var jsResult = "javascript:" + callbackFunction + "('" + result + "')";
 				m_a.RunOnUiThread(() =>
 					{
-						m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+						m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 							jsResult
 						);
 					});
@@ -216,7 +216,7 @@ namespace folio_android.Activities
 				}
 				m_a.RunOnUiThread (() =>
 					{
-						m_a.FindViewById<WebView> (Resource.Id.SharedWebView).LoadUrl (
+						m_a.FindViewById<WebView> (Resource.Id.webview).LoadUrl (
 							"javascript:" + callbackFunction + "('{\"error\":\"" + sMsg + "\"}')"
 					);
 				});
@@ -233,7 +233,7 @@ namespace folio_android.Activities
 				if (e.Error != null) {
 					m_a.RunOnUiThread(() =>
 						{
-							m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+							m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 								"javascript:" + callbackFunction + "('{\"error\":\"" + e.Error.Message.Replace("'","\\'") + "\"}')"
 							);
 						});
@@ -253,7 +253,7 @@ namespace folio_android.Activities
 				var jsResult = "javascript:" + callbackFunction + "('" + result + "')";
 				m_a.RunOnUiThread(() =>
 					{
-						m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+						m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 							jsResult
 						);
 					});
@@ -273,7 +273,7 @@ namespace folio_android.Activities
 				}
 				m_a.RunOnUiThread (() =>
 					{
-						m_a.FindViewById<WebView> (Resource.Id.SharedWebView).LoadUrl (
+						m_a.FindViewById<WebView> (Resource.Id.webview).LoadUrl (
 							"javascript:" + callbackFunction + "('{\"error\":\"" + sMsg + "\"}')"
 						);
 					});
@@ -293,7 +293,7 @@ namespace folio_android.Activities
 			if (!m_a.PackageManager.HasSystemFeature ("android.hardware.camera") || m_a.FindViewById<RelativeLayout>(Resource.Id.SharedWebViewLayout) == null){
 				Android.Util.Log.Debug ("Vanity", "There is no camera available...returning empty string to javascript and leaving");
 				Threading.InvokeOnMainThread (() =>{
-					m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+					m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 						"javascript:" + callbackFunction + "('')");
 					m_bScannerIsRunning = false;
 				});
@@ -303,7 +303,7 @@ namespace folio_android.Activities
 			Threading.InvokeOnMainThread (() => {
 				Android.Util.Log.Debug ("Vanity", "Initializing scanner and starting processing");
 				MobileBarcodeScanner.Initialize (m_a.Application);
-				DoScanner(m_a.FindViewById<WebView>(Resource.Id.SharedWebView), callbackFunction);
+				DoScanner(m_a.FindViewById<WebView>(Resource.Id.webview), callbackFunction);
 			});
 
 			return true;
@@ -322,7 +322,7 @@ namespace folio_android.Activities
 				wv.SetWebViewClient(new FBWebViewClient2(m_a, (code) => {
 					Threading.InvokeOnMainThread(()=>{	
 						wv.Visibility = ViewStates.Gone;
-						m_a.FindViewById<WebView>(Resource.Id.SharedWebView).RemoveView(wv);
+						m_a.FindViewById<WebView>(Resource.Id.webview).RemoveView(wv);
 						wv.Dispose();
 
 						WebClient wc = new WebClient ();
@@ -331,7 +331,7 @@ namespace folio_android.Activities
 								wc.Dispose();
 								FBData2 data = Newtonsoft.Json.JsonConvert.DeserializeObject<FBData2>(e.Result);
 								var jsonResult = "{\"email\":\"" + data.email + "\",\"token\":\"" + code + "\",\"birthday\":\"01/01/1970\"}";
-								m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+								m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 									"javascript:" + sCallback + "('" + jsonResult + "')"
 								);
 							});
@@ -359,7 +359,7 @@ namespace folio_android.Activities
 						.SetCancelable (false)
 						.SetPositiveButton (Android.Resource.String.Ok, (object a, DialogClickEventArgs c) => {
 							Threading.InvokeOnMainThread(() => {
-								m_a.FindViewById<WebView>(Resource.Id.SharedWebView).LoadUrl(
+								m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
 									"javascript:" + sCallback + "('" + sCallback + "')"
 								);
 							});

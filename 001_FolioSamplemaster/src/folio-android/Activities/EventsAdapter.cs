@@ -13,6 +13,7 @@ namespace folio_android.Activities
 		using Android.Graphics;
 
 		using Norralor.Models;
+		using folio_android.Utility;
 
 		using Settings = Cymetra.Settings;
 
@@ -154,7 +155,7 @@ namespace folio_android.Activities
 				}
 				else
 				{
-					uint unique_id = ((uint) item.eventItem.When.Ticks) + ((uint) item.eventItem.Title.GetHashCode ());
+					uint unique_id = ((uint) item.eventItem.When.Ticks) + ((uint) item.eventItem.Title.StableHashCode ());
 					unique_id.ToString ();
 
 					if (m_sEvents.Contains(unique_id.ToString ()))

@@ -228,9 +228,9 @@ namespace folio_android.Activities
 
             //Get list of punchcards and call invalidate
             List<Module> punchlist = new List<Module>();
-            foreach (Section sect in AppManager.Content.Shell.Sections.Where(o => o.Id.Equals("va-punchcards")).ToList())
+            foreach (Section sect in AppManager.Content.Shell.Sections.ToList())
             {
-                punchlist.AddRange(sect.Modules);
+                punchlist.AddRange(sect.Modules.Where(o => o.Type.Equals("va-punchcards")));
             }
             string sEmail = AppManager.Users.CurrentUser.GetValue("email");
             Norralor.ProcessPunchResult punchResult = null;

@@ -65,7 +65,7 @@ namespace folio_android.Controls
         {
           m_a.RunOnUiThread(new System.Action(() =>
           {
-            m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + EscapeForJs(e.Error.Message) + "\"}')");
+            m_a.FindViewById<WebView>(Resource.Id.top_webView).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + EscapeForJs(e.Error.Message) + "\"}')");
           }));
         }
         else
@@ -84,7 +84,7 @@ namespace folio_android.Controls
           var sCallbackJS = "javascript:" + callbackFunction + "('" + sResult + "')";
           m_a.RunOnUiThread(new System.Action(() =>
           {
-            m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(sCallbackJS);
+            m_a.FindViewById<WebView>(Resource.Id.top_webView).LoadUrl(sCallbackJS);
           }));
         }
       };
@@ -108,7 +108,7 @@ namespace folio_android.Controls
         }
         m_a.RunOnUiThread(new System.Action(() =>
               {
-                  m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + sMsg + "\"}')");
+                  m_a.FindViewById<WebView>(Resource.Id.top_webView).LoadUrl("javascript:" + callbackFunction + "('{\"error\":\"" + sMsg + "\"}')");
               }));
       }
     }
@@ -127,7 +127,7 @@ namespace folio_android.Controls
           {
             Cymetra.Threading.InvokeOnMainThread(new System.Action(() =>
             {
-              m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl("javascript:" + sCallback + "('" + sCallback + "')");
+              m_a.FindViewById<WebView>(Resource.Id.top_webView).LoadUrl("javascript:" + sCallback + "('" + sCallback + "')");
             }));
           })).Create().Show();
       }));     

@@ -280,6 +280,7 @@ namespace folio_android.Activities {
             base.OnActivityResult (requestCode, resultCode, data);
             if (requestCode == 991 && resultCode == Android.App.Result.Ok) {
                 int iOrdinal = data.Extras.GetInt ("ordinal");
+                m_iOrdinal = iOrdinal;
                 DisplayCurrentLocation (true, iOrdinal);
 
                 FindViewById<RelativeLayout> (Resource.Id.rlCurrentLocationWrapper).Visibility = ViewStates.Invisible;
@@ -511,7 +512,7 @@ namespace folio_android.Activities {
 
 									var email = new Intent (Android.Content.Intent.ActionSend);
 									email.SetType ("text/html");
-									email.PutExtra (Android.Content.Intent.ExtraEmail, sEmail);
+									email.PutExtra (Android.Content.Intent.ExtraEmail, new string[] { sEmail });
 									email.PutExtra (Android.Content.Intent.ExtraSubject, l.Title);
 									StartActivity (Android.Content.Intent.CreateChooser (email, "Send Email"));
 								};
@@ -590,7 +591,7 @@ namespace folio_android.Activities {
             // Hours
 			if (m_currentInfo == CurrentInfo.Hours) {
 				vInfo = inflater.Inflate ( Resource.Layout.ViewInfoHours, null);
-				HoursAdapter hoursAdapter = new HoursAdapter (this);
+				HoursAdapter hoursAdapter = new HoursAdapter (this, l);
 				(vInfo as ListView).Adapter = hoursAdapter;
 				(vInfo as ListView).SetSelection (hoursAdapter.GetInitialPos ());
 

@@ -490,6 +490,7 @@ namespace Cyvetix.Ios {
                     {
                         Utils.DebugOut("PackageManager:CheckForUpdates() - Updates installed, notifying modules about package changes");
                         Settings.SetString("LastUpdateDate", DateTime.Now.ToString()); 
+                        ResetCaches();
                         PackagesHaveChanged();
                     });
                 }

@@ -144,7 +144,8 @@ namespace folio_android.Activities
 			
 			bool bLoadLocationSelection = false;
 			if (!Cymetra.Settings.GetBool ("LocSelected", false)) {
-				Norralor.Globals.Locations.SetCurrentLocation (0);
+				if (!Norralor.Globals.Locations.SetCurrentLocation (0))
+					AppManager.Content.ReloadModuleItems ();
 				if (Norralor.Globals.Locations.All.Count > 1) {
 					Cymetra.Settings.SetBool ("LocSelected", true);
 					bLoadLocationSelection = true;
@@ -366,7 +367,7 @@ namespace folio_android.Activities
 			Cymetra.Threading.InvokeOnMainThread(() => {
 				//Update the HTML version if possible
 								
-				WebView webView = FindViewById<WebView> (Resource.Id.webView2);
+				WebView webView = FindViewById<WebView> (Resource.Id.top_webView);
 				if(webView != null && m_bMainScreenHTMLLoaded)
 				{
 					Log.Debug ("Vanity", "Calling setNotificationNumber(" + iCount + ")");
@@ -576,7 +577,7 @@ namespace folio_android.Activities
 				if(e.Error == null)
 				{
 					ScheduledItems scheduled = JsonConvert.DeserializeObject<ScheduledItems>(e.Result);
-					int iMaxID = scheduled.items.Max(o => o.ID);
+					int iMaxID = scheduled.items.Select(o => o.ID).DefaultIfEmpty(Cymetra.Settings.GetInt("SchedID", 0)).Max();
 					Cymetra.Settings.SetInt("SchedID", iMaxID);
 					Cymetra.Settings.SetString("SchedDate", DateTime.Now.ToString());
 					
@@ -654,7 +655,7 @@ namespace folio_android.Activities
 				CheckForScheduledItems(this);
 			}
 			
-			int iEventID = Intent.GetIntExtra("EventID", -1);
+			long iEventID = Intent.GetLongExtra("eventid", -1);
 			if(iEventID != -1)
 			{
 				List<string> scheduled = Settings.GetString("events","").Split(',').ToList();
@@ -681,7 +682,7 @@ namespace folio_android.Activities
 			{
 				if(m_bMainScreenHTMLLoaded)
 				{
-					Android.Webkit.WebView webView = FindViewById<WebView> (Resource.Id.webView2);
+					Android.Webkit.WebView webView = FindViewById<WebView> (Resource.Id.top_webView);
 					if(webView != null)
 					{
                         Android.Webkit.WebView webView1 = webView;

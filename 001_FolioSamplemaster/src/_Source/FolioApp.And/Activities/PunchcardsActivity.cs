@@ -543,7 +543,7 @@ namespace folio_android.Activities
                                     if (card.IsOpen || card.IsRedeemable)
                                     {
                                         Android.Util.Log.Debug ("Vanity", jscript);
-                                        item.FindViewById<WebView> (Resource.Id.card_webview).LoadUrl ("javascript:" + jscript);
+                                        item.FindViewById<WebView> (Resource.Id.webView).LoadUrl ("javascript:" + jscript);
                                     }
                                 }
 

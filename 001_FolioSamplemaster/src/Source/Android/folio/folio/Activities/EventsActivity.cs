@@ -45,6 +45,7 @@ namespace folio_android.Activities
 		
 		protected override void OnCreate ( Bundle bundle ){
 			base.OnCreate( bundle, Resource.Layout.Events, null, Resource.Drawable.IconEvents, false, true );
+			_itemsLoaded = true; // loaded by OnResume below, once (a second load adds the calendars and handlers again)
 
 			//Colors
 			FindViewById( Resource.Id.lunchHeader ).SetBackgroundColor( (Color)Norralor.Resources.ColorSelectorBackground );
@@ -81,11 +82,7 @@ namespace folio_android.Activities
 			folio_android.Utility.ReflectionUtil.SetSoftwareLayer( FindViewById( Resource.Id.eventdetails ) );
 
 			FindViewById<ImageView>(Resource.Id.btnToggleEventNotification).Click += (object a, EventArgs c) => {
-				List<Norralor.Models.Event> evs = m_events.Where( o => o.When >= DateTime.Now).OrderBy( o => o.When).ToList();
-
-				if( evs.Count > 0 && m_iLastSelectedItem < evs.Count ) {
-					Notification_Click( evs[m_iLastSelectedItem] );
-				}
+				Notification_Click( m_adapter[m_iLastSelectedItem].eventItem );
 			};
 			Logging.LogAction(LoggingActionEnum.EventsView);
 		}
@@ -141,7 +138,7 @@ namespace folio_android.Activities
 			}
 
 			string[] _notifications = Cymetra.Settings.GetString ("events", "").Split (new char[] { ',' }).Where (p => !string.IsNullOrEmpty (p)).ToArray ();
-			uint iID = (uint)eventListItem.eventItem.When.Ticks + (uint)eventListItem.eventItem.Title.GetHashCode();
+			uint iID = (uint)eventListItem.eventItem.When.Ticks + (uint)eventListItem.eventItem.Title.StableHashCode();
 
 			if( _notifications.Contains( iID.ToString() ) ) {
 				FindViewById<LinearLayout>( Resource.Id.eventDescContainer ).FindViewById<ImageView>( Resource.Id.btnToggleEventNotification).SetImageResource( Resource.Drawable.btnnotification_dark_on );
@@ -203,7 +200,7 @@ namespace folio_android.Activities
 		private void Notification_Click(Norralor.Models.Event e)
 		{
 			string[] _notifications = Cymetra.Settings.GetString ("events", "").Split (new char[] { ',' }).Where (p => !string.IsNullOrEmpty (p)).ToArray ();
-			uint iID = (uint)e.When.Ticks + (uint)e.Title.GetHashCode();
+			uint iID = (uint)e.When.Ticks + (uint)e.Title.StableHashCode();
 
 			if( _notifications.Contains( iID.ToString() ) ) {
 				RemoveAlarmForEvent ( e );				
@@ -216,7 +213,7 @@ namespace folio_android.Activities
 		public void RemoveAlarmForEvent( Norralor.Models.Event e )
 		{
 			string[] _notifications = Cymetra.Settings.GetString ("events", "").Split (new char[] { ',' }).Where (p => !string.IsNullOrEmpty (p)).ToArray ();
-			uint iID = (uint)e.When.Ticks + (uint)e.Title.GetHashCode();
+			uint iID = (uint)e.When.Ticks + (uint)e.Title.StableHashCode();
 
 			Intent intent = new Intent (this, typeof(AlarmReceiver));
 			intent.PutExtra("title", e.Title);
@@ -240,7 +237,7 @@ namespace folio_android.Activities
 		public void AddAlarmForEvent( Norralor.Models.Event e )
 		{
 			string[] m_sEvents = Cymetra.Settings.GetString ("events", "").Split (new char[] { ',' }).Where (p => !string.IsNullOrEmpty (p)).ToArray();
-			uint iID = (uint)e.When.Ticks + (uint)e.Title.GetHashCode();
+			uint iID = (uint)e.When.Ticks + (uint)e.Title.StableHashCode();
 
 			// Create the pop up window
 			LayoutInflater layoutInflater = (LayoutInflater)GetSystemService(Context.LayoutInflaterService);

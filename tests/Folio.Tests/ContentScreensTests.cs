@@ -1,0 +1,195 @@
+using System.IO;
+using System.Linq;
+using Android;
+using Android.Content;
+using Android.Webkit;
+using Cyvetix.Folio;
+using Cyvetix.Folio.Api;
+using folio_android.Activities;
+using Xunit;
+
+namespace Folio.Tests
+{
+	public class ContentScreensTests
+	{
+		[Fact]
+		public void ImagesShowCaptionsAtTheirSizeFilterByGroupAndPlayAVideo()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Norralor.Globals.Locations.SetCurrentLocation(1);
+				var screen = Open("va-images1");
+
+				Assert.Contains("0: Our plates | " + Norralor.Globals.ContentPath + "contents/images/photo1.png", screen);
+				Assert.Contains("1: The terrace | " + Norralor.Globals.ContentPath + "contents/images/photo2.png", screen);
+				// 8x6 in the module XML, shown at the screen's width
+				var list = Host.CurrentActivity.FindViewById<Android.Widget.ListView>(folio_android.Resource.Id.lstImagesList);
+				var picture = list.Adapter.GetView(0, null, list).FindViewById(folio_android.Resource.Id.imgListImage);
+				Assert.Equal(((folio_android.MyApp)Android.App.Application.Context).ScreenWidth * 6 / 8, picture.LayoutParameters.Height);
+
+				Host.Tap("btnListingFilter");
+				Host.PickRow("lstPopupFilter", 2);
+				screen = Host.Screen();
+				Assert.Contains("btnListingFilter: Lakeside", screen);
+				Assert.DoesNotContain("Our plates", screen);
+
+				Host.Tap("btnPlayYoutubeVideo");
+				Intent play = Host.SentIntents.Last();
+				Assert.Equal(Intent.ActionView, play.Action);
+				Assert.Equal("http://www.youtube.com/embed/abc123", play.Data.ToString());
+			}
+		}
+
+		[Fact]
+		public void TheListPageShowsEachItemsTitleAndBody()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Open("va-lists1");
+
+				Assert.Contains("<b>Happy hour</b><br/>4 to 6 pm daily<br /><hr /><b>New chef</b><br/>Meet <b>Ann</b>", Web(folio_android.Resource.Id.listwebview).Page.Content);
+				Host.Tap("back");
+				Assert.IsNotType<ListActivity>(Host.CurrentActivity);
+			}
+		}
+
+		[Fact]
+		public void TheHtmlPageServesPackageFilesAndAnswersItsHooksAndSchemes()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Open("va-html1");
+				var web = Web(folio_android.Resource.Id.webview);
+				var page = "file:/" + Norralor.Globals.ContentPath + "contents/files/HTMLfiles/page.html";
+				Assert.Contains("<a href=\"" + page + "\">Our story</a>", web.Page.Content);
+
+				Host.CallJs("webview", "jshooks", "setvars", "color~red~size~L");
+				Assert.Equal("red", Host.CallJs("webview", "jshooks", "getvar", "color"));
+				Assert.Equal("{'color':'red','size':'L'}", Host.CallJs("webview", "jshooks", "getvars", "color~size"));
+				Assert.Contains("\"currentLocationID\":\"1\"", Host.CallJs("webview", "jshooks", "devopts"));
+				Assert.Contains("\"HTMLFiles\":\"" + Norralor.Globals.ContentPath + "contents/files/HTMLfiles\"", Host.CallJs("webview", "jshooks", "features"));
+				Host.CallJs("webview", "jshooks", "request", "www.example.com/hours.json", "hours");
+				Assert.Equal("hours('{\"open\":\"11:00\",\"close\":\"22:00\"}')", LastScript(web));
+				Host.CallJs("webview", "jshooks", "showconfirm", "Sure?", "ok");
+				Host.Tap("OK");
+				Assert.Equal("ok('ok')", LastScript(web));
+				ZXing.Mobile.MobileBarcodeScanner.NextResult = new ZXing.Result("A'1", null, null, ZXing.BarcodeFormat.QR_CODE);
+				Host.CallJs("webview", "jshooks", "scanner", "scanned");
+				Assert.Equal("scanned('A\\'1')", LastScript(web));
+
+				foreach (var call in new[]
+				{
+					new[] { "setvarc://size#XL#done", "done()" },
+					new[] { "getvar://size#got", "got('XL')" },
+					new[] { "getvars://got#color#size", "got(\"{'color':'red','size':'XL'}\")" },
+					new[] { "deviceid://got", "got('" + Norralor.Globals.DeviceID + "')" },
+					new[] { "configoptions://app-version#got", "got('1.0.0')" },
+					new[] { "merchant://got", "got('{\"locations\":2,\"name\":\"Sample Bistro\",\"title\":\"Downtown\"" },
+					new[] { "request://www.example.com/hours.json#got", "got('{\"open\":\"11:00\"" },
+				})
+				{
+					Host.FollowLink("webview", call[0]);
+					Assert.StartsWith(call[1], LastScript(web));
+				}
+				Host.FollowLink("webview", "mailto:info@example.com");
+				Assert.Equal(Intent.ActionSendto, Host.SentIntents.Last().Action);
+
+				Host.FollowLink("webview", page);
+				Assert.Contains("text: Our story Founded in 1990.", Host.Screen());
+				Host.FollowLink("webview", "back://");
+				Assert.IsNotType<HtmlActivity>(Host.CurrentActivity);
+			}
+		}
+
+		[Fact]
+		public void TheUrlPageOpensItsSiteWithBackAndForward()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				// the module's url has no scheme
+				Assert.Contains("webView: http://www.example.com/ \"Sample Bistro\"", Open("va-url1"));
+
+				Host.FollowLink("webView", "http://www.example.com/about.html");
+				Host.Tap("buttonBackEnabled");
+				Assert.Contains("text: Sample Bistro Fresh food every day.", Host.Screen());
+				Host.Tap("buttonForwardEnabled");
+				Assert.Contains("text: About the bistro Family run since 1990.", Host.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheWebViewerShowsThePageOfItsUrlExtra()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Host.CurrentActivity.StartActivity(new Intent(Host.CurrentActivity, typeof(WebsiteViewerActivity)).PutExtra("url", "http://www.example.com/about.html"));
+				Host.RunUntilIdle();
+
+				Assert.Contains("websiteWebView: http://www.example.com/about.html \"About the bistro\"", Host.Screen());
+			}
+		}
+
+		[Fact]
+		public void ItemsOfAnotherLocationComeInAfterSwitchingToIt()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Assert.DoesNotContain("The terrace", Open("va-images1"));
+				Assert.DoesNotContain("Boat rides", Open("va-lists1"));
+				Assert.DoesNotContain("Lakeside has a terrace", Open("va-html1"));
+
+				Norralor.Globals.Locations.SetCurrentLocation(1);
+
+				Assert.Contains("1: The terrace", Open("va-images1"));
+				Assert.Contains("Boat rides Sundays at noon", Open("va-lists1"));
+				Assert.Contains("A family bistro. Our story Lakeside has a terrace.", Open("va-html1"));
+			}
+		}
+
+		[Fact]
+		public void AnExternalUrlGoesToTheSystemAndFailedHooksAnswerTheError()
+		{
+			using (var app = new AppHost())
+			{
+				var content = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml");
+				File.WriteAllText(content, File.ReadAllText(content).Replace("<browser>internal</browser>", "<browser>external</browser>"));
+				app.Launch();
+
+				Open("va-url1");
+				Assert.Equal("http://www.example.com/", Host.SentIntents.Last().Data.ToString());
+				Assert.IsNotType<UrlActivity>(Host.CurrentActivity);
+
+				Open("va-html1");
+				Host.CallJs("webview", "jshooks", "request", "www.example.com/none.json", "failed");
+				Assert.StartsWith("failed('{\"error\":\"The remote server returned an error: (404)", LastScript(Web(folio_android.Resource.Id.webview)));
+				// a cancelled scan answers nothing
+				Host.FollowLink("webview", "scanner://scanned");
+				Assert.Equal("scanned('')", LastScript(Web(folio_android.Resource.Id.webview)));
+			}
+		}
+
+		/// <summary>Opens the module's screen as the dashboard does (widget, flyout or menu) and returns the screen.</summary>
+		static string Open(string moduleId)
+		{
+			ModuleViewController.CreateFromModule(Host.CurrentActivity, AppManager.Content.Shell.GetModule(moduleId)).PushActivity();
+			Host.RunUntilIdle();
+			return Host.Screen();
+		}
+
+		static WebView Web(int id)
+		{
+			return Host.CurrentActivity.FindViewById<WebView>(id);
+		}
+
+		static string LastScript(WebView web)
+		{
+			return web.Loads.Last(l => l.Script != null).Script;
+		}
+	}
+}
