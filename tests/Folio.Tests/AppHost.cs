@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android;
@@ -47,9 +48,31 @@ namespace Folio.Tests
 		public string Launch()
 		{
 			Norralor.Globals.IsInitialized = false;
+			typeof(Cyvetix.Folio.Stores.Users).GetField("_currentUser", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Host.Start(typeof(folio_android.MyApp).Assembly, Path.Combine(Root, "001_FolioSamplemaster"), Data);
 			Host.RunUntilIdle(60);
 			return Host.Screen();
+		}
+
+		/// <summary>A first run up to the dashboard: back out of the location choice, past the opt-in prompt, the release notes and the help's steps.</summary>
+		public string ToDashboard()
+		{
+			Launch();
+			while (!(Host.CurrentActivity is folio_android.Activities.Main))
+			{
+				Host.Back();
+				Host.RunUntilIdle();
+			}
+			Host.Tap("Not Now");
+			Host.Tap("btnReleaseNotesOk");
+			for (int i = 0; i < 3; i++)
+				Host.Tap("help");
+			return Host.Screen();
+		}
+
+		public static void Replace(string file, string from, string to)
+		{
+			File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
 		}
 
 		public string PackagesFolder

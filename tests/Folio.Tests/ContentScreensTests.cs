@@ -158,7 +158,7 @@ namespace Folio.Tests
 			using (var app = new AppHost())
 			{
 				var content = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml");
-				File.WriteAllText(content, File.ReadAllText(content).Replace("<browser>internal</browser>", "<browser>external</browser>"));
+				AppHost.Replace(content, "<browser>internal</browser>", "<browser>external</browser>");
 				app.Launch();
 
 				Open("va-url1");

@@ -18,21 +18,6 @@ namespace Folio.Tests
 	public class DashboardTests
 	{
 		/// <summary>A first run up to the dashboard: leaves the location choice as it is, answers the prompts, steps through the help.</summary>
-		static string ToDashboard(AppHost app)
-		{
-			app.Launch();
-			while (!(Host.CurrentActivity is Main))
-			{
-				Host.Back();
-				Host.RunUntilIdle();
-			}
-			Host.Tap("Not Now");
-			Host.Tap("btnReleaseNotesOk");
-			for (int i = 0; i < 3; i++)
-				Host.Tap("help");
-			return Host.Screen();
-		}
-
 		static Main Dashboard
 		{
 			get { return (Main)Host.CurrentActivity; }
@@ -76,8 +61,7 @@ namespace Folio.Tests
 
 		static void EditContent(AppHost app, string from, string to)
 		{
-			string file = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml");
-			File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
+			AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), from, to);
 		}
 
 		[Fact]
@@ -85,7 +69,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				string screen = ToDashboard(app);
+				string screen = app.ToDashboard();
 
 				Assert.Contains("ImageViewortho: " + Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "dashboard", "background.png"), screen);
 				AssertInOrder(screen, "widgetText: Locations", "tvMapTopInfo: 1 Main St", "widgetText: Menu", "TextView: Lunch",
@@ -105,7 +89,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				Host.Tap("title");
 				var flyout = Dashboard.FindViewById<ListView>(Resource.Id.left_drawer);
@@ -140,7 +124,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				Host.PickRow("listwidget_items", 0);
 				Assert.Contains("Happy hour 4 to 6 pm daily", OpenedAndBack("va-lists1"));
@@ -200,7 +184,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				SetGps(39.7505, -89.6001);
 
 				Assert.Contains("but you are closer to Lakeside", app.Launch());
@@ -218,7 +202,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				Host.FollowLink("top_webView", "setvar://color#blue");
 				Host.FollowLink("top_webView", "getvar://color#got");
@@ -263,7 +247,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Assert.StartsWith("setNotificationNumber(2)", Scripts().Last(s => s.StartsWith("setNotificationNumber")));
 				var rows = (FlyoutAdapter)Dashboard.FindViewById<ListView>(Resource.Id.left_drawer).Adapter;
 				Assert.NotNull(rows[15].bmp);
@@ -275,7 +259,7 @@ namespace Folio.Tests
 
 				// a new version of the shell package shows its notes again
 				string main = Path.Combine(app.Store, "packages", "samplepackage10001-v2");
-				File.WriteAllText(Path.Combine(main, "samplepackage10001-v2.mspec"), File.ReadAllText(Path.Combine(main, "samplepackage10001-v2.mspec")).Replace("1.0.0", "1.0.1"));
+				AppHost.Replace(Path.Combine(main, "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
 				EditContent(app, "Welcome to version 1.0.0.", "Welcome to version 1.0.1.");
 				Cyvetix.Folio.AppManager.Packages.CheckForUpdates();
 				Host.RunUntilIdle();
@@ -290,7 +274,7 @@ namespace Folio.Tests
 			{
 				EditContent(app, "<section id=\"more\" order=\"2\" caption=\"false\">",
 					"<section id=\"more\" order=\"2\" caption=\"false\"><module id=\"va-poll1\" type=\"va-poll\" title=\"Poll\"><options><option key=\"enabled\">true</option></options></module>");
-				ToDashboard(app);
+				app.ToDashboard();
 
 				Host.FollowLink("top_webView", "folio://modules/va-poll1");
 				Assert.Contains("message: Module not defined", Host.Screen());

@@ -15,7 +15,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				string screen = Open("Menu");
 				Assert.Contains("btnBottomMenu1: Lunch", screen);
@@ -54,7 +54,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				string screen = Open("Specials");
 				Assert.Contains("0*: $5.00 | Today | Soup | Soup of the week | " + Image(app, "photo1.png"), screen);
@@ -87,7 +87,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				string screen = Open("Shop");
 				Assert.Contains("header: Shirts\n      0: T-shirt | T-shirt of the week | $15.00 | " + Image(app, "preview.png"), screen);
@@ -118,7 +118,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Open("Menu");
 				Host.PickRow("RootContainer", 1);
 				Assert.Contains("link: folio://modules/va-specials1 Specials", Host.Screen());
@@ -164,7 +164,7 @@ namespace Folio.Tests
 			{
 				string file = Path.Combine(app.Store, "packages", "samplepackage10001-menu", "contents", "locations", "loc2", "menu.xml");
 				File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<menus>.*</menus>", "<menus/>", RegexOptions.Singleline));
-				ToDashboard(app);
+				app.ToDashboard();
 				Assert.Contains("Burger", Open("Menu"));
 				Back();
 
@@ -190,7 +190,7 @@ namespace Folio.Tests
 					.Replace("</menu_items>", "<menu_item><menu_item_name>Bread</menu_item_name></menu_item></menu_items>")
 					.Replace("</menus>", "<menu name=\"No uid\"><menu_groups/></menu></menus>");
 				File.WriteAllText(file, xml);
-				ToDashboard(app);
+				app.ToDashboard();
 
 				string screen = Open("Menu");
 				Assert.Contains("0: Burger | Beef burger | $9.50 | " + Image(app, "dish.png") + "\n", screen);
@@ -212,24 +212,11 @@ namespace Folio.Tests
 			using (var app = new AppHost())
 			{
 				string file = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml");
-				File.WriteAllText(file, File.ReadAllText(file).Replace(
-					"title=\"Menu\">\n\t\t\t\t<options><option key=\"enabled\">true", "title=\"Menu\">\n\t\t\t\t<options><option key=\"enabled\">false"));
-				ToDashboard(app);
+				AppHost.Replace(file,
+					"title=\"Menu\">\n\t\t\t\t<options><option key=\"enabled\">true", "title=\"Menu\">\n\t\t\t\t<options><option key=\"enabled\">false");
+				app.ToDashboard();
 
 				Assert.DoesNotContain("SpecialsSubMenuLabel", Open("Specials"));
-			}
-		}
-
-		/// <summary>Starts the app and leaves the first run's location choice and the dashboard's dialogs.</summary>
-		static void ToDashboard(AppHost app)
-		{
-			app.Launch();
-			for (int i = 0; i < 3 && !(Host.CurrentActivity is Main); i++)
-				Back();
-			foreach (string button in new[] { "Not Now", "btnReleaseNotesOk" })
-			{
-				if (Host.Screen().Contains(button))
-					Host.Tap(button);
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				Dashboard(app);
+				app.ToDashboard();
 				Assert.Equal(2, Badge());
 				Host.FollowLink("top_webView", "folio://modules/notifications");
 				Host.RunUntilIdle();
@@ -68,7 +68,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				Dashboard(app);
+				app.ToDashboard();
 				Host.RefreshPushToken("fcm-token-1");
 				Host.RunUntilIdle();
 				Assert.Equal("fcm-token-1", Cymetra.Settings.GetString("DeviceToken", ""));
@@ -97,7 +97,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				Dashboard(app);
+				app.ToDashboard();
 				Gcm("REGISTRATION", "registration_id", "gcm-reg-1");
 				Assert.Equal("gcm-reg-1", Registration(app));
 
@@ -184,7 +184,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				Dashboard(app);
+				app.ToDashboard();
 				Host.DeliverPush(new RemoteMessage(new Dictionary<string, string>(), new RemoteMessage.Notification { Body = "no custom data" }));
 				Gcm("RECEIVE", "alert", "folio://modules/va-nothing1", "message", "Lost");
 				Assert.DoesNotContain("dialog", Host.Screen());
@@ -202,7 +202,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				Dashboard(app);
+				app.ToDashboard();
 				Gcm("REGISTRATION", "error", "SERVICE_NOT_AVAILABLE");
 				Assert.Equal("", Cymetra.Settings.GetString("DeviceToken", ""));
 				Assert.Contains(Prompt, Relaunch(app));
@@ -212,20 +212,6 @@ namespace Folio.Tests
 				Gcm("REGISTRATION", "registration_id", "gcm-reg-2");
 				Assert.Equal("fcm-token-2", Registration(app));
 			}
-		}
-
-		/// <summary>The dashboard of a first run, the location choice and its dialogs closed.</summary>
-		static void Dashboard(AppHost app)
-		{
-			app.Launch();
-			Host.Back();
-			Host.RunUntilIdle();
-			Host.Back();
-			Host.RunUntilIdle();
-			Host.Tap("Not Now");
-			Host.Tap("btnReleaseNotesOk");
-			Host.RunUntilIdle();
-			Assert.IsType<Main>(Host.CurrentActivity);
 		}
 
 		/// <summary>A start of the app 22 days after its opt-in prompt was last shown.</summary>

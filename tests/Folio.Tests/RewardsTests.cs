@@ -2,7 +2,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using Android;
 using Cyvetix.Folio;
@@ -13,23 +12,6 @@ namespace Folio.Tests
 {
 	public class RewardsTests
 	{
-		/// <summary>A run of the app up to the dashboard (prompts answered, help stepped through), its user as a new process has it.</summary>
-		static void ToDashboard(AppHost app)
-		{
-			// the app keeps its user in a static for the life of the process
-			typeof(Cyvetix.Folio.Stores.Users).GetField("_currentUser", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			app.Launch();
-			while (!(Host.CurrentActivity is Main))
-			{
-				Host.Back();
-				Host.RunUntilIdle();
-			}
-			Host.Tap("Not Now");
-			Host.Tap("btnReleaseNotesOk");
-			for (int i = 0; i < 3; i++)
-				Host.Tap("help");
-		}
-
 		/// <summary>Chooses an item of the dashboard's options menu.</summary>
 		static string Choose(string title)
 		{
@@ -67,7 +49,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 
 				string screen = Choose("Punch Cards");
 				Assert.Contains("tvPrompt: Enter your e-mail to collect punches", screen);
@@ -89,7 +71,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Choose("Coupons");
 
 				string screen = SignIn("ann@example.com");
@@ -105,7 +87,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Choose("Punch Cards");
 				string screen = SignIn("ann@example.com");
 				Assert.Contains("0*: Coffee card", screen);
@@ -142,7 +124,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				string cards = Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "punchcards");
 				Assert.False(Directory.Exists(cards));
 				Choose("Punch Cards");
@@ -160,7 +142,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Choose("Punch Cards");
 				SignIn("ann@example.com");
 				Punch("1234");
@@ -179,7 +161,7 @@ namespace Folio.Tests
 				Assert.Equal(1, Cymetra.Settings.GetInt("UpdateDelay", 30));
 
 				string spec = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "samplepackage10001-v2.mspec");
-				File.WriteAllText(spec, File.ReadAllText(spec).Replace("1.0.0", "1.0.1"));
+				AppHost.Replace(spec, "1.0.0", "1.0.1");
 				Host.Tap("btCheckUpdate");
 				screen = Host.Screen();
 				Assert.Contains("appVersion1: Version: 1.0.1", screen);
@@ -206,7 +188,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				foreach (string module in new[] { "Coupons", "Punch Cards" })
 				{
 					Choose(module);
@@ -221,7 +203,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				ToDashboard(app);
+				app.ToDashboard();
 				Choose("Punch Cards");
 				SignIn("ann@example.com");
 				app.StopServer();

@@ -68,8 +68,8 @@ namespace Folio.Tests
 				bool changed = false;
 				AppManager.Events.PackagesChanged += (s, e) => changed = true;
 				var main = Path.Combine(app.Store, "packages", "samplepackage10001-v2");
-				Replace(Path.Combine(main, "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
-				Replace(Path.Combine(main, "content.xml"), "<title>Sample Bistro</title>", "<title>Sample Bistro 2</title>");
+				AppHost.Replace(Path.Combine(main, "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
+				AppHost.Replace(Path.Combine(main, "content.xml"), "<title>Sample Bistro</title>", "<title>Sample Bistro 2</title>");
 
 				Assert.Equal(1, AppManager.Packages.CheckForUpdates());
 				Host.RunUntilIdle();
@@ -79,11 +79,6 @@ namespace Folio.Tests
 				Assert.Contains("1.0.1", File.ReadAllText(Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "samplepackage10001-v2.mpkg.1.xml")));
 				Assert.Equal(0, AppManager.Packages.CheckForUpdates());
 			}
-		}
-
-		static void Replace(string file, string from, string to)
-		{
-			File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
 		}
 	}
 }
