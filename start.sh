@@ -9,6 +9,6 @@ store=$(mktemp -d)
 cp -r stubs/Servers/store/. "$store"
 dotnet stubs/Servers/bin/Debug/net10.0/Servers.dll "$port" "$store" &
 server=$!
-trap 'kill $server' EXIT
-sleep 2
+trap 'kill $server; rm -rf "$store"' EXIT
+until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do kill -0 $server; sleep 0.2; done
 HTTP_PROXY=http://127.0.0.1:$port dotnet launcher/bin/Debug/net10.0/Launcher.dll "$data" "$PWD/001_FolioSamplemaster"

@@ -110,7 +110,7 @@ namespace Android.Content
 						case ClipboardService: service = new Android.Text.ClipboardManager(); break;
 						case WindowService: service = new WindowManager(); break;
 						case LayoutInflaterService: return new Android.Views.LayoutInflater(this);
-						default: throw new NotImplementedException();
+						default: return null;
 					}
 					s_services[name] = service;
 				}
@@ -316,12 +316,6 @@ namespace Android.Content
 		public string GetStringExtra(string name)
 		{
 			return Get(name) as string;
-		}
-
-		public int GetIntExtra(string name, int defaultValue)
-		{
-			object value = Get(name);
-			return value is int ? (int)value : defaultValue;
 		}
 
 		public long GetLongExtra(string name, long defaultValue)

@@ -99,9 +99,11 @@ namespace Android.Support.V4.App
 			void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults);
 		}
 
+		/// <summary>The stand-in grants every permission: the activity's callback hears so after this returns.</summary>
 		public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
 		{
-			throw new System.NotImplementedException();
+			Host.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions,
+				System.Array.ConvertAll(permissions, p => Android.Content.PM.Permission.Granted)));
 		}
 	}
 }

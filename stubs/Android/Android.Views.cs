@@ -155,13 +155,7 @@ namespace Android.Views
 		public event EventHandler<TouchEventArgs> Touch;
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-		IOnClickListener m_clickListener;
 		IOnTouchListener m_touchListener;
-
-		public void SetOnClickListener(IOnClickListener listener)
-		{
-			m_clickListener = listener;
-		}
 
 		public void SetOnTouchListener(IOnTouchListener listener)
 		{
@@ -170,18 +164,11 @@ namespace Android.Views
 
 		public virtual bool PerformClick()
 		{
-			if (Click == null && m_clickListener == null)
+			if (Click == null)
 			{
 				return false;
 			}
-			if (Click != null)
-			{
-				Click(this, EventArgs.Empty);
-			}
-			if (m_clickListener != null)
-			{
-				m_clickListener.OnClick(this);
-			}
+			Click(this, EventArgs.Empty);
 			return true;
 		}
 
@@ -348,11 +335,6 @@ namespace Android.Views
 			{
 				return measureSpec & 0x3FFFFFFF;
 			}
-		}
-
-		public interface IOnClickListener
-		{
-			void OnClick(View v);
 		}
 
 		public interface IOnTouchListener
@@ -576,6 +558,11 @@ namespace Android.Views
 			{
 				((Android.Widget.TextView)view).Text = text.StartsWith("@string/")
 					? Context.Resources.GetString(Android.Content.Res.Resources.ValueOf("String", text.Substring(8))) : text;
+			}
+			string src = Attribute(element, "src");
+			if (src != null)
+			{
+				((Android.Widget.ImageView)view).SetImageResource(Android.Content.Res.Resources.ValueOf("Drawable", src.Substring(src.IndexOf('/') + 1)));
 			}
 			string entries = Attribute(element, "entries");
 			if (entries != null)

@@ -1,5 +1,4 @@
 // Stand-in for Google Play Services (Android.Gms.Common; no Google services here): always available.
-using System;
 using Android.Content;
 
 namespace Android.Gms.Common
@@ -20,12 +19,12 @@ namespace Android.Gms.Common
 
 		public bool IsUserResolvableError(int errorCode)
 		{
-			throw new NotImplementedException();
+			return false;
 		}
 
 		public string GetErrorString(int errorCode)
 		{
-			throw new NotImplementedException();
+			return errorCode == ConnectionResult.Success ? "SUCCESS" : "UNKNOWN_ERROR_CODE";
 		}
 	}
 }

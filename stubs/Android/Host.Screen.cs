@@ -155,12 +155,13 @@ namespace Android
 			return "";
 		}
 
-		/// <summary>A list row's visible texts (web views' page text included) on one line, then its pictures from files.</summary>
+		/// <summary>A list row's visible texts (web views' page text included) on one line, then its pictures from files and resources.</summary>
 		static string RowText(View row)
 		{
 			List<string> parts = new List<string>();
 			CollectTexts(row, parts);
 			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageBitmap != null && i.ImageBitmap.SourcePath != null).Select(i => i.ImageBitmap.SourcePath));
+			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageResourceId != 0).Select(Shows));
 			return string.Join(" | ", parts);
 		}
 

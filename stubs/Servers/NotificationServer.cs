@@ -42,28 +42,14 @@ namespace Servers
 		}
 
 		/// <summary>Under /vanity/1.0/notifications/{device}: GET lists the device's notifications not dismissed (newest
-		/// first); POST .../ack/{id}, .../dismiss/{id}, .../dismissall change them and answer the same list; POST .../send
-		/// with a notification's JSON (MessageText, MessageURL, MessageData, BusinessLocationID) sends it to the device
-		/// and answers it with its DeviceSendLogId.</summary>
+		/// first); POST .../ack/{id}, .../dismiss/{id}, .../dismissall change them and answer the same list.</summary>
 		public async Task Handle(HttpContext context)
 		{
 			string[] parts = context.Request.Path.Value.Substring(Root.Length).Split('/');
 			string action = parts.Length > 1 ? parts[1] : "";
 			long id = parts.Length > 2 && long.TryParse(parts[2], out long number) ? number : 0;
 			bool post = HttpMethods.IsPost(context.Request.Method);
-			Notification sent = null;
-			if (post && action == "send")
-			{
-				sent = await JsonSerializer.DeserializeAsync<Notification>(context.Request.Body);
-				if (sent == null || string.IsNullOrEmpty(sent.MessageText) || string.IsNullOrEmpty(sent.MessageURL))
-				{
-					context.Response.StatusCode = 400;
-					await context.Response.WriteAsync("a notification needs MessageText and MessageURL");
-					return;
-				}
-			}
-
-			object answer;
+			List<Notification> answer;
 			lock (_devices)
 			{
 				List<Notification> notes = Device(parts[0]);
@@ -79,14 +65,12 @@ namespace Servers
 					note.DateDismissed = now;
 				else if (post && action == "dismissall")
 					notes.ForEach(n => n.DateDismissed = n.DateDismissed ?? now);
-				else if (sent != null)
-					notes.Add(Send(sent, now));
 				else
 				{
 					context.Response.StatusCode = 404;
 					return;
 				}
-				answer = sent ?? (object)notes.Where(n => n.DateDismissed == null).OrderByDescending(n => n.DateSent).ThenByDescending(n => n.DeviceSendLogId).ToList();
+				answer = notes.Where(n => n.DateDismissed == null).OrderByDescending(n => n.DateSent).ThenByDescending(n => n.DeviceSendLogId).ToList();
 			}
 			context.Response.ContentType = "application/json";
 			await context.Response.WriteAsync(JsonSerializer.Serialize(answer));

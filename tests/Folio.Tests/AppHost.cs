@@ -40,7 +40,7 @@ namespace Folio.Tests
 		public void StopServer()
 		{
 			// off the host's UI thread, whose SynchronizationContext nothing pumps here
-			Task.Run(() => _server.StopAsync()).Wait();
+			Task.Run(async () => { await _server.StopAsync(); await _server.DisposeAsync(); }).Wait();
 			_server = null;
 		}
 

@@ -74,7 +74,7 @@ namespace Folio.Tests
 				Assert.Contains("ImageViewortho: " + Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "dashboard", "background.png"), screen);
 				AssertInOrder(screen, "widgetText: Locations", "tvMapTopInfo: 1 Main St", "widgetText: Menu", "TextView: Lunch",
 					"widgetText: Specials", "ProductTitle: Soup", "ProductPrice: $5.00", "widgetText: Events", "tvTitle: ",
-					"tvHeader: Save today", "title_text: Punch Cards", "TextView: Our plates", "0: Happy hour", "text: About us A family bistro",
+					"tvHeader: Save today", "title_text: Punch Cards", "description_text: Tap here to view the current Punch Cards", "TextView: Our plates", "0: Happy hour", "text: About us A family bistro",
 					"imageview_widget: ", "widgetText: Today", "text: Open today 11 to 22.");
 				Assert.EndsWith("/contents/dashboard/title2.html", Header.Url);
 				// the header page learns the metadata with the theme's caption colour, and the current location
@@ -130,10 +130,8 @@ namespace Folio.Tests
 				Assert.Contains("Happy hour 4 to 6 pm daily", OpenedAndBack("va-lists1"));
 				Host.Tap("tvTitle");
 				Assert.Contains("Events - Downtown", OpenedAndBack("va-events1"));
-				// a header link names a module by id or by type
-				Host.FollowLink("top_webView", "folio://modules/va-menu1");
-				Assert.Contains("Burger", OpenedAndBack("va-menu1"));
-				Host.FollowLink("top_webView", "folio://modules/va-specials");
+				// a header link names a module by id
+				Host.FollowLink("top_webView", "folio://modules/va-specials1");
 				Assert.Contains("Eggs and toast", OpenedAndBack("va-specials1"));
 
 				Host.SendBroadcast(new Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("alert", "folio://modules/va-images1").PutExtra("message", "New photos"));

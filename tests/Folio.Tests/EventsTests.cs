@@ -92,6 +92,7 @@ namespace Folio.Tests
 				OpenEvents(app, Sample(EarlyToday));
 				Host.Tap("btnCalendar");
 				Assert.Contains("headerTitle: Choose Date...", Host.Screen());
+				Assert.Contains(" " + TodaysCell() + ": " + DateTime.Today.Day + " | @drawable/events\n", Host.Screen());
 
 				Host.PickRow("MyCalendar", TodaysCell());
 
@@ -177,6 +178,8 @@ namespace Folio.Tests
 
 				Assert.Contains("0: There are no events on this date", screen);
 				Assert.DoesNotContain("headerEventButton", screen);
+				Host.PickRow("StickyListHeadersListView", 0);
+				Assert.DoesNotContain("eventDescContainer", Host.Screen());
 			}
 		}
 

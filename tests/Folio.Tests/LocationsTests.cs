@@ -118,6 +118,9 @@ namespace Folio.Tests
 				OpenLocationScreen(app);
 				Host.Tap("tvLocSAnotherLocation");
 				Host.CallJs("locationwebview", "JSMapLocationClass", "locationclicked", "1");
+				Host.Tap("tvLocSAnotherLocation");	// one picker each time
+				Host.CallJs("locationwebview", "JSMapLocationClass", "locationclicked", "1");
+				Assert.IsType<folio_android.Activities.LocationsActivity>(Host.CurrentActivity);
 
 				Assert.Equal("39.75", Host.CallJs("wLocationMap", "JSLocationClass", "getlatitude"));
 				Host.Tap("btnHours");

@@ -31,7 +31,7 @@ namespace Folio.Tests
 				Host.PickRow("lstSubMenus", 2);
 				screen = Host.Screen();
 				Assert.Contains("btnBottomSubMenu1: Weekend", screen);
-				Assert.Contains("header: Weekend\n      0: Brunch | Eggs and toast | $12.00\n", screen);
+				Assert.Contains("header: Weekend\n      0: Brunch | Eggs and toast | $12.00 | @drawable/unchecked_checkbox\n", screen);
 				Assert.DoesNotContain("Soup", screen);
 
 				Host.PickRow("RootContainer", 0);
@@ -90,7 +90,7 @@ namespace Folio.Tests
 				app.ToDashboard();
 
 				string screen = Open("Shop");
-				Assert.Contains("header: Shirts\n      0: T-shirt | T-shirt of the week | $15.00 | " + Image(app, "preview.png"), screen);
+				Assert.Contains("header: Shirts | Cotton\n      0: T-shirt | T-shirt of the week | $15.00 | " + Image(app, "preview.png"), screen);
 				Host.Tap("btnBottomMenuButton");
 				Assert.Contains("menuList\n        0: Shop\n", Host.Screen());
 				Host.Tap("btnBottomSubMenuButton");
@@ -102,7 +102,7 @@ namespace Folio.Tests
 				Back();
 
 				screen = Open("Services");
-				Assert.Contains("header: Catering\n      0: Party tray | Party tray of the week | $40.00\n", screen);
+				Assert.Contains("header: Catering | For parties\n      0: Party tray | Party tray of the week | $40.00\n", screen);
 				Host.Tap("btn_submenu_location");
 				Assert.Contains("lv_submenu\n        0: All\n        1: Catering\n", Host.Screen());
 				Host.PickRow("lv_submenu", 1);
@@ -193,8 +193,8 @@ namespace Folio.Tests
 				app.ToDashboard();
 
 				string screen = Open("Menu");
-				Assert.Contains("0: Burger | Beef burger | $9.50 | " + Image(app, "dish.png") + "\n", screen);
-				Assert.Contains("2: Bread\n", screen);
+				Assert.Contains("0: Burger | Beef burger | $9.50 | " + Image(app, "dish.png") + " | @drawable/unchecked_checkbox\n", screen);
+				Assert.Contains("2: Bread | @drawable/unchecked_checkbox\n", screen);
 				Host.Tap("btnBottomMenu1");
 				Assert.Contains("lstMenus\n        0: Lunch\n        1: Dinner\n        2: Specials\n", Host.Screen());
 				Assert.DoesNotContain("No uid", Host.Screen());

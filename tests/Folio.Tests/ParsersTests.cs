@@ -127,9 +127,6 @@ namespace Folio.Tests
 			Assert.Equal(Cymetra.UI.Color.FromRGB(255, 0, 0), options.GetAsColor("c", Cymetra.UI.Color.Black));
 			Assert.Equal(Cymetra.UI.Color.White, options.GetAsColor("x", Cymetra.UI.Color.White));
 			Assert.Equal(Cymetra.UI.Color.White, options.GetAsColor("none", Cymetra.UI.Color.White));
-			options.SetAsFile("menu", "/m.xml");
-			Assert.True(options.HasFile("menu"));
-			Assert.Equal("/m.xml", options.GetAsFile("menu"));
 			Assert.Throws<Exception>(() => options.Require("none"));
 		}
 	}

@@ -74,10 +74,10 @@ namespace Folio.Tests
 				app.ToDashboard();
 				Choose("Coupons");
 
-				string screen = SignIn("ann@example.com");
+				string screen = SignIn("ann+deals@example.com");
 
-				Assert.Contains("/vanity/1.0/1/couponCarousel/2001?bgcolor=F4F1EA&email=ann@example.com", screen);
-				Assert.Contains("text: Coupons for ann@example.com 10% off Any order over $20 Free dessert", screen);
+				Assert.Contains("/vanity/1.0/1/couponCarousel/2001?bgcolor=F4F1EA&email=ann%2Bdeals%40example.com", screen);
+				Assert.Contains("text: Coupons for ann+deals@example.com 10% off Any order over $20 Free dessert", screen);
 				Assert.DoesNotContain("Lakeside brunch", screen);
 			}
 		}
@@ -127,11 +127,15 @@ namespace Folio.Tests
 				app.ToDashboard();
 				string cards = Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "punchcards");
 				Assert.False(Directory.Exists(cards));
-				Choose("Punch Cards");
+				Choose("Coupons");
+				SignIn("ann@example.com");	// the e-mail is known before the screen opens
+				Host.Back();
+				Host.RunUntilIdle();
 
-				string screen = SignIn("ann@example.com");
+				string screen = Choose("Punch Cards");
 
 				Assert.Contains("toast: Downloading additional content.", screen);
+				Assert.DoesNotContain("Downloading additional content, please wait.", screen);
 				Assert.Contains("0*: Coffee card", screen);
 				Assert.True(File.Exists(Path.Combine(cards, "lunch", "reward.html")));
 			}

@@ -5,13 +5,12 @@ using System.Linq;
 namespace Cymetra.And.Packaging
 {
 	/// <summary>
-	/// A package version "major.minor.patch[-prerelease][+build]" (any count of numeric parts), ordered as semantic versions.
+	/// A package version "major.minor.patch" (any count of numeric parts; a "-" or "+" suffix is not compared), ordered by its numbers.
 	/// </summary>
 	public class SemanticVersion
 	{
 		private readonly string _text;
 		private readonly int[] _numbers;
-		private readonly string[] _prerelease;
 
 		public SemanticVersion(string version)
 		{
@@ -21,11 +20,7 @@ namespace Cymetra.And.Packaging
 			}
 
 			_text = version.Trim();
-			string core = _text.Split('+')[0];
-			int dash = core.IndexOf('-');
-
-			_prerelease = dash < 0 ? new string[0] : core.Substring(dash + 1).Split('.');
-			_numbers = (dash < 0 ? core : core.Substring(0, dash)).Split('.')
+			_numbers = _text.Split('-', '+')[0].Split('.')
 				.Select(part => int.Parse(part, NumberStyles.None, CultureInfo.InvariantCulture))
 				.ToArray();
 		}
@@ -43,7 +38,7 @@ namespace Cymetra.And.Packaging
 
 		public override int GetHashCode()
 		{
-			int hash = string.Join(".", _prerelease).GetHashCode();
+			int hash = 0;
 			foreach (int number in _numbers.Reverse().SkipWhile(n => n == 0))
 			{
 				hash = hash * 31 + number;
@@ -87,27 +82,7 @@ namespace Cymetra.And.Packaging
 				}
 			}
 
-			// a prerelease comes before its release
-			if (a._prerelease.Length == 0 || b._prerelease.Length == 0)
-			{
-				return b._prerelease.Length.CompareTo(a._prerelease.Length);
-			}
-
-			// prerelease identifiers: numbers by value and before words, words by ordinal text
-			for (int i = 0; i < Math.Min(a._prerelease.Length, b._prerelease.Length); i++)
-			{
-				int x, y;
-				bool xNumeric = int.TryParse(a._prerelease[i], NumberStyles.None, CultureInfo.InvariantCulture, out x);
-				bool yNumeric = int.TryParse(b._prerelease[i], NumberStyles.None, CultureInfo.InvariantCulture, out y);
-				int result = xNumeric && yNumeric ? x.CompareTo(y)
-					: xNumeric != yNumeric ? (xNumeric ? -1 : 1)
-					: string.CompareOrdinal(a._prerelease[i], b._prerelease[i]);
-				if (result != 0)
-				{
-					return Math.Sign(result);
-				}
-			}
-			return a._prerelease.Length.CompareTo(b._prerelease.Length);
+			return 0;
 		}
 	}
 }

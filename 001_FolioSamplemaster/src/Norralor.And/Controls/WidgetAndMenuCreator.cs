@@ -687,8 +687,6 @@ namespace folio_android.Controls
 						}
 
 						Module module = AppManager.Content.Shell.Modules.FirstOrDefault(q => q.Id.Equals(sModuleId.ToLower()));
-						if(module == null)
-							module = AppManager.Content.Shell.Modules.FirstOrDefault(q => q.Type.Equals(sModuleId.ToLower()));
 						if(module != null) {
 							if(data.Length > 1) {
 								Settings.SetString("htmlmodparam", data[1]);

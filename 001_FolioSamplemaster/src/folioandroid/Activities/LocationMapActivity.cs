@@ -152,6 +152,7 @@ namespace folio_android.Activities {
                 FindViewById<RelativeLayout> (Resource.Id.rlSelectedLocationWrapper).Visibility = ViewStates.Visible;
                 FindViewById<TextView> (Resource.Id.tvLocSUseLocation).Click += new EventHandler (tvUseLocation_Click);
                 FindViewById<TextView> (Resource.Id.tvLocSAnotherLocation).Click += new EventHandler (tvAnotherLocation_Click);
+                bClickSet = true;
                 FindViewById (Resource.Id.rlSelectedLocationWrapper).SetBackgroundColor (Norralor.Resources.ColorSelectorBackground);
             }
 
@@ -285,13 +286,9 @@ namespace folio_android.Activities {
 
                 FindViewById<RelativeLayout> (Resource.Id.rlCurrentLocationWrapper).Visibility = ViewStates.Invisible;
                 FindViewById<RelativeLayout> (Resource.Id.rlSelectedLocationWrapper).Visibility = ViewStates.Visible;
-                FindViewById<TextView> (Resource.Id.tvLocSUseLocation).Click += delegate {
-                    Norralor.Globals.Locations.SetCurrentLocation (iOrdinal);
-                    SetResult (Android.App.Result.Ok);
-                    Finish ();
-                };
                 if (!bClickSet) {
                     bClickSet = true;
+                    FindViewById<TextView> (Resource.Id.tvLocSUseLocation).Click += new EventHandler (tvUseLocation_Click);
                     FindViewById<TextView> (Resource.Id.tvLocSAnotherLocation).Click += new EventHandler (tvAnotherLocation_Click);
                 }
                 FindViewById (Resource.Id.rlSelectedLocationWrapper).SetBackgroundColor (Norralor.Resources.ColorSelectorBackground);

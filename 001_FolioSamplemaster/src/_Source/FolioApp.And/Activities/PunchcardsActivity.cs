@@ -50,6 +50,7 @@ namespace folio_android.Activities
         protected override void OnCreate (Bundle bundle)
         {
             OnCreate (bundle, Resource.Layout.Punchcards, null, Resource.Drawable.header_home, false, true);
+            _itemsLoaded = true; // loaded by OnResume below, once (a second load starts a second part install)
 
             FindViewById<ViewPageIndicator> (Resource.Id.gallery_indicator).SetBackgroundColor (Norralor.Resources.ColorSelectorBackground);
             FindViewById<ViewPageIndicator> (Resource.Id.gallery_indicator).DotColor = Color.White;

@@ -482,8 +482,10 @@ namespace folio_android.Activities
 		{
 			base.OnResume ();
 			m_bIsActive = true;
-			if (m_bDataIsDirty)
+			if (m_bDataIsDirty) {
 				OnLoadItems ();
+				m_bDataIsDirty = false;
+			}
 		}
 
 		protected override void OnPause ()

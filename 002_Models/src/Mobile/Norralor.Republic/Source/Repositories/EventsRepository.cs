@@ -45,7 +45,8 @@ namespace Norralor.Repositories
 							evento.Description = LoadChildValue(eventNode, "description", false, "");
 							evento.When = LoadChildValue<DateTime>(eventNode, "when", true, new DateTime ());
 							var ts = TimeZone.CurrentTimeZone.GetUtcOffset (evento.When);
-							evento.When = evento.When.Add (ts);
+							if (evento.When != new DateTime ())
+								evento.When = evento.When.Add (ts);
 							evento.CalendarId = LoadChildValue<int>(eventNode, "calendarId", false, 0);
 							evento.LongDescription = LoadChildValue(eventNode, "longdescription", false, "");
 							events.Add(evento);

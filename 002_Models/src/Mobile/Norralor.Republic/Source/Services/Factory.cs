@@ -214,7 +214,7 @@ namespace Norralor.Services
 			var deviceId = Globals.DeviceID;
 			var deviceToken = Settings.GetString("DeviceToken", "");
 			
-			var url = string.Format("{0}/couponCarousel/{1}?bgcolor={2}&email={3}", DTORootUrl, dtoLocationId, backgroundColorHex, email);
+			var url = string.Format("{0}/couponCarousel/{1}?bgcolor={2}&email={3}", DTORootUrl, dtoLocationId, backgroundColorHex, Uri.EscapeDataString(email));
 			if (!string.IsNullOrEmpty(deviceId))
 			{
 				url += "&did=" + deviceId;

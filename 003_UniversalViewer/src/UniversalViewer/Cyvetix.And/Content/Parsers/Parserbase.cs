@@ -244,7 +244,7 @@ namespace Cyvetix.ContentParsers
 			return Enumerable.Empty<XElement>();
 		}
 
-		public string MakePathValue(string rootPath, string val, string root, bool required = true)
+		public string MakePathValue(string rootPath, string val, string root, bool required = false)
 		{
 			if (!string.IsNullOrEmpty (val)) {
 				val = this.Lower (val);
@@ -286,7 +286,7 @@ namespace Cyvetix.ContentParsers
 			return val;
 		}
 
-		public string MakeFileValue(string rootPath, string val, string root, bool required = true)
+		public string MakeFileValue(string rootPath, string val, string root, bool required = false)
 		{
 			if (!string.IsNullOrEmpty (val)) {
 				val = this.Lower (val);

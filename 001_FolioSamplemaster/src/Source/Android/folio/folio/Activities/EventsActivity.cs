@@ -124,6 +124,9 @@ namespace folio_android.Activities
 		public void OnItemClick (AdapterView parent, View view, int position, long id)
 		{
 			EventListItem eventListItem = m_adapter[position];
+			if (eventListItem.eventItem.Title == null) {
+				return;
+			}
 
 			LinearLayout evDesc = FindViewById<LinearLayout>( Resource.Id.eventDescContainer );
 			evDesc.FindViewById<TextView>( Resource.Id.eventDetailsTitle ).Text = eventListItem.eventItem.When.ToString("f");
