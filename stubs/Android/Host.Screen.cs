@@ -160,8 +160,7 @@ namespace Android
 		{
 			List<string> parts = new List<string>();
 			CollectTexts(row, parts);
-			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageBitmap != null && i.ImageBitmap.SourcePath != null).Select(i => i.ImageBitmap.SourcePath));
-			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageResourceId != 0).Select(Shows));
+			parts.AddRange(Visible(row).OfType<ImageView>().Where(i => i.ImageResourceId != 0 || i.ImageBitmap != null && i.ImageBitmap.SourcePath != null).Select(Shows));
 			return string.Join(" | ", parts);
 		}
 
