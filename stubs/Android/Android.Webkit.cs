@@ -221,7 +221,8 @@ namespace Android.Webkit
 		{
 			if (url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
 			{
-				Record(new Load { Script = url.Substring("javascript:".Length) });
+				// as WebView does, the script of a javascript: url is percent-decoded before it runs
+				Record(new Load { Script = Uri.UnescapeDataString(url.Substring("javascript:".Length)) });
 				return;
 			}
 			ShowPage(new Load { Url = url });

@@ -1,7 +1,9 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android;
 using Android.Content;
+using Android.Locations;
 using Android.Webkit;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
@@ -61,6 +63,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				File.WriteAllText(Path.Combine(app.Store, "sites", "www.example.com", "note.txt"), "C:\\menu 50%25 off\n");
 				app.Launch();
 				Open("va-html1");
 				var web = Web(folio_android.Resource.Id.webview);
@@ -74,6 +77,12 @@ namespace Folio.Tests
 				Assert.Contains("\"HTMLFiles\":\"" + Norralor.Globals.ContentPath + "contents/files/HTMLfiles\"", Host.CallJs("webview", "jshooks", "features"));
 				Host.CallJs("webview", "jshooks", "request", "www.example.com/hours.json", "hours");
 				Assert.Equal("hours('{\"open\":\"11:00\",\"close\":\"22:00\"}')", LastScript(web));
+				// an answer's backslashes, line ends and percent signs reach the page as they are
+				Host.CallJs("webview", "jshooks", "request", "www.example.com/note.txt", "note");
+				Assert.Equal("note('C:\\\\menu 50%25 off\\n')", LastScript(web));
+				// a list that ends in a separator keeps its pairs; a stored apostrophe reaches the page escaped
+				Host.CallJs("webview", "jshooks", "setvars", "mood~it's~");
+				Assert.Equal("{'mood':'it\\'s'}", Host.CallJs("webview", "jshooks", "getvars", "mood"));
 				Host.CallJs("webview", "jshooks", "showconfirm", "Sure?", "ok");
 				Host.Tap("OK");
 				Assert.Equal("ok('ok')", LastScript(web));
@@ -90,6 +99,10 @@ namespace Folio.Tests
 					new[] { "configoptions://app-version#got", "got('1.0.0')" },
 					new[] { "merchant://got", "got('{\"locations\":2,\"name\":\"Sample Bistro\",\"title\":\"Downtown\"" },
 					new[] { "request://www.example.com/hours.json#got", "got('{\"open\":\"11:00\"" },
+					new[] { "request://www.example.com/note.txt#got", "got('C:\\\\menu 50%25 off\\n')" },
+					new[] { "getvar://mood#got", "got('it\\'s')" },
+					new[] { "setvars://done#a#1#b", "done()" },
+					new[] { "fblogoff://loggedOut", "loggedOut()" },
 				})
 				{
 					Host.FollowLink("webview", call[0]);
@@ -97,6 +110,40 @@ namespace Folio.Tests
 				}
 				Host.FollowLink("webview", "mailto:info@example.com");
 				Assert.Equal(Intent.ActionSendto, Host.SentIntents.Last().Action);
+				Host.FollowLink("webview", "newtab:http://www.example.com/About.html?Day=Mon");
+				Assert.Equal("http://www.example.com/About.html?Day=Mon", Host.SentIntents.Last().Data.ToString());
+
+				// the device's position in a locale that writes a decimal comma
+				((LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService)).SetPosition(39.78, -89.65, 10);
+				var culture = CultureInfo.CurrentCulture;
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				try
+				{
+					Host.FollowLink("webview", "location://loc");
+				}
+				finally
+				{
+					CultureInfo.CurrentCulture = culture;
+				}
+				Assert.Equal("loc(-89.65,39.78,10)", LastScript(web));
+
+				// the login view closes, and a failed profile request answers its error
+				Host.FollowLink("webview", "fblogon://gotLogin");
+				Assert.Contains("WebView: https://www.facebook.com/dialog/oauth", Host.Screen());
+				Host.FollowLink("webview", "fbkill://");
+				Assert.DoesNotContain("facebook.com", Host.Screen());
+				Host.FollowLink("webview", "fblogon://gotLogin");
+				Host.FollowLink("WebView", "https://www.facebook.com/connect/login_success.html#access_token=abc");
+				Assert.StartsWith("gotLogin('{\"error\":", LastScript(web));
+
+				// a script's confirm keeps its dialog on the back key until it is answered
+				var confirm = new JsResult();
+				web.WebChromeClient.OnJsConfirm(web, web.Url, "Leave?", confirm);
+				Host.Back();
+				Host.RunUntilIdle();
+				Assert.Contains("message: Leave?", Host.Screen());
+				Host.Tap("Cancel");
+				Assert.False(confirm.Confirmed);
 
 				Host.FollowLink("webview", page);
 				Assert.Contains("text: Our story Founded in 1990.", Host.Screen());
@@ -119,6 +166,9 @@ namespace Folio.Tests
 				Assert.Contains("text: Sample Bistro Fresh food every day.", Host.Screen());
 				Host.Tap("buttonForwardEnabled");
 				Assert.Contains("text: About the bistro Family run since 1990.", Host.Screen());
+				// a remote site gets no bridge to the app's stored values
+				Host.FollowLink("webView", "setvar://color#red");
+				Assert.Null(AppManager.Users.CurrentUser.GetValue("color"));
 			}
 		}
 

@@ -85,6 +85,17 @@ namespace Folio.Tests
 		}
 
 		[Fact]
+		public void ADashboardWithoutAHeaderFileOpens()
+		{
+			using (var app = new AppHost())
+			{
+				EditContent(app, "<option key=\"background-file\" file=\"true\">contents/dashboard/title.html</option>", "");
+
+				Assert.Contains("widgetText: Locations", app.ToDashboard());
+			}
+		}
+
+		[Fact]
 		public void TheFlyoutAndTheOptionsMenuListTheModulesAndOpenThem()
 		{
 			using (var app = new AppHost())

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Net;
+using System.Globalization;
 using System.Xml.Linq;
 
 using Android.Views;
@@ -89,12 +90,12 @@ namespace folio_android.Controls
 								if(loc.IndexOf(',') != -1) {
 									// check to see if any locations match
 									var lo = loc.Split(',');
-									if(!string.IsNullOrEmpty((from n in lo where n.Equals(Norralor.Globals.Locations.Current.Id) select n).FirstOrDefault()))
+									if(!string.IsNullOrEmpty((from n in lo where n.Equals(l.Id) select n).FirstOrDefault()))
 										bShowLoyalTreeSignupButton = true;
 								}
 								else {
 									// check to see if module is for the current location
-									if(loc.Equals(Norralor.Globals.Locations.Current.Id))
+									if(loc.Equals(l.Id))
 										bShowLoyalTreeSignupButton = true;
 								}
 							}
@@ -112,7 +113,7 @@ namespace folio_android.Controls
 
 				string locCurr = l.ToJSON().Replace("\"", "\\\"");
 
-				string js2 = string.Format("initDashboard(\"{0}\", \"{1}\", " + (bIsLoyaltyTree ? "true" : "false") + ", " + (bShowLoyalTreeSignupButton ? "true" : "false") + ", \"" + LTSignupMsg + "\");", js, locCurr);
+				string js2 = string.Format("initDashboard(\"{0}\", \"{1}\", " + (bIsLoyaltyTree ? "true" : "false") + ", " + (bShowLoyalTreeSignupButton ? "true" : "false") + ", \"{2}\");", js, locCurr, LTSignupMsg);
 
 				wv.SetWebViewClient(new TitleWebViewClient(context, js2));
 				wv.SetWebChromeClient(new MainWebChromeClient());
@@ -121,84 +122,86 @@ namespace folio_android.Controls
 				wv.SetWebViewClient(new TitleWebViewClient(context, null));
 
 			string strCurFile = Norralor.Globals.Dashboard.Options.GetAsFile("background-file", "");
-			string strNewFile = Path.Combine(Path.GetDirectoryName(strCurFile), "not-button.png");
-			if(!File.Exists(strNewFile)) {
-				Stream s = context.Assets.Open("not-button.png");
-				using (var destination = new FileStream(strNewFile, FileMode.Create)) {
+			if (!string.IsNullOrEmpty(strCurFile)) {
+				string strNewFile = Path.Combine(Path.GetDirectoryName(strCurFile), "not-button.png");
+				if(!File.Exists(strNewFile)) {
+					Stream s = context.Assets.Open("not-button.png");
+					using (var destination = new FileStream(strNewFile, FileMode.Create)) {
+						try {
+							s.CopyTo(destination);
+						}
+						catch (Exception) {
+						}
+						destination.Close();
+					}
+					s.Close();
+				}
+
+
+				// If we have not yet marked up the HTML file, then do so...
+				string title_contents = File.ReadAllText(strCurFile);
+
+				if (!string.IsNullOrEmpty(title_contents) && (title_contents.IndexOf("setNotificationNumber") == -1)) {
+					int head = title_contents.IndexOf("</style>");
+					if(head > -1) {
+						title_contents = title_contents.Substring(0, head) +
+							"\r\n\r\n.notification div {\r\n" +
+							"background: url(not-button.png) no-repeat; \r\n" +
+							"background-size: 16px 16px;\r\n" +
+							"background-position:10px 8px;\r\n" +
+							"background-color: rgba(0,0,0,0.5);\r\n" +
+							"width: auto;\r\n" +
+							"height: 25px;\r\n" +
+							"padding-right: 10px;\r\n" +
+							"border-radius: 4px;\r\n" +
+							"-webkit-font-smoothing: antialiased;\r\n" +
+							"}\r\n" +
+							".rednotification div {\r\n" +
+							"background: url(not-button.png) no-repeat; \r\n" +
+							"background-size: 16px 16px;\r\n" +
+							"background-position:10px 8px;\r\n" +
+							"background-color: rgba(192,0,0,0.5);\r\n" +
+							"width: auto;\r\n" +
+							"height: 25px;\r\n" +
+							"padding-right: 10px;\r\n" +
+							"border-radius: 4px;\r\n" +
+							"-webkit-font-smoothing: antialiased;\r\n" +
+							"}\r\n" +
+							title_contents.Substring(head);
+					}
+					head = title_contents.IndexOf("</script>");
+					if(head > -1) {
+						title_contents = title_contents.Substring(0, head) +
+							"\r\n\r\n" +
+							"\tfunction setNotificationNumber(iValue) {\r\n" +
+							"\t\tif(iValue == 0) {\r\n" +
+							"\t\t\tdocument.getElementById('not').innerText = 'Notifications';\r\n" +
+							"\t\t\tdocument.getElementById('notDiv').className='notification hotspot';\r\n" +
+							"\t\t} else " +
+							" {\r\n" +
+							"\t\t\tif(iValue == 1) document.getElementById('not').innerText = iValue + '  Notification';\r\n" +
+							"\t\t\telse " +
+							" document.getElementById('not').innerText = iValue + '  Notifications'; " +
+							"document.getElementById('notDiv').className='rednotification hotspot';\r\n" +
+							"\t\t}\r\n" +
+							"\t}\r\n" +
+							"\r\n" +
+							title_contents.Substring(head);
+					}
+					head = title_contents.IndexOf("</body>");
+					if(head > -1) {
+						title_contents = title_contents.Substring(0, head) +
+							"<div class='clear'></div>\r\n\r\n" +
+							"<div id='notDiv' class='notification hotspot'>\r\n" +
+							"<a id='notA' href='folio://modules/notifications'>\r\n" +
+							"<div id='not'>Notifications</div></a></div>\r\n" +
+							title_contents.Substring(head);
+					}
 					try {
-						s.CopyTo(destination);
+						File.WriteAllText(strCurFile, title_contents);
 					}
-					catch (Exception) {
+					catch(Exception) {
 					}
-					destination.Close();
-				}
-				s.Close();
-			}
-
-
-			// If we have not yet marked up the HTML file, then do so...
-			string title_contents = File.ReadAllText(strCurFile);
-
-			if (!string.IsNullOrEmpty(title_contents) && (title_contents.IndexOf("setNotificationNumber") == -1)) {
-				int head = title_contents.IndexOf("</style>");
-				if(head > -1) {
-					title_contents = title_contents.Substring(0, head) +
-						"\r\n\r\n.notification div {\r\n" +
-						"background: url(not-button.png) no-repeat; \r\n" +
-						"background-size: 16px 16px;\r\n" +
-						"background-position:10px 8px;\r\n" +
-						"background-color: rgba(0,0,0,0.5);\r\n" +
-						"width: auto;\r\n" +
-						"height: 25px;\r\n" +
-						"padding-right: 10px;\r\n" +
-						"border-radius: 4px;\r\n" +
-						"-webkit-font-smoothing: antialiased;\r\n" +
-						"}\r\n" +
-						".rednotification div {\r\n" +
-						"background: url(not-button.png) no-repeat; \r\n" +
-						"background-size: 16px 16px;\r\n" +
-						"background-position:10px 8px;\r\n" +
-						"background-color: rgba(192,0,0,0.5);\r\n" +
-						"width: auto;\r\n" +
-						"height: 25px;\r\n" +
-						"padding-right: 10px;\r\n" +
-						"border-radius: 4px;\r\n" +
-						"-webkit-font-smoothing: antialiased;\r\n" +
-						"}\r\n" +
-						title_contents.Substring(head);
-				}
-				head = title_contents.IndexOf("</script>");
-				if(head > -1) {
-					title_contents = title_contents.Substring(0, head) +
-						"\r\n\r\n" +
-						"\tfunction setNotificationNumber(iValue) {\r\n" +
-						"\t\tif(iValue == 0) {\r\n" +
-						"\t\t\tdocument.getElementById('not').innerText = 'Notifications';\r\n" +
-						"\t\t\tdocument.getElementById('notDiv').className='notification hotspot';\r\n" +
-						"\t\t} else " +
-						" {\r\n" +
-						"\t\t\tif(iValue == 1) document.getElementById('not').innerText = iValue + '  Notification';\r\n" +
-						"\t\t\telse " +
-						" document.getElementById('not').innerText = iValue + '  Notifications'; " +
-						"document.getElementById('notDiv').className='rednotification hotspot';\r\n" +
-						"\t\t}\r\n" +
-						"\t}\r\n" +
-						"\r\n" +
-						title_contents.Substring(head);
-				}
-				head = title_contents.IndexOf("</body>");
-				if(head > -1) {
-					title_contents = title_contents.Substring(0, head) +
-						"<div class='clear'></div>\r\n\r\n" +
-						"<div id='notDiv' class='notification hotspot'>\r\n" +
-						"<a id='notA' href='folio://modules/notifications'>\r\n" +
-						"<div id='not'>Notifications</div></a></div>\r\n" +
-						title_contents.Substring(head);
-				}
-				try {
-					File.WriteAllText(strCurFile, title_contents);
-				}
-				catch(Exception) {
 				}
 			}
 
@@ -237,7 +240,7 @@ namespace folio_android.Controls
 
 			View container;
 			bool imageMod = false;
-			string sCurrentLocation = Norralor.Globals.Locations.Current.Id;
+			string sCurrentLocation = l == null ? null : l.Id;
 			foreach (Section section in AppManager.Content.Shell.Sections.OrderBy(o => o.Order).ToList()) {
 				foreach (Module module in section.Modules) {
 					bool add = false;
@@ -698,6 +701,11 @@ namespace folio_android.Controls
 					return true;
 				}
 				Log.Debug("Vanity", "HtmlWebViewClient:ShouldOverrideUrlLoading(): url=" + url.ToLower());
+				string sPageUrl = view.Url == null ? "" : view.Url.ToLower();
+				if((sPageUrl.StartsWith("http://") || sPageUrl.StartsWith("https://")) && url.Contains("://") && !url.ToLower().StartsWith("http") && !url.ToLower().StartsWith("folio:") && !url.ToLower().StartsWith("newtab:")) {
+					// The bridge schemes answer the app's own pages, not a remote site shown in this view
+					return true;
+				}
 				if(url.ToLower().StartsWith("setvar://")) {
 					string[] data = url.Substring(9).Split(new char[] { '#' });
 					if(data.Length == 2) {
@@ -747,7 +755,7 @@ namespace folio_android.Controls
 						data.RemoveAt(0);
 						// store the value to the global "user.xml"
 						User cur = AppManager.Users.CurrentUser;
-						for(int dt=0; dt<data.Count; dt+=2) {
+						for(int dt=0; dt+1<data.Count; dt+=2) {
 							cur.SetValue(data[dt], data[dt+1]);	
 						}
 						new Cyvetix.Folio.Stores.Users().Update(cur);
@@ -762,7 +770,7 @@ namespace folio_android.Controls
 					if(data.Length == 2) {	
 						string value = AppManager.Users.CurrentUser.GetValue(data[0]);
 						m_a.RunOnUiThread(new Action(() => {
-							view.LoadUrl("javascript:" + data[1] + "('" + value + "')");
+							view.LoadUrl("javascript:" + data[1] + "('" + JSTitleHooks.EscapeForJs(value ?? "") + "')");
 						}));
 					}
 					return true;
@@ -777,10 +785,10 @@ namespace folio_android.Controls
 								var x = AppManager.Users.CurrentUser.GetValue(s);
 								if(x == null)
 									x = "";
-								pvals.Add("'" + s + "':'" + x + "'");
+								pvals.Add("'" + s + "':'" + JSTitleHooks.EscapeForJs(x) + "'");
 							}
 						}
-						string sOutput = string.Join(",", pvals);
+						string sOutput = string.Join(",", pvals).Replace("\\", "\\\\").Replace("\"", "\\\"");
 						m_a.RunOnUiThread(new Action(() => {
 							view.LoadUrl("javascript:" + sCallback + "(\"{" + sOutput + "}\")");
 						}));
@@ -836,7 +844,7 @@ namespace folio_android.Controls
 						Norralor.LocationChangedArgs location = Norralor.Globals.GPSLocation.GetLastKnownLocation();
 						m_a.RunOnUiThread(new Action(() => {
 							if(location != null)
-								view.LoadUrl("javascript:" + sFunction + "(" + location.Longitude.ToString() + "," + location.Latitude.ToString() + "," + location.Accuracy.ToString() + ")");
+								view.LoadUrl("javascript:" + sFunction + "(" + location.Longitude.ToString(CultureInfo.InvariantCulture) + "," + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Accuracy.ToString(CultureInfo.InvariantCulture) + ")");
 							else
 								view.LoadUrl("javascript:" + sFunction + "(0.0,0.0,0.0)");
 						}));
@@ -853,9 +861,9 @@ namespace folio_android.Controls
 						// Store active location details
 						items.Add("\"title\":\"" + Norralor.Globals.Locations.Current.Title + "\"");
 						items.Add("\"description\":\"" + Norralor.Globals.Locations.Current.Description + "\"");;
-						items.Add("\"latitude\":" + Norralor.Globals.Locations.Current.Lat + "");
-						items.Add("\"longitude\":" + Norralor.Globals.Locations.Current.Lng + "");
-						items.Add("\"distance\":" + Norralor.Globals.Locations.Current.Distance + "");
+						items.Add("\"latitude\":" + Norralor.Globals.Locations.Current.Lat.ToString(CultureInfo.InvariantCulture));
+						items.Add("\"longitude\":" + Norralor.Globals.Locations.Current.Lng.ToString(CultureInfo.InvariantCulture));
+						items.Add("\"distance\":" + Norralor.Globals.Locations.Current.Distance.ToString(CultureInfo.InvariantCulture));
 						items.Add("\"address1\":\"" + Norralor.Globals.Locations.Current.Info.Address.Address1 + "\"");
 						items.Add("\"address2\":\"" + Norralor.Globals.Locations.Current.Info.Address.Address2 + "\"");
 						items.Add("\"city\":\"" + Norralor.Globals.Locations.Current.Info.Address.City + "\"");
@@ -921,15 +929,15 @@ namespace folio_android.Controls
 								}
 								string sResult = "";
 								if(!string.IsNullOrEmpty(e.Result)) {
-									sResult = e.Result.Replace("'", "\\'");
+									sResult = JSTitleHooks.EscapeForJs(e.Result);
 								}
-								string s = "javascript:" + qparts[1] + "('" + sResult + "')";
+								string s = qparts[1] + "('" + sResult + "')";
 								m_a.RunOnUiThread (new Action (() => {
-									view.LoadUrl (s);
+									view.EvaluateJavascript (s, null);
 								}));
 							};
 							try {
-								var session = Settings.GetString("LTSession", "");
+								var session = JSTitleHooks.SessionTokenFor(new Uri(sNewUrl));
 								if (!string.IsNullOrEmpty (session)) {
 									wc.Headers.Add ("USER-SESSION-TOKEN", session);
 								}
@@ -969,15 +977,16 @@ namespace folio_android.Controls
 							if(!string.IsNullOrEmpty(session)) {
 								Log.Debug("Norralor", "Found header token");
 								Settings.SetString("LTSession", session);
+								Settings.SetString("LTSessionHost", new Uri(sNewUrl).Host);
 							}
 
-							string s = "javascript:" + qparts[1] + "('" + e.Result.Replace("'", "\\'") + "')";
+							string s = qparts[1] + "('" + JSTitleHooks.EscapeForJs(e.Result) + "')";
 							m_a.RunOnUiThread(new Action(() => {
-								view.LoadUrl(s);
+								view.EvaluateJavascript(s, null);
 							}));
 						};
 						try {
-							var session = Settings.GetString("LTSession", "");
+							var session = JSTitleHooks.SessionTokenFor(new Uri(sNewUrl));
 							if (!string.IsNullOrEmpty (session)) {
 								Log.Debug ("Norralor", "Found session in header");
 								wc.Headers.Add ("USER-SESSION-TOKEN", session);
@@ -1104,7 +1113,7 @@ namespace folio_android.Controls
 					}
 				}
 				else if(url.ToLower().StartsWith("newtab:")) {
-					Intent intentn = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.ToLower().Substring(7)));
+					Intent intentn = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.Substring(7)));
 					m_activity.StartActivity(intentn);
 					return true;
 				}

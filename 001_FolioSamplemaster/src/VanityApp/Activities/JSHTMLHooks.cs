@@ -61,7 +61,7 @@ namespace folio_android.Activities
 				if (sValue == null) {
 					sValue = "";
 				}
-				values.Add ("'" + n + "':'" + sValue + "'");
+				values.Add ("'" + n + "':'" + Controls.JSTitleHooks.EscapeForJs (sValue) + "'");
 			}
 			var res = string.Join (",", values);
 			return "{" + res + "}";
@@ -78,7 +78,7 @@ namespace folio_android.Activities
 			var avarlen = avars.Length;
 			var avari = 0;
 			Cyvetix.Folio.Models.User user = AppManager.Users.CurrentUser;
-			while (avari < avarlen) {
+			while (avari + 1 < avarlen) {
 				string sVarName = avars [avari];
 				string sVarValue = avars [avari + 1];
 				user.SetValue (sVarName, sVarValue);
@@ -197,13 +197,13 @@ namespace folio_android.Activities
 				}
 				var result = "";
 				if (!string.IsNullOrEmpty (e.Result)) {
-					result = e.Result.Replace("'","\\'");
+					result = Controls.JSTitleHooks.EscapeForJs (e.Result);
 				}
-				var jsResult = "javascript:" + callbackFunction + "('" + result + "')";
+				var jsResult = callbackFunction + "('" + result + "')";
 				m_a.RunOnUiThread(() =>
 					{
-						m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
-							jsResult
+						m_a.FindViewById<WebView>(Resource.Id.webview).EvaluateJavascript(
+							jsResult, null
 						);
 					});
 			};
@@ -244,28 +244,29 @@ namespace folio_android.Activities
 				if (!string.IsNullOrEmpty (userSessionToken)) {
 					Android.Util.Log.Debug ("Norralor", "Found header token");
 					Cymetra.Settings.SetString ("LTSession", userSessionToken);
+					Cymetra.Settings.SetString ("LTSessionHost", new Uri ("https://" + url).Host);
 				}
 
 				var result = "";
 				if (!string.IsNullOrEmpty (e.Result)) {
-					result = e.Result.Replace("'","\\'");
+					result = Controls.JSTitleHooks.EscapeForJs (e.Result);
 				}
-				var jsResult = "javascript:" + callbackFunction + "('" + result + "')";
+				var jsResult = callbackFunction + "('" + result + "')";
 				m_a.RunOnUiThread(() =>
 					{
-						m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
-							jsResult
+						m_a.FindViewById<WebView>(Resource.Id.webview).EvaluateJavascript(
+							jsResult, null
 						);
 					});
 			};
 			try {
-				string sToken = Cymetra.Settings.GetString ("LTSession", "");
+				string sToken = Controls.JSTitleHooks.SessionTokenFor (new Uri ("https://" + url));
 				if (!string.IsNullOrEmpty (sToken)) {
 					Android.Util.Log.Debug ("Norralor", "Found session in header");
 					wc.Headers.Add ("USER-SESSION-TOKEN", sToken);
 					Console.WriteLine ("Adding session header");
 				}
-				wc.DownloadStringAsync(new Uri ("http://" + url));
+				wc.DownloadStringAsync(new Uri ("https://" + url));
 			} catch (Exception ex) {
 				String sMsg = ex.Message.Replace ("'", "\\'");
 				if (ex.InnerException != null) {
@@ -329,6 +330,12 @@ namespace folio_android.Activities
 						wc.DownloadStringCompleted += (sender, e) => {
 							Threading.InvokeOnMainThread(() => {
 								wc.Dispose();
+								if (e.Error != null) {
+									m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(
+										"javascript:" + sCallback + "('{\"error\":\"" + Controls.JSTitleHooks.EscapeForJs (e.Error.Message) + "\"}')"
+									);
+									return;
+								}
 								FBData2 data = Newtonsoft.Json.JsonConvert.DeserializeObject<FBData2>(e.Result);
 								var jsonResult = "{\"email\":\"" + data.email + "\",\"token\":\"" + code + "\",\"birthday\":\"01/01/1970\"}";
 								m_a.FindViewById<WebView>(Resource.Id.webview).LoadUrl(

@@ -45,6 +45,7 @@ namespace folio_android.Controls
 			AlertDialog.Builder builder = new AlertDialog.Builder(m_a);
 			builder.SetTitle(Shell.Title)
 				.SetMessage(message)
+				.SetCancelable(false)
 				.SetPositiveButton(Android.Resource.String.Ok, delegate(object s, DialogClickEventArgs e)
 				{
 					result.Confirm();

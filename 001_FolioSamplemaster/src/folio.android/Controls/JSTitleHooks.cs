@@ -25,9 +25,15 @@ namespace folio_android.Controls
       m_a = a;
     }
 
-    private static string EscapeForJs(string sValue)
+    internal static string EscapeForJs(string sValue)
     {
       return sValue.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
+    }
+
+    // The session token goes only over https, and only to the host that gave it
+    internal static string SessionTokenFor(Uri uri)
+    {
+      return uri.Scheme == Uri.UriSchemeHttps && uri.Host == Cymetra.Settings.GetString("LTSessionHost", "") ? Cymetra.Settings.GetString("LTSession", "") : "";
     }
 
     [JavascriptInterface]
@@ -75,29 +81,30 @@ namespace folio_android.Controls
           {
             Android.Util.Log.Debug("Norralor", "Found header token");
             Cymetra.Settings.SetString("LTSession", sSessionToken);
+            Cymetra.Settings.SetString("LTSessionHost", new Uri("https://" + url).Host);
           }
           string sResult = "";
           if (!string.IsNullOrEmpty(e.Result))
           {
             sResult = EscapeForJs(e.Result);
           }
-          var sCallbackJS = "javascript:" + callbackFunction + "('" + sResult + "')";
+          var sCallbackJS = callbackFunction + "('" + sResult + "')";
           m_a.RunOnUiThread(new System.Action(() =>
           {
-            m_a.FindViewById<WebView>(Resource.Id.top_webView).LoadUrl(sCallbackJS);
+            m_a.FindViewById<WebView>(Resource.Id.top_webView).EvaluateJavascript(sCallbackJS, null);
           }));
         }
       };
       try
       {
-        string sToken = Cymetra.Settings.GetString("LTSession", "");
+        string sToken = SessionTokenFor(new Uri("https://" + url));
         if (!string.IsNullOrEmpty(sToken))
         {
           Android.Util.Log.Debug("Norralor", "Found session in header");
           wc.Headers.Add("USER-SESSION-TOKEN", sToken);
           System.Console.WriteLine("Adding session header");
         }
-        wc.DownloadStringAsync(new Uri("http://" + url));
+        wc.DownloadStringAsync(new Uri("https://" + url));
       }
       catch(System.Exception ex)
       {

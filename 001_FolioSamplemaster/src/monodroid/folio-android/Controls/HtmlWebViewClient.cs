@@ -18,6 +18,7 @@ using Android.Util;
 using Android.Graphics.Drawables;
 using System.IO;
 using System.Net;
+using System.Globalization;
 using Android.Views.InputMethods;
 using Cymetra.And;
 using ZXing.Mobile;
@@ -128,6 +129,12 @@ namespace folio_android.Controls
             }
             string canonicalUrl = url.ToLower();
             Android.Util.Log.Debug("Norralor", "HtmlWebViewClient:ShouldOverrideUrlLoading(): url=" + canonicalUrl);
+            string sPageUrl = view.Url == null ? "" : view.Url.ToLower();
+            if ((sPageUrl.StartsWith("http://") || sPageUrl.StartsWith("https://")) && canonicalUrl.Contains("://") && !canonicalUrl.StartsWith("http") && !canonicalUrl.StartsWith("folio:") && !canonicalUrl.StartsWith("newtab:"))
+            {
+                // The bridge schemes answer the app's own pages, not a remote site shown in this view
+                return true;
+            }
             if (canonicalUrl.StartsWith("setvar://"))
             {
                 var sVarData = url.Substring(9).Split('#');
@@ -172,7 +179,7 @@ namespace folio_android.Controls
             }
             if (canonicalUrl.StartsWith("fblogon://"))
             {
-                string sCallback = canonicalUrl.Substring(10);
+                string sCallback = url.Substring(10);
 
 
                 Cymetra.Threading.InvokeOnMainThread(delegate()
@@ -195,6 +202,11 @@ namespace folio_android.Controls
                                 Cymetra.Threading.InvokeOnMainThread(delegate()
                                 {
                                     wc.Dispose();
+                                    if (e.Error != null)
+                                    {
+                                        view.LoadUrl("javascript:" + sCallback + "('{\"error\":\"" + JSTitleHooks.EscapeForJs(e.Error.Message) + "\"}')");
+                                        return;
+                                    }
                                     var data = Newtonsoft.Json.JsonConvert.DeserializeObject<FBData>(e.Result);
 
                                     string callback = "{\"email\":\"" + data.email + "\",\"token\":\"" + code + "\",\"birthday\":\"" + data.birthday + "\"}";
@@ -233,7 +245,7 @@ namespace folio_android.Controls
                     {
 
 
-                        view.RemoveView(rootView.GetChildAt(i));
+                        rootView.RemoveView(rootView.GetChildAt(i));
 
                         break;
                     }
@@ -248,7 +260,7 @@ namespace folio_android.Controls
 
             if (canonicalUrl.StartsWith("fblogoff://"))
             {
-                string sCallback = canonicalUrl.Substring(11);
+                string sCallback = url.Substring(11);
 
                 DeleteCacheandCookies();
                 view.LoadUrl("javascript:"+sCallback+"()");
@@ -281,7 +293,7 @@ namespace folio_android.Controls
                     string sCallback = sData[0];
                     sData.RemoveAt(0);
                     var user = Cyvetix.Folio.AppManager.Users.CurrentUser;
-                    for (int x = 0; x < sData.Count; x+=2)
+                    for (int x = 0; x + 1 < sData.Count; x+=2)
                     {
                         user.SetValue(sData[x], sData[x + 1]);                        
                     }
@@ -304,7 +316,7 @@ namespace folio_android.Controls
 
                     m_a.RunOnUiThread(delegate()
                     {
-                    view.LoadUrl("javascript:"+sData[1]+"('"+sValue+"')");
+                    view.LoadUrl("javascript:"+sData[1]+"('"+JSTitleHooks.EscapeForJs(sValue ?? "")+"')");
                     });
                 }
                 return true;
@@ -326,12 +338,12 @@ namespace folio_android.Controls
                             {
                                 value = "";
                             }
-                            items.Add("'" + wSet + "':'" + value + "'");
+                            items.Add("'" + wSet + "':'" + JSTitleHooks.EscapeForJs(value) + "'");
                         }
                     }
 
 
-                    string sOutput = string.Join(",",items);
+                    string sOutput = string.Join(",",items).Replace("\\", "\\\\").Replace("\"", "\\\"");
                     m_a.RunOnUiThread(delegate()
                     {
                         view.LoadUrl("javascript:" + sCallback + "(\"{" + sOutput + "}\")");
@@ -405,7 +417,7 @@ namespace folio_android.Controls
                     {
                         if (location != null)
                         {
-                            view.LoadUrl("javascript:" + sFunction + "(" + location.Longitude.ToString() + "," + location.Latitude.ToString() + "," + location.Accuracy.ToString() + ")");
+                            view.LoadUrl("javascript:" + sFunction + "(" + location.Longitude.ToString(CultureInfo.InvariantCulture) + "," + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Accuracy.ToString(CultureInfo.InvariantCulture) + ")");
                         }
                         else
                         {
@@ -425,9 +437,9 @@ namespace folio_android.Controls
                     items.Add("\"name\":\"" + Norralor.Globals.Shell.Title.Replace("'", "\\'").Replace("&", "&amp;") + "\"");
                     items.Add("\"title\":\"" + Norralor.Globals.Locations.Current.Title + "\"");
                     items.Add("\"description\":\"" + Norralor.Globals.Locations.Current.Description + "\"");
-                    items.Add("\"latitude\":" + Norralor.Globals.Locations.Current.Lat + "");
-                    items.Add("\"longitude\":" + Norralor.Globals.Locations.Current.Lng + "");
-                    items.Add("\"distance\":" + Norralor.Globals.Locations.Current.Distance + "");
+                    items.Add("\"latitude\":" + Norralor.Globals.Locations.Current.Lat.ToString(CultureInfo.InvariantCulture));
+                    items.Add("\"longitude\":" + Norralor.Globals.Locations.Current.Lng.ToString(CultureInfo.InvariantCulture));
+                    items.Add("\"distance\":" + Norralor.Globals.Locations.Current.Distance.ToString(CultureInfo.InvariantCulture));
                     items.Add("\"address1\":\"" + Norralor.Globals.Locations.Current.Info.Address.Address1 + "\"");
                     items.Add("\"address2\":\"" + Norralor.Globals.Locations.Current.Info.Address.Address2 + "\"");
                     items.Add("\"city\":\"" + Norralor.Globals.Locations.Current.Info.Address.City + "\"");
@@ -512,23 +524,24 @@ namespace folio_android.Controls
                             string result = "";
                             if (!string.IsNullOrEmpty(e.Result))
                             {
-                                result = e.Result.Replace("'", "\\'");
+                                result = JSTitleHooks.EscapeForJs(e.Result);
                             }
-                            string sScript = "javascript:" + sParts[1] + "('" + result + "')";
+                            string sScript = sParts[1] + "('" + result + "')";
                             string sHeaderSession = wc.ResponseHeaders.Get("USER-SESSION-TOKEN");
                             if (!string.IsNullOrEmpty(sHeaderSession))
                             {
                                 System.Console.WriteLine("Got session header");
                                 Cymetra.Settings.SetString("LTSession", sHeaderSession);
+                                Cymetra.Settings.SetString("LTSessionHost", new System.Uri("http://" + sParts[0]).Host);
                             }
                             m_a.RunOnUiThread(delegate()
                             {
-                                view.LoadUrl(sScript);
+                                view.EvaluateJavascript(sScript, null);
                             });
                         };
                         try
                         {
-                            string sSessionid = Cymetra.Settings.GetString("LTSession", "");
+                            string sSessionid = JSTitleHooks.SessionTokenFor(new System.Uri("http://" + sParts[0]));
                             if (!string.IsNullOrEmpty(sSessionid))
                             {
                                 wc.Headers.Add("USER-SESSION-TOKEN", sSessionid);
@@ -578,18 +591,19 @@ namespace folio_android.Controls
                         {
                             Android.Util.Log.Debug("Norralor", "Found header token");
                             Cymetra.Settings.SetString("LTSession", sHeaderSession);
+                            Cymetra.Settings.SetString("LTSessionHost", new System.Uri("https://" + sParts[0]).Host);
                         }
-                        var sScript = ("javascript:" + sParts[1] + "('" + e.Result.Replace("'", "\\'") + "')");
+                        var sScript = (sParts[1] + "('" + JSTitleHooks.EscapeForJs(e.Result) + "')");
                         m_a.RunOnUiThread(delegate()
                         {
                             Android.Util.Log.Debug("Norralor", "calling " + sScript);
-                            view.LoadUrl(sScript);
+                            view.EvaluateJavascript(sScript, null);
                         });
 
                     };
                     try
                     {
-                        string sSessionid = Cymetra.Settings.GetString("LTSession", "");
+                        string sSessionid = JSTitleHooks.SessionTokenFor(new System.Uri("https://" + sParts[0]));
                         if (!string.IsNullOrEmpty(sSessionid))
                         {
                             Android.Util.Log.Debug("Norralor", "Found session in header");
@@ -754,7 +768,7 @@ namespace folio_android.Controls
             {
                 if (canonicalUrl.StartsWith("newtab:"))
                 {
-                    Intent i = new Intent(Intent.ActionView, Android.Net.Uri.Parse(canonicalUrl.Substring(7)));
+                    Intent i = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.Substring(7)));
                     m_a.StartActivity(i);
                     return true;
                 }
