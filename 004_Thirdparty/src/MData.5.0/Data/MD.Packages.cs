@@ -290,9 +290,15 @@ namespace MData
 			long uncompressedSize = zip.Size();
 			Stream fsInput = File.OpenRead(sFilename);
 			ZipInputStream zipInput = new ZipInputStream(fsInput);
+			string sFullOutputPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(sOutputPath)) + Path.DirectorySeparatorChar;
 
 			ZipEntry entry = null;
 			while ((entry = zipInput.NextEntry) != null) {
+				if (!Path.GetFullPath(Path.Combine(sOutputPath, entry.Name)).StartsWith(sFullOutputPath, StringComparison.Ordinal)) {
+					// entry would land outside the output folder
+					bSuccess = false;
+					continue;
+				}
 				if (entry.IsDirectory) {
 					// create directory
 					string directoryName = Path.Combine(sOutputPath, entry.Name);
