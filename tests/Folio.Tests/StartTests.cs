@@ -43,6 +43,35 @@ namespace Folio.Tests
 		}
 
 		[Fact]
+		public void AStartWithoutTheMainPackageInstallsItAgainAndStillChecksForUpdates()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				Directory.Delete(Path.Combine(app.PackagesFolder, "samplepackage10001-v2"), true);
+
+				app.Launch();
+
+				Assert.Equal("Sample Bistro", Norralor.Globals.Shell.Title);
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
+				Assert.Equal(1, AppManager.Packages.CheckForUpdates());
+			}
+		}
+
+		[Fact]
+		public void AMainPackageWithoutContentXmlIsReportedAsSuch()
+		{
+			using (var app = new AppHost())
+			{
+				File.Delete(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"));
+
+				Assert.Contains("content.xml", app.Launch());
+				// the next start finds the main package installed without it
+				Assert.Contains("content.xml", app.Launch());
+			}
+		}
+
+		[Fact]
 		public void WithNoPackagesOnTheServerTheSplashAlerts()
 		{
 			using (var app = new AppHost())

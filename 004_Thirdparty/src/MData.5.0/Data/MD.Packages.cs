@@ -455,8 +455,9 @@ namespace MData
 											if (this.InstallPackage(pi)) { nCurrentPackage++; }
 										}
 									}
+									bSuccess = nCurrentPackage > nTotalPackages;
 								} else {
-									List<AsyncDependency> deps = GetAsyncDependencies(mainPackage.ID).Where(o=>o.ClientDownload==true).ToList();
+									List<AsyncDependency> deps = (GetAsyncDependencies(mainPackage.ID) ?? new List<AsyncDependency>()).Where(o=>o.ClientDownload==true).ToList();
 									if (deps != null && deps.Count > 0) {
 										int depsLength = deps.Count;
 										int depCounter = 0;
@@ -486,9 +487,9 @@ namespace MData
 					string sPath = Path.Combine(m_context.ApplicationContext.FilesDir.AbsolutePath, "packages");
 					Directory.Delete(sPath, true);
 					Directory.CreateDirectory(sPath);
-					return EnsurePackagesAreInstalled(bIgnoreDependenciesAndInstallAll, true, updateCallback);
+					bSuccess = EnsurePackagesAreInstalled(bIgnoreDependenciesAndInstallAll, true, updateCallback);
 				} else {
-					List<AsyncDependency> deps = GetAsyncDependencies(mainPackage.ID).Where(o=>o.ClientDownload==true).ToList();
+					List<AsyncDependency> deps = (GetAsyncDependencies(mainPackage.ID) ?? new List<AsyncDependency>()).Where(o=>o.ClientDownload==true).ToList();
 					if ((deps.Count + 1) != localPackages.Count) {
 						if (MPackages.IsHostReachable(sPackageServer.Substring(sPackageServer.IndexOf("://")+3), m_context) == false) { 
 							if (!bIgnoreIsInstalling) Settings.SetBool("IsInstalling", false);
