@@ -56,6 +56,7 @@ namespace MData
 
 			} catch (Exception e) {
 				System.Console.Write ("Exception reading config.xml: " + e.Message);
+				throw;
 			}
 		}
 
