@@ -290,9 +290,15 @@ namespace MData
 			long uncompressedSize = zip.Size();
 			Stream fsInput = File.OpenRead(sFilename);
 			ZipInputStream zipInput = new ZipInputStream(fsInput);
+			string sFullOutputPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(sOutputPath)) + Path.DirectorySeparatorChar;
 
 			ZipEntry entry = null;
 			while ((entry = zipInput.NextEntry) != null) {
+				if (!Path.GetFullPath(Path.Combine(sOutputPath, entry.Name)).StartsWith(sFullOutputPath, StringComparison.Ordinal)) {
+					// entry would land outside the output folder
+					bSuccess = false;
+					continue;
+				}
 				if (entry.IsDirectory) {
 					// create directory
 					string directoryName = Path.Combine(sOutputPath, entry.Name);
@@ -449,8 +455,9 @@ namespace MData
 											if (this.InstallPackage(pi)) { nCurrentPackage++; }
 										}
 									}
+									bSuccess = nCurrentPackage > nTotalPackages;
 								} else {
-									List<AsyncDependency> deps = GetAsyncDependencies(mainPackage.ID).Where(o=>o.ClientDownload==true).ToList();
+									List<AsyncDependency> deps = (GetAsyncDependencies(mainPackage.ID) ?? new List<AsyncDependency>()).Where(o=>o.ClientDownload==true).ToList();
 									if (deps != null && deps.Count > 0) {
 										int depsLength = deps.Count;
 										int depCounter = 0;
@@ -480,9 +487,9 @@ namespace MData
 					string sPath = Path.Combine(m_context.ApplicationContext.FilesDir.AbsolutePath, "packages");
 					Directory.Delete(sPath, true);
 					Directory.CreateDirectory(sPath);
-					return EnsurePackagesAreInstalled(bIgnoreDependenciesAndInstallAll, true, updateCallback);
+					bSuccess = EnsurePackagesAreInstalled(bIgnoreDependenciesAndInstallAll, true, updateCallback);
 				} else {
-					List<AsyncDependency> deps = GetAsyncDependencies(mainPackage.ID).Where(o=>o.ClientDownload==true).ToList();
+					List<AsyncDependency> deps = (GetAsyncDependencies(mainPackage.ID) ?? new List<AsyncDependency>()).Where(o=>o.ClientDownload==true).ToList();
 					if ((deps.Count + 1) != localPackages.Count) {
 						if (MPackages.IsHostReachable(sPackageServer.Substring(sPackageServer.IndexOf("://")+3), m_context) == false) { 
 							if (!bIgnoreIsInstalling) Settings.SetBool("IsInstalling", false);
