@@ -129,6 +129,7 @@ namespace Folio.Tests
 			{
 				var content = Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml");
 				AppHost.Replace(content, "<browser>internal</browser>", "<browser>external</browser>");
+				AppHost.Replace(content, "<urlmodule location=\"\">", "<urlmodule>");	// for every location
 				app.Launch();
 
 				Open("va-url1");

@@ -256,7 +256,7 @@ namespace folio_android.Controls
 						}
 						if (!string.IsNullOrEmpty (sCurrentLocation)) {
 							if (x != null) {
-								String loc = x.Attribute("location").Value;
+								String loc = (string)x.Attribute("location") ?? "";
 								if (loc.IndexOf (",") != -1)
 									add = loc.Contains (sCurrentLocation);
 								else if (!string.IsNullOrEmpty (loc))

@@ -47,7 +47,7 @@ namespace Norralor.Repositories
         protected void ParseUrlForLocation(Module module, string locationId, ref List<ModuleItem> items)
         {
             IEnumerable<XElement> elements = from el in module.XmlNode.Elements("urlmodule")
-                                             where el.Attribute("location").Value == locationId
+                                             where LoadAttribute(el, "location", false) == locationId
                                              select el;
 
             foreach (var element in elements)
