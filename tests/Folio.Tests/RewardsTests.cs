@@ -93,6 +93,8 @@ namespace Folio.Tests
 				Assert.Contains("0*: Coffee card", screen);
 				Assert.Contains("1: Lunch card", screen);
 				Assert.Contains("punch_button: Punch Card", screen);
+				// the card for every location is punched for the business, the other for its location
+				Assert.Equal(new[] { "1001/", "/2001" }, AppManager.Content.Shell.GetModule("va-punchcards1").GetTypedItems2<Norralor.Models.Punchcard>().Select(c => c.BusinessId + "/" + c.LocationId));
 
 				// the card's page gets the count from the server
 				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Buy 8 coffees, get 1 free\\\"", screen = Punch("1234"));

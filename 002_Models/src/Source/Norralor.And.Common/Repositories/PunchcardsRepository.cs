@@ -52,7 +52,7 @@ namespace Norralor.Repositories
                     punchcard.Folder = LoadAttribute(card, "folder");
                     punchcard.Folder = MakePathValue(module.Path, punchcard.Folder, "");
 
-                    if (String.IsNullOrEmpty(locationId))
+                    if (String.IsNullOrEmpty(LoadAttribute(element, "location", false)))
                     {
                         punchcard.BusinessId = Globals.Shell.Options.GetAsString("dto-business");
                         punchcard.LocationId = "";
