@@ -49,6 +49,8 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				// a card for every location
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), "<cards location=\"\">", "<cards>");
 				app.ToDashboard();
 
 				string screen = Choose("Punch Cards");

@@ -250,7 +250,7 @@ namespace folio_android.Controls
 							if (x == null)
 								x = module.XmlNode.Element("list");
 							if (x == null)
-								x = (from o in module.XmlNode.Elements ("cards") where o.Attribute ("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value) select o).FirstOrDefault ();
+								x = (from o in module.XmlNode.Elements ("cards") where (string)o.Attribute ("location") == sCurrentLocation || string.IsNullOrEmpty((string)o.Attribute("location")) select o).FirstOrDefault ();
 							if (x == null)
 								x = module.XmlNode.Element("images");
 						}

@@ -39,7 +39,7 @@ namespace Norralor.Repositories
         protected void ParseCardsForLocation(Module module, string locationId, ref List<ModuleItem> items)
         {
             IEnumerable<XElement> elements = from el in module.XmlNode.Elements("cards")
-                                             where el.Attribute("location").Value == locationId || string.IsNullOrEmpty(el.Attribute("location").Value)
+                                             where LoadAttribute(el, "location", false) == locationId || string.IsNullOrEmpty(LoadAttribute(el, "location", false))
                                              select el;
 
             foreach (var element in elements)
