@@ -147,7 +147,7 @@ namespace Norralor.Services
 						if (appBuild.Equals ("dev")) {
 							dtoUrl = "https://dev.dealsite.example/vanity/1.0/";				
 						} else {
-							dtoUrl = "http://www.dealsite.example/vanity/1.0";
+							dtoUrl = "https://www.dealsite.example/vanity/1.0";
 						}
 					}else {
 						dtoUrl ="https://dev.dealsite.example/vanity/1.0/";						
