@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Cymetra;
 using Cymetra.UI;
 using Cyvetix.Ios;
@@ -114,7 +115,7 @@ namespace Norralor
 
             if (!string.IsNullOrWhiteSpace(value))
             {
-                if (float.TryParse(value, out outVal))
+                if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out outVal))
                 {
                     return outVal;
                 }

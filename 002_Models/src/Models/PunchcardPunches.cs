@@ -121,6 +121,10 @@ namespace Norralor.Data
 					callback (null);
 				}
 			}
+			else
+			{
+				callback (null);
+			}
 		}
 	}
 
