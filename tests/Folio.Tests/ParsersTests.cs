@@ -103,12 +103,15 @@ namespace Folio.Tests
 		public void TypedValuesAreConverted()
 		{
 			var parser = new Parserbase();
-			var item = XElement.Parse("<item id='7' on='true' when='2024-05-06T07:08:09' bad='x'/>");
+			var item = XElement.Parse("<item id='7' on='true' when='2024-05-06T07:08:09' bad='x'><name>Tea</name></item>");
 
 			Assert.Equal(7, parser.LoadAttribute<int>(item, "id", true, 0));
 			Assert.True(parser.LoadAttribute<bool>(item, "on", true, false));
 			Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 0), parser.LoadAttribute<DateTime>(item, "when", true, DateTime.MinValue));
 			Assert.Equal(0, parser.LoadAttribute<int>(item, "bad", true, 5));
+			// a reference type with no default
+			Assert.Equal("7", parser.LoadAttribute<string>(item, "id", true));
+			Assert.Equal("Tea", parser.LoadChildValue<string>(item, "name", true));
 		}
 
 		[Fact]

@@ -145,12 +145,12 @@ namespace Cyvetix.ContentParsers
 
 		public T LoadChildValue<T>(XElement item, string key, bool required, T def = default(T))
 		{
-			return Convert<T> (this.LoadChildValue (item, key, required, def.ToString ()), def);
+			return Convert<T> (this.LoadChildValue (item, key, required, (def != null ? def.ToString() : "")), def);
 		}
 
 		public T LoadAttribute<T>(XElement item, string attribute, bool required, T def = default(T))
 		{
-			return Convert<T> (this.LoadAttribute (item, attribute, required, def.ToString ()), def);
+			return Convert<T> (this.LoadAttribute (item, attribute, required, (def != null ? def.ToString() : "")), def);
 		}
 
 		public T LoadChildAttribute<T>(XElement item, string key, string attribute, bool required, T def=default(T))
