@@ -69,6 +69,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				EditContent(app, "<meta key=\"flyout-textsize\">18</meta>", "<meta key=\"flyout-textsize\">18</meta><meta key=\"flyout-font\">fonts\\Serif.ttf</meta>");
 				string screen = app.ToDashboard();
 
 				Assert.Contains("ImageViewortho: " + Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "dashboard", "background.png"), screen);
@@ -81,6 +82,7 @@ namespace Folio.Tests
 				string init = Scripts().Last(s => s.StartsWith("initDashboard("));
 				Assert.Contains("\\\"button-color\\\":\\\"rgba(139,30,30,1)\\\"", init);
 				Assert.Contains("\\\"Title\\\":\\\"Downtown\\\"", init);
+				Assert.Contains(@"\""flyout-font\"": \""fonts\\\\Serif.ttf\""", init);
 			}
 		}
 

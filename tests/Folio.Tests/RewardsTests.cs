@@ -44,6 +44,14 @@ namespace Folio.Tests
 				return Encoding.UTF8.GetString(client.UploadValues("http://www.dealsite.example/vanity/1.0/1/punch/getpunchcount", new NameValueCollection { { "email", email }, { "punchId", punchId } }));
 		}
 
+		/// <summary>Every card script carries the option's backslashes escaped for JSON, then for the script's string.</summary>
+		static void AssertCardOptionIsAPath(string screen)
+		{
+			var scripts = screen.Split('\n').Where(l => l.Contains("script: initCard")).ToList();
+			Assert.NotEmpty(scripts);
+			Assert.All(scripts, l => Assert.Contains(@"\""art\"": \""C:\\\\cards\\\\coffee.png\""", l));
+		}
+
 		[Fact]
 		public void AScreenThatNeedsTheEmailAsksForItAndKeepsOnlyAValidOne()
 		{
@@ -87,15 +95,18 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), "<option key=\"holes\">8</option>", "<option key=\"holes\">8</option><option key=\"art\">C:\\cards\\coffee.png</option>");
 				app.ToDashboard();
 				Choose("Punch Cards");
 				string screen = SignIn("ann@example.com");
 				Assert.Contains("0*: Coffee card", screen);
 				Assert.Contains("1: Lunch card", screen);
 				Assert.Contains("punch_button: Punch Card", screen);
+				AssertCardOptionIsAPath(screen);
 
 				// the card's page gets the count from the server
 				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Buy 8 coffees, get 1 free\\\"", screen = Punch("1234"));
+				AssertCardOptionIsAPath(screen);
 				Assert.Contains("\\\"punches\\\": \\\"1\\\"", screen);
 				Assert.Contains("message: Incorrect PIN number", Punch("9999"));
 				Host.Tap("OK");

@@ -108,7 +108,7 @@ namespace folio_android.Controls
 				string LTSignupMsg = ((Cyvetix.Folio.Api.ModuleItem) Globals.Shell).Options.GetAsString("LoyalTreeSignupMessage", "");
 				if(LTSignupMsg == null) LTSignupMsg = "";
 
-				string js = Globals.Dashboard.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace("\"", "\\\"").Replace(((char) 0xFF).ToString(), "\\\\\\\"");
+				string js = Globals.Dashboard.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace(((char) 0xFF).ToString(), "\\\\\\\"");
 
 				string locCurr = l.ToJSON().Replace("\"", "\\\"");
 

@@ -536,7 +536,7 @@ namespace folio_android.Activities
                                 // we do need to update the "punches" attribute to reflect the new current number
                                 ((ModuleItem)card).Options.Set("punches", card.LastPunchCount.ToString ());
                                 
-                                string jscript = String.Format("initCard(\"{0}\",\"{1}\");", card.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\""), ((ModuleItem)card).Options.ToJSON(Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\""));
+                                string jscript = String.Format("initCard(\"{0}\",\"{1}\");", card.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""), ((ModuleItem)card).Options.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""));
                                 
                                 var item = FindViewById<OneScrollGallery> (Resource.Id.punchcards_gallery).SelectedView;
                                 if (item != null)
@@ -719,7 +719,7 @@ namespace folio_android.Activities
 
             if (m_card.IsOpen || m_card.IsRedeemable)
             {
-                string jscript = String.Format ("initCard(\"{0}\",\"{1}\");", m_card.Metadata.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\""), m_card.Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\""));
+                string jscript = String.Format ("initCard(\"{0}\",\"{1}\");", m_card.Metadata.ToJSON (Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""), m_card.Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""));
                 view.LoadUrl ("javascript:" + jscript);
 
                 string sScript = "javascript: var allLinks = document.getElementsByTagName('a'); if (allLinks) {var i;for (i=0; i<allLinks.length; i++) {var link = allLinks[i];var target = link.getAttribute('target'); if (target && target == '_blank') {link.setAttribute('target','_self');link.href = 'newtab:'+link.href;}}}";

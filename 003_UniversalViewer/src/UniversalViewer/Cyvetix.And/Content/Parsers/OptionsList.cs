@@ -35,7 +35,7 @@ namespace Cyvetix.ContentParsers
 				return "{}";
 			}
 
-			var list = _options.Select (d => string.Format ("\"{0}\": \"{1}\"", d.Key, string.Join(",",new string[] { d.Value.Replace("\t"," ").Replace("\r", " ").Replace("\n", " ").Replace("\"", "'") }))).ToList();
+			var list = _options.Select (d => string.Format ("\"{0}\": \"{1}\"", d.Key.Replace("\\", "\\\\").Replace("\"", "\\\""), string.Join(",",new string[] { d.Value.Replace("\\", "\\\\").Replace("\t"," ").Replace("\r", " ").Replace("\n", " ").Replace("\"", "'") }))).ToList();
 
 			var color = captionColor.ToCssString();
 			list.Add("\"button-color\":\"" + color + "\"");
