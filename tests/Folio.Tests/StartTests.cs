@@ -80,5 +80,22 @@ namespace Folio.Tests
 				Assert.Equal(0, AppManager.Packages.CheckForUpdates());
 			}
 		}
+
+		[Fact]
+		public void AnUpdateCheckThatFailsDoesNotStopTheNextOne()
+		{
+			using (var app = new AppHost())
+			{
+				app.Launch();
+				// an install cut short leaves an empty package description
+				var part = Directory.CreateDirectory(Path.Combine(app.PackagesFolder, "samplepackage10001-extra")).FullName;
+				File.WriteAllText(Path.Combine(part, "samplepackage10001-extra.mpkg.1.xml"), "");
+				Assert.ThrowsAny<System.Exception>(() => AppManager.Packages.CheckForUpdates());
+
+				Directory.Delete(part, true);
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
+				Assert.Equal(1, AppManager.Packages.CheckForUpdates());
+			}
+		}
 	}
 }

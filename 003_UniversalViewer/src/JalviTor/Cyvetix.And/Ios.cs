@@ -28,6 +28,7 @@ namespace Cyvetix.Ios {
         private Dictionary<string, PackageRef> _available;
 
         private List<AsyncDependencyInfo> asyncDependencies;
+        private string asyncDependenciesID;
 
         private SerializableDictionary<string, string> _updates = new SerializableDictionaryWithCaseInsensitiveStringKey<string>();
                                                                   
@@ -190,10 +191,11 @@ namespace Cyvetix.Ios {
 
         private void GetAsyncDependenciesFromContent(string sPackageID)
         {
-            if (asyncDependencies != null)
+            if (asyncDependencies != null && sPackageID == asyncDependenciesID)
                 return;
 
             asyncDependencies = new List<AsyncDependencyInfo>();
+            asyncDependenciesID = sPackageID;
 
             using(PackagerWrapper packager = GetNewPackager())
             {
@@ -476,31 +478,36 @@ namespace Cyvetix.Ios {
                 cnt = 0;
                 IsCheckingUpdates = true;
 
-                var mpack = new MPackages(null);
-                Network.NetworkActivity.IsActive = true;
-                List<PackageInfo> packageUpdates = mpack.CheckForPackageUpdates();
-
-                if (packageUpdates != null && packageUpdates.Count > 0)
+                try
                 {
-                    cnt = packageUpdates.Count;
+                    var mpack = new MPackages(null);
+                    Network.NetworkActivity.IsActive = true;
+                    List<PackageInfo> packageUpdates = mpack.CheckForPackageUpdates();
 
-                    Utils.DebugOut("PackageManager:CheckForUpdates() - There are " + packageUpdates.Count + " updates available");
-
-                    mpack.UpdatePackagesByPackageList(packageUpdates, () =>
+                    if (packageUpdates != null && packageUpdates.Count > 0)
                     {
-                        Utils.DebugOut("PackageManager:CheckForUpdates() - Updates installed, notifying modules about package changes");
-                        Settings.SetString("LastUpdateDate", DateTime.Now.ToString()); 
-                        ResetCaches();
-                        PackagesHaveChanged();
-                    });
-                }
+                        cnt = packageUpdates.Count;
 
-                Network.NetworkActivity.IsActive = false;
-                Threading.InvokeOnMainThread(() =>
+                        Utils.DebugOut("PackageManager:CheckForUpdates() - There are " + packageUpdates.Count + " updates available");
+
+                        mpack.UpdatePackagesByPackageList(packageUpdates, () =>
+                        {
+                            Utils.DebugOut("PackageManager:CheckForUpdates() - Updates installed, notifying modules about package changes");
+                            Settings.SetString("LastUpdateDate", DateTime.Now.ToString()); 
+                            ResetCaches();
+                            PackagesHaveChanged();
+                        });
+                    }
+                }
+                finally
                 {
-                    if (UpdatesChecked != null) UpdatesChecked(this, null);
-                });
-                IsCheckingUpdates = false;
+                    Network.NetworkActivity.IsActive = false;
+                    Threading.InvokeOnMainThread(() =>
+                    {
+                        if (UpdatesChecked != null) UpdatesChecked(this, null);
+                    });
+                    IsCheckingUpdates = false;
+                }
 
                 System.GC.Collect(); 
             }
@@ -833,8 +840,8 @@ namespace Cyvetix.Ios {
 
         private void ClearPackageListeners(Packager packager)
         {
-            packager.LogMessage += PackagerLogMessageListener;
-            packager.StatusChange += PackagerStatusChangeListener;
+            packager.LogMessage -= PackagerLogMessageListener;
+            packager.StatusChange -= PackagerStatusChangeListener;
         }
 
         private void InternalLogMessagehandler(LogMessageEventArgs data)
@@ -992,6 +999,7 @@ namespace Cyvetix.Ios {
             catch (Exception ex)
             {
                 OnPackageActionFailed(String.Format("Install '{0}'", packageId), ex);
+                return false;
             }
             finally
             {
@@ -1206,6 +1214,7 @@ namespace Cyvetix.Ios {
             catch (Exception ex)
             {
                 OnPackageActionFailed(String.Format("Update '{0}'", packageId), ex);
+                return false;
             }
             finally
             {
@@ -1270,6 +1279,7 @@ namespace Cyvetix.Ios {
             catch (Exception ex)
             {
                 OnPackageActionFailed(String.Format("Update all"), ex);
+                return false;
             }
             finally
             {
