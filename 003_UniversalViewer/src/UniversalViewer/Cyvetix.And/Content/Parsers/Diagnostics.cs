@@ -40,13 +40,13 @@ namespace Cyvetix.ContentParsers
 
 		public void WriteInfo(string format, params object[] args)
 		{
-			var text = "INFO: " + string.Format(format, args);
+			var text = string.Format(format, args);
 			this.Items.Add(new DiagnosticsItem(text, DiagnosticLevel.Info));
 		}
 
 		public void WriteWarning(string format, params object[] args)
 		{
-			var text = "WARNING: " + string.Format(format, args);
+			var text = string.Format(format, args);
 			this.Items.Add(new DiagnosticsItem(text, DiagnosticLevel.Warning));
 			this.Warnings++;
 		}
