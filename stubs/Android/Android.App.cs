@@ -258,6 +258,10 @@ namespace Android.App
 		internal void PerformDestroy()
 		{
 			OnDestroy();
+			if (m_window != null)
+			{
+				m_window.DecorView.DispatchDetachedFromWindow();
+			}
 		}
 
 		internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)

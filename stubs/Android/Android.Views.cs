@@ -240,6 +240,24 @@ namespace Android.Views
 			animation.Play();
 		}
 
+		/// <summary>As Android: the view left its window (taken out of a window's views, or its activity destroyed).</summary>
+		protected virtual void OnDetachedFromWindow()
+		{
+		}
+
+		internal virtual void DispatchDetachedFromWindow()
+		{
+			OnDetachedFromWindow();
+		}
+
+		// A window's decor view, the root of the views it shows.
+		internal bool IsDecor;
+
+		internal bool InWindow
+		{
+			get { return Parent != null ? Parent.InWindow : IsDecor; }
+		}
+
 		public void BringToFront()
 		{
 			if (Parent != null)
@@ -414,16 +432,34 @@ namespace Android.Views
 			if (m_children.Remove(child))
 			{
 				child.Parent = null;
+				if (InWindow)
+				{
+					child.DispatchDetachedFromWindow();
+				}
 			}
 		}
 
 		public virtual void RemoveAllViews()
 		{
+			bool inWindow = InWindow;
 			foreach (View child in m_children)
 			{
 				child.Parent = null;
+				if (inWindow)
+				{
+					child.DispatchDetachedFromWindow();
+				}
 			}
 			m_children.Clear();
+		}
+
+		internal override void DispatchDetachedFromWindow()
+		{
+			foreach (View child in m_children)
+			{
+				child.DispatchDetachedFromWindow();
+			}
+			base.DispatchDetachedFromWindow();
 		}
 
 		public void BringChildToFront(View child)
@@ -629,7 +665,7 @@ namespace Android.Views
 		public Window(Context context)
 		{
 			Context = context;
-			DecorView = new Android.Widget.FrameLayout(context);
+			DecorView = new Android.Widget.FrameLayout(context) { IsDecor = true };
 		}
 
 		public Context Context { get; private set; }

@@ -85,6 +85,27 @@ namespace Folio.Tests
 		}
 
 		[Fact]
+		public void TheRotatingWidgetsStopWhenTheDashboardCloses()
+		{
+			using (var app = new AppHost())
+			{
+				string plates = "<image full=\"contents/images/photo1.png\" title=\"Our plates\" width=\"8\" height=\"6\"/>";
+				EditContent(app, plates, plates + plates.Replace("photo1", "photo2").Replace("plates", "room") + plates.Replace("photo1", "preview").Replace("plates", "bar"));
+				app.ToDashboard();
+				// the specials widget shows its next listing every 15 s, the gallery (its caption's id is 3) its next picture every 8 s
+				TextView special = Dashboard.FindViewById<TextView>(Resource.Id.ProductTitle);
+				TextView caption = Dashboard.FindViewById<TextView>(3);
+				Assert.Equal("Soup", special.Text);
+				Assert.Equal("Our plates", caption.Text);
+
+				Host.Back();
+				Host.Wait(17);
+				Assert.Equal("Soup", special.Text);
+				Assert.Equal("Our plates", caption.Text);
+			}
+		}
+
+		[Fact]
 		public void TheFlyoutAndTheOptionsMenuListTheModulesAndOpenThem()
 		{
 			using (var app = new AppHost())

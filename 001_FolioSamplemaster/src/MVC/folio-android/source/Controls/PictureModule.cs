@@ -29,6 +29,7 @@ namespace folio_android.Controls
 
 		private int					m_iCurrentImage;
 		private List<Norralor.Models.Image>			m_items;
+		private System.Timers.Timer			m_timer;
 		
 		public PictureModule(Activity activity, Cyvetix.Folio.Api.Module module) : base (activity, module) {
 			this.Init(activity, module);
@@ -123,8 +124,8 @@ namespace folio_android.Controls
 
             if (m_items.Count > 1)
             {
-                System.Timers.Timer t = new System.Timers.Timer(8000);
-                t.Elapsed += delegate(object o, System.Timers.ElapsedEventArgs s)
+                m_timer = new System.Timers.Timer(8000);
+                m_timer.Elapsed += delegate(object o, System.Timers.ElapsedEventArgs s)
                 {
                     m_iCurrentImage++;
                     if (m_iCurrentImage > (m_items.Count - 1))
@@ -207,8 +208,16 @@ namespace folio_android.Controls
                         }
                     });
                 };
-                t.Start();
+                m_timer.Start();
             }
         }
+
+		protected override void OnDetachedFromWindow() {
+			base.OnDetachedFromWindow();
+			if (m_timer != null) {
+				m_timer.Stop();
+				m_timer.Dispose();
+			}
+		}
 	}
 }

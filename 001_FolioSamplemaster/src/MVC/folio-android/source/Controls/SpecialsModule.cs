@@ -23,6 +23,7 @@ namespace folio_android.Controls
 		
 		private int					m_iItemCounter;
 		private List<MenuListing>	m_listing;
+		private System.Timers.Timer	m_timer;
 		
 		public SpecialsModule(Activity activity, Cyvetix.Folio.Api.Module module) : base (activity, module) {
 			this.Init(activity, module);
@@ -88,8 +89,8 @@ namespace folio_android.Controls
 
             if (m_listing.Count > 1)
             {
-                System.Timers.Timer t = new System.Timers.Timer(15000);
-                t.Elapsed += delegate(object o, System.Timers.ElapsedEventArgs s)
+                m_timer = new System.Timers.Timer(15000);
+                m_timer.Elapsed += delegate(object o, System.Timers.ElapsedEventArgs s)
                 {
                     m_iItemCounter++;
                     if (m_iItemCounter > (m_listing.Count - 1))
@@ -155,8 +156,16 @@ namespace folio_android.Controls
                         }
                     });
                 };
-                t.Start();
+                m_timer.Start();
             }
+		}
+
+		protected override void OnDetachedFromWindow() {
+			base.OnDetachedFromWindow();
+			if (m_timer != null) {
+				m_timer.Stop();
+				m_timer.Dispose();
+			}
 		}
 	}
 }
