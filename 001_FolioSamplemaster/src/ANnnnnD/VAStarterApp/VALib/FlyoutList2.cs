@@ -149,7 +149,7 @@ namespace folio_android.Controls
                     return;
                 };
 
-                this.StartAnimation(ta);
+                this.Post(() => this.StartAnimation(ta));
                 return;
             };
             tCloseTimer.Start();

@@ -213,10 +213,13 @@ namespace folio_android
 		{
 			Threading.InvokeOnMainThread( () => {
 				Show(animated);
-				if (method != null)
-					method();
-				Hide(animated);
-				finishedMethod();
+				Threading.InvokeOnWorkerThread( () => {
+					if (method != null)
+						method();
+				}, () => {
+					Hide(animated);
+					finishedMethod();
+				} );
 			} );
 		}
 	}
