@@ -27,7 +27,7 @@ namespace folio_android {
 				TaskStackBuilder tskStackBuilder = TaskStackBuilder.Create(context);
 				tskStackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(folio_android.Activities.Main)));
 				tskStackBuilder.AddNextIntent(notificationIntent);
-				PendingIntent pendingIntent = tskStackBuilder.GetPendingIntent(0, (int)PendingIntentFlags.UpdateCurrent);
+				PendingIntent pendingIntent = tskStackBuilder.GetPendingIntent((int)iID, (int)PendingIntentFlags.UpdateCurrent);
 
 				NotificationCompat.Builder builder = new NotificationCompat.Builder(context);
 				builder.SetAutoCancel(true);
