@@ -391,7 +391,7 @@ namespace folio_android.Activities
 				root.FindViewById<TextView>(Resource.Id.SpecialsDescrPrice).Visibility = ViewStates.Gone;
 			}
 
-			root.FindViewById<WebView>(Resource.Id.SpecialsDescrText).LoadData(detail.Description, "text/html", "UTF-8");
+			root.FindViewById<WebView>(Resource.Id.SpecialsDescrText).LoadDataWithBaseURL(null, detail.Description, "text/html", "UTF-8", null);
 			
 			root.Visibility = ViewStates.Visible;
 		}
@@ -484,7 +484,7 @@ namespace folio_android.Activities
 				}
 
 				vItemView.FindViewById<TextView>(Resource.Id.SpecialsCellDescrHeader).Text = m_items[position].Name;
-				vItemView.FindViewById<WebView>(Resource.Id.SpecialsCellDescrWebView).LoadData(StringUtil.EncodeHTML(m_items[position].Description), "text/html", "UTF-8");
+				vItemView.FindViewById<WebView>(Resource.Id.SpecialsCellDescrWebView).LoadDataWithBaseURL(null, StringUtil.EncodeHTML(m_items[position].Description), "text/html", "UTF-8", null);
 				vItemView.FindViewById<TextView>(Resource.Id.SpecialsCellGroup).Text = m_items[position].Group;
 
 				vItemView.FindViewById(Resource.Id.SpecialsCellImage).Visibility = ViewStates.Visible;
@@ -503,7 +503,7 @@ namespace folio_android.Activities
 				vItemView.FindViewById<TextView>(Resource.Id.SpecialsCellNameHeader).Text = m_items[position].Name;
 				vItemView.FindViewById<TextView>(Resource.Id.SpecialsCellDetailGroup).Text = m_items[position].Group;
 				ReflectionUtil.SetSoftwareLayer(vItemView.FindViewById<WebView>(Resource.Id.CellDetailExpanded));
-				vItemView.FindViewById<WebView>(Resource.Id.CellDetailExpanded).LoadData(m_items[position].Description, "text/html", "UTF-8");
+				vItemView.FindViewById<WebView>(Resource.Id.CellDetailExpanded).LoadDataWithBaseURL(null, m_items[position].Description, "text/html", "UTF-8", null);
 				vItemView.FindViewById(Resource.Id.SpecialsCellImage).Visibility = ViewStates.Gone;
 				vItemView.FindViewById(Resource.Id.SpecialsCellDescrHeader).Visibility = ViewStates.Gone;
 				vItemView.FindViewById(Resource.Id.SpecialsCellDescrWebView).Visibility = ViewStates.Gone;

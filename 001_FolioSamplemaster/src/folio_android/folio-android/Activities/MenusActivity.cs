@@ -814,7 +814,7 @@ namespace folio_android.Activities
 				FindViewById<TextView> (Resource.Id.txt_price).Visibility = ViewStates.Gone;
 			}
 
-			FindViewById<WebView> (Resource.Id.webPanel).LoadData(menu.Description, "text/html", "UTF-8");
+			FindViewById<WebView> (Resource.Id.webPanel).LoadDataWithBaseURL(null, menu.Description, "text/html", "UTF-8", null);
 
 			// Display our menu item detail pane
 			this.m_lv.Visibility  = ViewStates.Gone;
