@@ -549,7 +549,7 @@ namespace folio_android.Activities
 				if (!sVersion.Equals (Settings.GetString ("WelcomeVersion", ""))) {
 					View vwWelcomeBox = ((LayoutInflater)GetSystemService (Context.LayoutInflaterService)).Inflate (Resource.Layout.release_notes, null);
 					vwWelcomeBox.FindViewById<WebView> (Resource.Id.wvReleaseNotes).Reload ();
-					vwWelcomeBox.FindViewById<WebView> (Resource.Id.wvReleaseNotes).LoadData (Norralor.Globals.Shell.WelcomeText, "text/html", "utf-8");
+					vwWelcomeBox.FindViewById<WebView> (Resource.Id.wvReleaseNotes).LoadDataWithBaseURL (null, Norralor.Globals.Shell.WelcomeText, "text/html", "utf-8", null);
 					AlertDialog.Builder dlgAlert = new AlertDialog.Builder (this);			
 					dlgAlert.SetView (vwWelcomeBox);
 					dlgAlert.SetCancelable (true);
