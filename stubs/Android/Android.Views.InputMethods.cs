@@ -25,9 +25,10 @@ namespace Android.Views.InputMethods
 			return true;
 		}
 
-		public void HideSoftInputFromInputMethod(Java.Lang.Object token, HideSoftInputFlags flags)
+		public bool HideSoftInputFromWindow(Java.Lang.Object windowToken, HideSoftInputFlags flags)
 		{
 			ShownFor = null;
+			return true;
 		}
 	}
 }

@@ -132,6 +132,10 @@ namespace Cymetra
 						LastError = ex;
 						bool handled = false;
 						OnFailure(response != null ? (int)response.StatusCode : 0, ex.Message, state, ref handled);
+						if (!handled && RequestManager != null)
+						{
+							RequestManager.ShowNetworkError(ex.Message);
+						}
 					}
 
 					if (callback != null)

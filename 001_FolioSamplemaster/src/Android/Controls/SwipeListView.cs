@@ -52,7 +52,7 @@ namespace folio_android.Controls
 				Log.Debug ("Vanity", "m_gestureListener.ClickEvent(), position=" + position.ToString ());
 				
 				// clicked on another row while one is open -- close the open one
-				if (m_iOpenPosition > -1 && position != m_iOpenPosition) {
+				if (m_iOpenPosition > -1 && position - FirstVisiblePosition != m_iOpenPosition) {
 					Log.Debug ("Vanity", "position already open, closing last one");
 
 					HideLastPosition ();

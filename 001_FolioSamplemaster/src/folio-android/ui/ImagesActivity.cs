@@ -143,6 +143,7 @@ namespace folio_android.Activities
 				FindViewById<ListView>(Resource.Id.lstImagesList).Adapter = new ImageAdapter(this, items, PlayYoutubeVideo);
 				return;
 			}
+			FindViewById(Resource.Id.llImagesListingBottomTab).Visibility = ViewStates.Visible;
 
 
 			var grouped = (from p in items

@@ -53,10 +53,10 @@ namespace folio_android.GCM
 
 					if (((MyApp)Android.App.Application.Context).m_MainActivity != null && ((MyApp)Android.App.Application.Context).m_MainActivity.m_bIsActive)
 					{
-						SendNotification(String.IsNullOrEmpty(message.GetNotification().Title)?"Message":message.GetNotification().Title, String.IsNullOrEmpty(message.GetNotification().Body)?"Message":message.GetNotification().Body);
-						((MyApp)Android.App.Application.Context).m_MainActivity.DisplayModule(message.GetNotification().Body, null, "1");
+						SendNotification(String.IsNullOrEmpty(message.GetNotification()?.Title)?"Message":message.GetNotification().Title, String.IsNullOrEmpty(message.GetNotification()?.Body)?"Message":message.GetNotification().Body);
+						((MyApp)Android.App.Application.Context).m_MainActivity.DisplayModule(message.GetNotification()?.Body, null, "1");
 					} else {
-						SendNotification(String.IsNullOrEmpty(message.GetNotification().Title)?"Message":message.GetNotification().Title, String.IsNullOrEmpty(message.GetNotification().Body)?"Message":message.GetNotification().Body);
+						SendNotification(String.IsNullOrEmpty(message.GetNotification()?.Title)?"Message":message.GetNotification().Title, String.IsNullOrEmpty(message.GetNotification()?.Body)?"Message":message.GetNotification().Body);
 					}
 
 

@@ -63,7 +63,7 @@ namespace folio_android.Controls
                     //--- Hide keyboard
                     EditText et1 = m_dlg.FindViewById<EditText>(Resource.Id.etEmail);
                     InputMethodManager ip = (InputMethodManager)m_activity.GetSystemService(Activity.InputMethodService);
-                    ip.HideSoftInputFromInputMethod(et1.WindowToken, HideSoftInputFlags.ImplicitOnly);
+                    ip.HideSoftInputFromWindow(et1.WindowToken, HideSoftInputFlags.ImplicitOnly);
 
                     //--- Switch email and privacy buttons
                     v.FindViewById(Resource.Id.tvPrompt).Visibility = ViewStates.Gone;

@@ -1219,6 +1219,7 @@ namespace folio_android.Activities
 			}
 			else if(requestCode == LocationSelectionRequestCode)
 			{
+				m_bLocationPopupDisplayed = false;
 				((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).RemoveAllViews();
 				folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				m_drawerList.Adapter = new FlyoutAdapter (this);

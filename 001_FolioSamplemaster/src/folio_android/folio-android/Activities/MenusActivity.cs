@@ -796,7 +796,7 @@ namespace folio_android.Activities
 						}
 					}
 
-					this.FindViewById<ImageView>(Resource.Id.img_photo).Visibility = ViewStates.Visible;
+					this.FindViewById<ImageView>(Resource.Id.img_photo).Visibility = bmp1 != null ? ViewStates.Visible : ViewStates.Gone;
 				} else {
 					this.FindViewById<ImageView>(Resource.Id.img_photo).Visibility = ViewStates.Gone;
 				}

@@ -461,10 +461,13 @@ namespace folio_android.Activities
 			{
 				FindViewById(Resource.Id.grpServices).Visibility = ViewStates.Gone;
 				FindViewById(Resource.Id.grpServiceDetail).Visibility = ViewStates.Gone;
-				FindViewById(Resource.Id.EmptyContent).Visibility = ViewStates.Gone;
+				FindViewById(Resource.Id.EmptyContent).Visibility = ViewStates.Visible;
 			}
 			else
 			{
+				FindViewById(Resource.Id.grpServices).Visibility = ViewStates.Visible;
+				FindViewById(Resource.Id.grpServiceDetail).Visibility = ViewStates.Visible;
+				FindViewById(Resource.Id.EmptyContent).Visibility = ViewStates.Gone;
 				FindViewById<ListView> ( Resource.Id.lv_menu ).Adapter = new ServiceListAdapter ( this, orders );
 				Service vFirstOrder = orders.FirstOrDefault ();
 				if ( vFirstOrder != null )
