@@ -61,11 +61,16 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				var store = Path.Combine(app.Store, "packages", "samplepackage10001-v2");
+				AppHost.Replace(Path.Combine(store, "content.xml"), "Our story</a></p>", "Our story</a></p><p><a href=\"page.html\">More</a></p>");
 				app.Launch();
 				Open("va-html1");
 				var web = Web(folio_android.Resource.Id.webview);
 				var page = "file:/" + Norralor.Globals.ContentPath + "contents/files/HTMLfiles/page.html";
 				Assert.Contains("<a href=\"" + page + "\">Our story</a>", web.Page.Content);
+				// a relative link opens the page's copy in the app's own files
+				var copy = "file://" + Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "HTMLfiles", "page.html");
+				Assert.Contains("link: " + copy + " More", Host.Screen());
 
 				Host.CallJs("webview", "jshooks", "setvars", "color~red~size~L");
 				Assert.Equal("red", Host.CallJs("webview", "jshooks", "getvar", "color"));
@@ -100,6 +105,13 @@ namespace Folio.Tests
 
 				Host.FollowLink("webview", page);
 				Assert.Contains("text: Our story Founded in 1990.", Host.Screen());
+				// an update while the page is shown copies its new files
+				AppHost.Replace(Path.Combine(store, "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
+				AppHost.Replace(Path.Combine(store, "contents", "files", "HTMLfiles", "page.html"), "1990", "1991");
+				AppManager.Packages.CheckForUpdates();
+				Host.RunUntilIdle();
+				Host.FollowLink("webview", copy);
+				Assert.Contains("text: Our story Founded in 1991.", Host.Screen());
 				Host.FollowLink("webview", "back://");
 				Assert.IsNotType<HtmlActivity>(Host.CurrentActivity);
 			}

@@ -86,9 +86,12 @@ namespace folio_android.Activities
 		
 		public override void Packages_UpdatesChanged (object sender, EventArgs e)
 		{
+			m_bDataIsDirty = true;
+
 			if(m_bIsActive)
 			{
 				DisplayHTML ();
+				m_bDataIsDirty = false;
 			}
 		}
 
@@ -172,9 +175,9 @@ namespace folio_android.Activities
 					{ 
 						if (Android.OS.Environment.ExternalStorageState == Android.OS.Environment.MediaMounted)
 						{
-							string strFilesPath = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "HTMLfiles");
+							string strFilesPath = Path.Combine(FilesDir.AbsolutePath, "HTMLfiles");
 
-							if (!Directory.Exists(strFilesPath))
+							if (!Directory.Exists(strFilesPath) || m_bDataIsDirty)
 							{
 								try
 								{
@@ -187,7 +190,7 @@ namespace folio_android.Activities
 									
 									if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
 									{
-										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(strFilesPath, s2, "text/html", "UTF-8", null);
+										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", s2, "text/html", "UTF-8", null);
 									}
 									else
 									{
@@ -210,7 +213,7 @@ namespace folio_android.Activities
 							{
 								if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
 								{
-									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(strFilesPath, s2, "text/html", "UTF-8", null);
+									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", s2, "text/html", "UTF-8", null);
 								}
 								else
 								{
