@@ -74,8 +74,31 @@ namespace Folio.Tests
 			}
 		}
 
+		[Fact]
+		public void AnUpdateWhileTheEventsAreShownReloadsTheirCalendarsAndMenuOnce()
+		{
+			using (var app = new AppHost())
+			{
+				OpenEvents(app, Sample());
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "samplepackage10001-v2.mspec"), "1.0.0", "1.0.1");
+				Cyvetix.Folio.AppManager.Packages.CheckForUpdates();
+				Host.RunUntilIdle();
+
+				Host.Tap("headerEventButton");
+				Assert.Contains("0: All Events", Host.Screen());
+				Host.Back();
+				Host.RunUntilIdle();
+				Host.Tap("btnCalendar");
+				string month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).ToString("MMMM, yyyy", System.Globalization.CultureInfo.InvariantCulture);
+				Assert.Single(Regex.Matches(Host.Screen(), Regex.Escape(month)));
+			}
+		}
+
 		/// <summary>An event at 00:01 today: gone from the list of what is to come, but on the day's.</summary>
 		static readonly string EarlyToday = Event("Breakfast", DateTime.Today.AddMinutes(1) - TimeZoneInfo.Local.GetUtcOffset(DateTime.Today), 1);
+
+		/// <summary>An event yesterday noon: before every other on the list from that day on.</summary>
+		static readonly string Yesterday = Event("Quiz night", DateTime.Today.AddDays(-1).AddHours(12) - TimeZoneInfo.Local.GetUtcOffset(DateTime.Today), 1);
 
 		/// <summary>The first month's grid is this month: its cell for today.</summary>
 		static int TodaysCell()
@@ -89,7 +112,7 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
-				OpenEvents(app, Sample(EarlyToday));
+				OpenEvents(app, Sample(EarlyToday + Yesterday));
 				Host.Tap("btnCalendar");
 				Assert.Contains("headerTitle: Choose Date...", Host.Screen());
 				Assert.Contains(" " + TodaysCell() + ": " + DateTime.Today.Day + " | @drawable/events\n", Host.Screen());
@@ -102,6 +125,14 @@ namespace Folio.Tests
 				Assert.Contains("0: Breakfast", screen);
 				Assert.Contains("1: Wine tasting", screen);
 				Assert.Contains("2: Jazz night", screen);
+
+				// yesterday (the calendar's click on it; its cell is last month's on the first of a month)
+				Host.Tap("btnCalendar");
+				((folio_android.Activities.EventsActivity)Host.CurrentActivity).CalendarClicked(DateTime.Today.AddDays(-1));
+				Host.RunUntilIdle();
+				screen = Host.Screen();
+				Assert.Contains("header: " + DateTime.Today.AddDays(-1).ToString("D") + "\n", screen);
+				Assert.Contains("0: Quiz night", screen);
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace folio_android.Activities
 			List<EventListItem> normalStuff = new List<EventListItem>();
 
 			List<string> headerText = new List<string>();
-			DateTime previousTime = DateTime.Now.AddDays(-1);
+			DateTime previousTime = DateTime.MinValue;
 			int i = 0;
 			int iHeaderID = -1;
 			foreach (Event item in items)

@@ -45,7 +45,7 @@ namespace folio_android.Activities
 		
 		protected override void OnCreate ( Bundle bundle ){
 			base.OnCreate( bundle, Resource.Layout.Events, null, Resource.Drawable.IconEvents, false, true );
-			_itemsLoaded = true; // loaded by OnResume below, once (a second load adds the calendars and handlers again)
+			_itemsLoaded = true; // loaded by OnResume below
 
 			//Colors
 			FindViewById( Resource.Id.lunchHeader ).SetBackgroundColor( (Color)Norralor.Resources.ColorSelectorBackground );
@@ -347,6 +347,7 @@ namespace folio_android.Activities
 			Java.Util.Calendar dateTime = Java.Util.Calendar.GetInstance (Java.Util.TimeZone.Default, Java.Util.Locale.Us);
 			FindViewById<TextView>(Resource.Id.lunchHeader).Text = "Upcoming Events";
 
+			layout.RemoveAllViews ();
 			for( int ii = 0; ii < 12; ii++ ) {
 				MyCalendarView calView = new MyCalendarView ( this );
 				int iHeight = (int)(300.0f * ((MyApp)Application).m_metrics.Density);
@@ -372,9 +373,12 @@ namespace folio_android.Activities
 			m_adapter = new EventsAdapter(this, filteredEvents, true, Notification_Click );
 
 			if( m_calendars.Count > 1 ) {
+				FindViewById<PopupMenuList>(Resource.Id.eventDropdownContainer).Click -= ToggleEventMenu;
 				FindViewById<PopupMenuList>(Resource.Id.eventDropdownContainer).Click += ToggleEventMenu;
 				FindViewById<PopupMenuList>(Resource.Id.eventDropdownContainer).Items = sCalendarNames.ToArray();
+				FindViewById<Button>(Resource.Id.headerEventButton).Click -= ToggleEventMenu;
 				FindViewById<Button>(Resource.Id.headerEventButton).Click += ToggleEventMenu;
+				FindViewById<ImageView>(Resource.Id.btnToggleEventMenu).Click -= ToggleEventMenu;
 				FindViewById<ImageView>(Resource.Id.btnToggleEventMenu).Click += ToggleEventMenu;
 				FindViewById<PopupMenuList>(Resource.Id.eventDropdownContainer).ItemClick = EventMenuItemSelected;
 
