@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -73,6 +74,21 @@ namespace Folio.Tests
 		public static void Replace(string file, string from, string to)
 		{
 			File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
+		}
+
+		/// <summary>Calls a web view's JavaScript interface on a device whose locale writes a decimal comma.</summary>
+		public static string CallJsWithDecimalComma(string name, string interfaceName, string method, params string[] args)
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				return Host.CallJs(name, interfaceName, method, args);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		public string PackagesFolder

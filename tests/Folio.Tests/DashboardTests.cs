@@ -81,6 +81,10 @@ namespace Folio.Tests
 				string init = Scripts().Last(s => s.StartsWith("initDashboard("));
 				Assert.Contains("\\\"button-color\\\":\\\"rgba(139,30,30,1)\\\"", init);
 				Assert.Contains("\\\"Title\\\":\\\"Downtown\\\"", init);
+				// the location widget's map and directions
+				Assert.Equal("39.799", AppHost.CallJsWithDecimalComma("wvMapWebView", "JSLocationClass", "getlatitude"));
+				Host.Tap("tvMapDirectionsInfo");
+				Assert.Equal("http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&daddr=1+Main+St,+Springfield,+IL+62701&output=embed", Host.SentIntents.Last().Data.ToString());
 			}
 		}
 

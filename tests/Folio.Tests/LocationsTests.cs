@@ -27,12 +27,13 @@ namespace Folio.Tests
 				OpenLocationScreen(app);
 				int sent = Host.SentIntents.Count;
 
-				Assert.Equal("39.799", Host.CallJs("wLocationMap", "JSLocationClass", "getlatitude"));
-				Assert.Equal("-89.644", Host.CallJs("wLocationMap", "JSLocationClass", "getlongitude"));
+				Assert.Equal("39.799", AppHost.CallJsWithDecimalComma("wLocationMap", "JSLocationClass", "getlatitude"));
+				Assert.Equal("-89.644", AppHost.CallJsWithDecimalComma("wLocationMap", "JSLocationClass", "getlongitude"));
 				Host.CallJs("wLocationMap", "JSLocationClass", "doneloading");
 				Assert.DoesNotContain("tvMapStatus", Host.Screen());
 				Assert.Contains("tvInfoAddressAddress: 1 Main St", Host.Screen());
 				Host.Tap("tvInfoAddressDirections");
+				Host.Tap("tvInfoAddressDirectionsFromHere");
 				Host.Tap("btnHours");
 				Assert.Contains(DateTime.Now.DayOfWeek + " (Today) | ", Host.Screen());
 				Host.Tap("btnContact");
@@ -46,12 +47,13 @@ namespace Folio.Tests
 				Host.Tap("tvInfoContactLocationWebsite");
 
 				var intents = Host.SentIntents.Skip(sent).ToList();
-				Assert.Equal(4, intents.Count);
+				Assert.Equal(5, intents.Count);
 				Assert.Equal("http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&daddr=1+Main+St,+Springfield,+IL+62701&output=embed", intents[0].Data.ToString());
-				Assert.Equal(Intent.ActionDial + " tel:555-0101", intents[1].Action + " " + intents[1].Data);
-				var mail = (Intent)intents[2].Extras.Get(Intent.ExtraIntent);
+				Assert.Equal(intents[0].Data.ToString(), intents[1].Data.ToString());	// from here: the maps' start is the device's position
+				Assert.Equal(Intent.ActionDial + " tel:555-0101", intents[2].Action + " " + intents[2].Data);
+				var mail = (Intent)intents[3].Extras.Get(Intent.ExtraIntent);
 				Assert.Equal(new[] { "ann@example.com" }, mail.Extras.Get(Intent.ExtraEmail));
-				Assert.Equal("http://www.example.com/", intents[3].Data.ToString());
+				Assert.Equal("http://www.example.com/", intents[4].Data.ToString());
 			}
 		}
 
@@ -101,7 +103,8 @@ namespace Folio.Tests
 				((LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService)).SetPosition(39.751, -89.601, 10);
 
 				Host.Tap("tvLocSAnotherLocation");
-				Assert.Equal("39.751", Host.CallJs("locationwebview", "JSMapLocationClass", "getlatitude"));
+				Assert.Equal("39.751", AppHost.CallJsWithDecimalComma("locationwebview", "JSMapLocationClass", "getlatitude"));
+				Assert.Matches(@"^\{'latitude':39\.77\d+,'longitude':-89\.62\d+\}$", AppHost.CallJsWithDecimalComma("locationwebview", "JSMapLocationClass", "getmidpoint", "39.799", "-89.644", "39.75", "-89.6"));
 				Host.Tap("buttonMapView");
 
 				string screen = Host.Screen();

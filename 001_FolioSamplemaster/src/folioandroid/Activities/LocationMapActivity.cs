@@ -61,7 +61,7 @@ namespace folio_android.Activities {
                 }
             }
 
-            return l.Lat.ToString ();
+            return l.Lat.ToString (System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Export("getlongitude")]
@@ -78,7 +78,7 @@ namespace folio_android.Activities {
                 }
             }
 
-            return l.Lng.ToString ();
+            return l.Lng.ToString (System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Export("doneloading")]
@@ -377,6 +377,10 @@ namespace folio_android.Activities {
                 FindViewById<WebView> (Resource.Id.wLocationMap).AddJavascriptInterface (new JSLocationClass ((Activity)this, FindViewById<TextView> (Resource.Id.tvMapStatus), m_iOrdinal), "JSLocationClass");
             }
 
+            if (l == null) {
+                return;
+            }
+
             if (l.HideLocation == false) {
                 if (bRedrawMap) {
                     FindViewById (Resource.Id.tvMapStatus).Visibility = ViewStates.Visible;
@@ -433,7 +437,7 @@ namespace folio_android.Activities {
                     vInfo.FindViewById<TextView> (Resource.Id.tvInfoAddressDirectionsFromHere).Click += delegate {
                         // https://developers.google.com/maps/documentation/directions/start
                         string sUrl = l.Info.Address.Address1 + ", " + l.Info.Address.CityStateZip;
-                        sUrl = "http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&saddr=" + sUrl.Replace (".", "").Replace (" ", "+") + "&output=embed";
+                        sUrl = "http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&daddr=" + sUrl.Replace (".", "").Replace (" ", "+") + "&output=embed";
                         var uri = Android.Net.Uri.Parse (sUrl);
                         var intent = new Android.Content.Intent (Android.Content.Intent.ActionView, uri);
                         StartActivity (intent);

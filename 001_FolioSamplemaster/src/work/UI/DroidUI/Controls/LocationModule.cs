@@ -76,7 +76,7 @@ namespace folio_android.Controls
 
             this.AddView(rl);
 
-            if (!Locations.Current.HideLocation)
+            if (Locations.Current != null && !Locations.Current.HideLocation)
             {
                 this.FindViewById(Resource.Id.tvMapNotAvailable).Visibility = ViewStates.Gone;
                 this.FindViewById(Resource.Id.llMapLoaded).Visibility = ViewStates.Visible;
@@ -98,7 +98,7 @@ namespace folio_android.Controls
         public void Directions_Click(object sender, EventArgs e)
         {
             string sLocationInfo = Locations.Current.Info.Address.Address1 + ", " + Locations.Current.Info.Address.CityStateZip;
-            string sUri = "http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&saddr=" + sLocationInfo.Replace(".", "").Replace(" ", "+") + "&output=embed";
+            string sUri = "http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&daddr=" + sLocationInfo.Replace(".", "").Replace(" ", "+") + "&output=embed";
             Android.Net.Uri uri = Android.Net.Uri.Parse(sUri);
             Intent intent = new Intent(Intent.ActionView, uri);
             this.m_activity.StartActivity(intent);
@@ -205,14 +205,14 @@ namespace folio_android.Controls
             [Java.Interop.Export("getlatitude")]
             public string GetLatitude()
             {
-                return Locations.Current.Lat.ToString();
+                return Locations.Current.Lat.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             [Android.Webkit.JavascriptInterface()]
             [Java.Interop.Export("getlongitude")]
             public string GetLongitude()
             {
-                return Locations.Current.Lng.ToString();
+                return Locations.Current.Lng.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             [Android.Webkit.JavascriptInterface()]

@@ -72,7 +72,7 @@ namespace folio_android.Activities
 				return "";
 			}
 			
-			return locationArgs.Latitude.ToString();
+			return locationArgs.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		[Export("getlongitude")]
@@ -86,7 +86,7 @@ namespace folio_android.Activities
 				return "";
 			}			
 			
-			return locationArgs.Longitude.ToString();
+			return locationArgs.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		[Export("getaccuracy")]
@@ -100,7 +100,7 @@ namespace folio_android.Activities
 				return "0";
 			}			
 			
-			return locationArgs.Accuracy.ToString();
+			return locationArgs.Accuracy.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		[Export("getlocations")]
@@ -146,7 +146,7 @@ namespace folio_android.Activities
         	double latMid = RadiansToDegrees(Math.Atan2((Math.Sin(DegreesToRadians(dLatA)) + Math.Sin(DegreesToRadians(dLatB))), Math.Sqrt((Math.Cos(DegreesToRadians(dLatA)) + Bx) * (Math.Cos(DegreesToRadians(dLatA)) + Bx) + By * By)));
         	double lonMid = dLngA + RadiansToDegrees(Math.Atan2(By, Math.Cos(DegreesToRadians(dLatA)) + Bx));
 		
-            return "{'latitude':" + latMid.ToString() + ",'longitude':" + lonMid.ToString() + "}";               
+            return "{'latitude':" + latMid.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",'longitude':" + lonMid.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";               
         }    
 
 		private double DegreesToRadians(double degrees)
@@ -309,9 +309,9 @@ namespace folio_android.Activities
 					Finish();
 				});
 
-				DisplayLocationsFromNetworkConnectivity();
-				
 				FindViewById<WebView>(Resource.Id.locationwebview).Visibility = Android.Views.ViewStates.Visible;
+				
+				DisplayLocationsFromNetworkConnectivity();
 				
 				FindViewById<RelativeLayout>(Resource.Id.relativelayout2).RemoveView(llMask);
 			});
