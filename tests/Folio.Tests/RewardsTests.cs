@@ -124,6 +124,8 @@ namespace Folio.Tests
 		{
 			using (var app = new AppHost())
 			{
+				// a description that ends in a backslash
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), "get 1 free<", "get 1 free \\<");
 				app.ToDashboard();
 				string cards = Path.Combine(app.PackagesFolder, "samplepackage10001-v2", "contents", "punchcards");
 				Assert.False(Directory.Exists(cards));
@@ -138,6 +140,33 @@ namespace Folio.Tests
 				Assert.DoesNotContain("Downloading additional content, please wait.", screen);
 				Assert.Contains("0*: Coffee card", screen);
 				Assert.True(File.Exists(Path.Combine(cards, "lunch", "reward.html")));
+				// its quote stays escaped in the card's script
+				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Buy 8 coffees, get 1 free \\\\\\\",\\\"button-color", screen);
+			}
+		}
+
+		[Fact]
+		public void RedeemingTheFirstCardShowsTheNextCardInItsPlace()
+		{
+			using (var app = new AppHost())
+			{
+				// a coffee card of two punches that is used up when redeemed
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), "<option key=\"holes\">8</option>", "<option key=\"holes\">2</option>");
+				AppHost.Replace(Path.Combine(app.Store, "packages", "samplepackage10001-v2", "content.xml"), "<option key=\"reusable\">true</option>", "");
+				AppHost.Replace(Path.Combine(app.Store, "rewards.json"), "\"DailyLimit\": 2, \"Reusable\": true", "\"DailyLimit\": 2, \"Reusable\": false");
+				app.StopServer();
+				app.StartServer();
+				app.ToDashboard();
+				Choose("Punch Cards");
+				SignIn("ann@example.com");
+				Punch("1234");
+				Assert.Contains("punch_button: Redeem Reward", Punch("1234"));
+
+				string screen = Punch("1234");
+
+				Assert.DoesNotContain("Coffee card", screen);
+				Assert.Contains("0*: Lunch card", screen);
+				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Two lunches, the third is free\\\"", screen);
 			}
 		}
 

@@ -291,7 +291,6 @@ namespace folio_android.Activities
 							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Punchcards);
 						}, () => {
 							Module.ParseItems();
-							OnLoadItems ();
 							m_bIsLoading = false;
 							RunOnUiThread (() => {
 								Init();
@@ -312,13 +311,13 @@ namespace folio_android.Activities
         {
             if (m_pd != null)
             {
+                ProgressDialog pd = m_pd;
                 RunOnUiThread (()=>{
                     try
                     {
-                        m_pd.Dismiss ();
+                        pd.Dismiss ();
                     }
                     catch (Exception){}
-                    m_pd = null;
                 });
             }
             m_pd = new ProgressDialog (this);
@@ -719,7 +718,7 @@ namespace folio_android.Activities
 
             if (m_card.IsOpen || m_card.IsRedeemable)
             {
-                string jscript = String.Format ("initCard(\"{0}\",\"{1}\");", m_card.Metadata.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\""), m_card.Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\""));
+                string jscript = String.Format ("initCard(\"{0}\",\"{1}\");", m_card.Metadata.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\""), m_card.Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\""));
                 view.LoadUrl ("javascript:" + jscript);
 
                 string sScript = "javascript: var allLinks = document.getElementsByTagName('a'); if (allLinks) {var i;for (i=0; i<allLinks.length; i++) {var link = allLinks[i];var target = link.getAttribute('target'); if (target && target == '_blank') {link.setAttribute('target','_self');link.href = 'newtab:'+link.href;}}}";

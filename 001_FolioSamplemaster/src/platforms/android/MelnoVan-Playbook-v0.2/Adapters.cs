@@ -513,9 +513,10 @@ namespace folio_android.Adapters
 				wv.Settings.JavaScriptEnabled = true;
 				wv.Settings.SetSupportZoom(false);
 				view.SetLayerType(LayerType.Software, null);
-				wv.SetWebViewClient(new PunchcardWebViewClient(m_context, m_items[position]));
 				wv.SetWebChromeClient(new PunchcardWebChromeClient());
 			}
+
+			view.FindViewById<WebView>(Resource.Id.webView).SetWebViewClient(new PunchcardWebViewClient(m_context, m_items[position]));
 
 			// Get folder to render (if it is a punch HTML, if it is reward HTML)
 
