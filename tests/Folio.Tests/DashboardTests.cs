@@ -89,6 +89,20 @@ namespace Folio.Tests
 		}
 
 		[Fact]
+		public void AUrlWidgetWithoutAPreviewImageShowsItsSite()
+		{
+			using (var app = new AppHost())
+			{
+				EditContent(app, "title=\"Website\">\n\t\t\t\t<options>\n\t\t\t\t\t<option key=\"enabled\">true</option>\n\t\t\t\t\t<option key=\"preview-image\">contents/images/preview.png</option>",
+					"title=\"Website\">\n\t\t\t\t<options>\n\t\t\t\t\t<option key=\"enabled\">true</option>");
+
+				string screen = app.ToDashboard();
+
+				Assert.Contains("widgetWebView: http://www.example.com/ \"Sample Bistro\"", screen);
+			}
+		}
+
+		[Fact]
 		public void TheFlyoutAndTheOptionsMenuListTheModulesAndOpenThem()
 		{
 			using (var app = new AppHost())

@@ -93,6 +93,17 @@ namespace folio_android.Widgets
 				WebView widgetWebView = layout.FindViewById<WebView>(Resource.Id.widgetWebView);
 				widgetWebView.Touch += UrlWidgetModule_Touch;
 				widgetWebView.SetWebViewClient(new UrlWebViewClient(m_handler, activity));
+
+				var urlModules = module.GetTypedItems2<UrlModule>();
+				if(urlModules.Count > 0)
+				{
+					string sUrl = urlModules[0].Url;
+					if(!sUrl.StartsWith("http://") && !sUrl.StartsWith("https://"))
+					{
+						sUrl = "http://" + sUrl;
+					}
+					widgetWebView.LoadUrl(sUrl);
+				}
 			}
 
 			AddView(layout);
