@@ -153,7 +153,10 @@ namespace folio_android.Activities
                 string sPin = FindViewById<EditText>(Resource.Id.etPin).Text;
                 if (!string.IsNullOrEmpty(sPin))
                 {
-                    InvalidatePunchcardsAndCoupons(sPin);
+                    Threading.InvokeOnWorkerThread(delegate
+                    {
+                        InvalidatePunchcardsAndCoupons(sPin);
+                    }, null);
                 }
             };
 
