@@ -83,7 +83,7 @@ namespace folio_android.Activities
 			
 			disp += "</body></html>";
 			
-			FindViewById<WebView>(Resource.Id.listwebview).LoadData(disp, "text/html", "UTF-8");
+			FindViewById<WebView>(Resource.Id.listwebview).LoadDataWithBaseURL(null, disp, "text/html", "UTF-8", null);
 		}
 
 		protected override void OnResume ()
@@ -109,7 +109,7 @@ namespace folio_android.Activities
 
 				disp += "</body></html>";
 			
-				FindViewById<WebView>(Resource.Id.listwebview).LoadData(disp, "text/html", "UTF-8");
+				FindViewById<WebView>(Resource.Id.listwebview).LoadDataWithBaseURL(null, disp, "text/html", "UTF-8", null);
 				
 				m_bDataIsDirty = false;
 			}
