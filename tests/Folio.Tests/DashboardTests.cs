@@ -83,6 +83,27 @@ namespace Folio.Tests
 				Assert.Contains("\\\"button-color\\\":\\\"rgba(139,30,30,1)\\\"", init);
 				Assert.Contains("\\\"Title\\\":\\\"Downtown\\\"", init);
 				Assert.Contains(@"\""flyout-font\"": \""fonts\\\\Serif.ttf\""", init);
+				// the location widget's map and directions
+				Assert.Equal("39.799", AppHost.CallJsWithDecimalComma("wvMapWebView", "JSLocationClass", "getlatitude"));
+				Host.Tap("tvMapDirectionsInfo");
+				Assert.Equal("http://maps.google.com/maps?f=d&source=s_d&hl=en&z=14&daddr=1+Main+St,+Springfield,+IL+62701&output=embed", Host.SentIntents.Last().Data.ToString());
+			}
+		}
+
+		[Fact]
+		public void WithoutACurrentLocationTheDashboardUsesTheFirst()
+		{
+			using (var app = new AppHost())
+			{
+				// no url module to choose one while loading, and a rewards page for the first location
+				EditContent(app, "type=\"va-url\"", "type=\"va-poll\"");
+				EditContent(app, "<htmlmodule location=\"\" title=\"About us\">", "<htmlmodule location=\"1\" title=\"About us\" isLoyalTree=\"yes\">");
+				app.ToDashboard();
+				// the choice saved when the content had a third location
+				Cymetra.Settings.SetInt("SavedLocation", 2);
+
+				app.Launch();
+				Assert.EndsWith(", true, true, \"Join our rewards\");", Scripts().Last(s => s.StartsWith("initDashboard(")));
 			}
 		}
 
@@ -115,6 +136,20 @@ namespace Folio.Tests
 				Host.Wait(17);
 				Assert.Equal("Soup", special.Text);
 				Assert.Equal("Our plates", caption.Text);
+			}
+		}
+
+		[Fact]
+		public void AUrlWidgetWithoutAPreviewImageShowsItsSite()
+		{
+			using (var app = new AppHost())
+			{
+				EditContent(app, "title=\"Website\">\n\t\t\t\t<options>\n\t\t\t\t\t<option key=\"enabled\">true</option>\n\t\t\t\t\t<option key=\"preview-image\">contents/images/preview.png</option>",
+					"title=\"Website\">\n\t\t\t\t<options>\n\t\t\t\t\t<option key=\"enabled\">true</option>");
+
+				string screen = app.ToDashboard();
+
+				Assert.Contains("widgetWebView: http://www.example.com/ \"Sample Bistro\"", screen);
 			}
 		}
 

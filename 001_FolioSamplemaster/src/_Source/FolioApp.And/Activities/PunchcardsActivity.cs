@@ -291,7 +291,6 @@ namespace folio_android.Activities
 							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Punchcards);
 						}, () => {
 							Module.ParseItems();
-							OnLoadItems ();
 							m_bIsLoading = false;
 							RunOnUiThread (() => {
 								Init();
@@ -312,13 +311,13 @@ namespace folio_android.Activities
         {
             if (m_pd != null)
             {
+                ProgressDialog pd = m_pd;
                 RunOnUiThread (()=>{
                     try
                     {
-                        m_pd.Dismiss ();
+                        pd.Dismiss ();
                     }
                     catch (Exception){}
-                    m_pd = null;
                 });
             }
             m_pd = new ProgressDialog (this);
