@@ -156,7 +156,7 @@ namespace Folio.Tests
 				Assert.Contains("0*: Coffee card", screen);
 				Assert.True(File.Exists(Path.Combine(cards, "lunch", "reward.html")));
 				// its quote stays escaped in the card's script
-				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Buy 8 coffees, get 1 free \\\\\\\",\\\"button-color", screen);
+				Assert.Contains("script: initCard(\"{\\\"description\\\": \\\"Buy 8 coffees, get 1 free \\\\\\\\\\\",\\\"button-color", screen);
 			}
 		}
 
