@@ -140,6 +140,9 @@ namespace Folio.Tests
 				Host.FollowLink("webview", "fblogon://gotLogin");
 				Host.FollowLink("WebView", "https://www.facebook.com/connect/login_success.html#access_token=abc");
 				Assert.StartsWith("gotLogin('{\"error\":", LastScript(web));
+				Host.CallJs("webview", "jshooks", "fblogon", "signedIn");
+				Host.FollowLink("WebView", "https://www.facebook.com/connect/login_success.html#access_token=abc");
+				Assert.StartsWith("signedIn('{\"error\":", LastScript(web));
 
 				// a script's confirm keeps its dialog on the back key until it is answered
 				var confirm = new JsResult();
