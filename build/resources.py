@@ -1,10 +1,10 @@
 #!/usr/bin/env python3
-"""Makes the folio_android.Resource constants that assembly_name.cs lacks from the app's resource files.
+"""Makes the folio_android.Resource constants that Resource.Designer.cs lacks from the app's resource files.
 
 usage: resources.py RESOURCES MANIFEST FRAMEWORK_APK WORK_DIR DESIGNER_CS OUTPUT_CS
 
 aapt wants lower-case file names, so it runs on a lower-cased copy in WORK_DIR; the C# keeps the names the
-code uses (file resources take their file's own spelling). Values already in assembly_name.cs stay there and
+code uses (file resources take their file's own spelling). Values already in Resource.Designer.cs stay there and
 are never given to another name: a colliding aapt value moves on to the next free one.
 """
 import os, re, shutil, subprocess, sys
@@ -39,7 +39,7 @@ def lower_copy(res, dest):
 
 
 def existing(designer):
-	"""{class: {name: value}} of the constants in assembly_name.cs (int[] fields map to None)."""
+	"""{class: {name: value}} of the constants in Resource.Designer.cs (int[] fields map to None)."""
 	found, cls = {}, None
 	with open(designer, encoding='utf-8') as f:
 		for line in f:
