@@ -767,7 +767,7 @@ namespace folio_android.Activities
 								
 								Norralor.Globals.Locations.SetCurrentLocation(index);
 
-								((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).RemoveAllViews();
+								FindViewById<LinearLayout> (Resource.Id.scrollerInner).RemoveAllViews();
 								GC.Collect();
 								folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 								m_drawerList.Adapter = new FlyoutAdapter (this);
@@ -876,9 +876,9 @@ namespace folio_android.Activities
 			}
 			
 			if(AppManager.Config.ShellPackageKey.Contains("ralraria") || AppManager.Config.ShellPackageKey.Contains("ralmeto"))
-				menu.Add(0, ((string)"Notifications").GetHashCode(), icount++, "Notifications");
-			menu.Add(0, ((string)"Help").GetHashCode(), icount++, "Help");
-			menu.Add(0, ((string)"Settings").GetHashCode(), icount++, "Settings");
+				menu.Add(0, "Notifications".GetHashCode(), icount++, "Notifications");
+			menu.Add(0, "Help".GetHashCode(), icount++, "Help");
+			menu.Add(0, "Settings".GetHashCode(), icount++, "Settings");
 			
 			return true;
 		}
@@ -899,19 +899,19 @@ namespace folio_android.Activities
 				}
 			}
 			
-			if(item.ItemId == ((string)"Settings").GetHashCode())
+			if(item.ItemId == "Settings".GetHashCode())
 			{
 				StartActivityPerType(typeof (SettingsActivity));
 			}
 			
-			if(item.ItemId == ((string)"Help").GetHashCode())
+			if(item.ItemId == "Help".GetHashCode())
 			{
 				FindViewById(Resource.Id.screenTop).Visibility = ViewStates.Visible;
 				FindViewById(Resource.Id.screenEnd).Visibility = ViewStates.Gone;
 				FindViewById(Resource.Id.help).Visibility = ViewStates.Visible;
 			}
 			
-			if(item.ItemId == ((string)"Notifications").GetHashCode())
+			if(item.ItemId == "Notifications".GetHashCode())
 			{
 				StartActivityPerType (typeof (NotificationsActivity));
 			}
@@ -960,7 +960,7 @@ namespace folio_android.Activities
 			if (!(MPackages.GetInstalledPackages (this).Count > 0))
 				return;
 
-			if(((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).ChildCount == 0)
+			if(FindViewById<LinearLayout> (Resource.Id.scrollerInner).ChildCount == 0)
 				folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 	    }
 		
@@ -987,7 +987,7 @@ namespace folio_android.Activities
 				
 				FindViewById (Resource.Id.ImageHolder).SetBackgroundColor (Norralor.Resources.ColorHomeOverlay);
 				
-				((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).RemoveAllViews();
+				FindViewById<LinearLayout> (Resource.Id.scrollerInner).RemoveAllViews();
 				folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 
 
@@ -1114,7 +1114,7 @@ namespace folio_android.Activities
 			{
 				if(resultCode == Result.Ok)
 				{
-					((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).RemoveAllViews();
+					FindViewById<LinearLayout> (Resource.Id.scrollerInner).RemoveAllViews();
 					GC.Collect();
 					folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				}
@@ -1124,7 +1124,7 @@ namespace folio_android.Activities
 				if(resultCode == Result.Ok)
 				{
 					List<GenericModule> modules = ModuleHelper.FindLayoutModulesByType(
-						((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)), "va-punchcards");
+						FindViewById<LinearLayout> (Resource.Id.scrollerInner), "va-punchcards");
 					foreach(PunchcardModule mod in modules)
 					{
 						mod.RefreshDisplay(mod.Module);
@@ -1136,7 +1136,7 @@ namespace folio_android.Activities
 				if(resultCode == Result.Ok)
 				{
 					List<GenericModule> modules = ModuleHelper.FindLayoutModulesByType(
-						((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)), "va-coupons");
+						FindViewById<LinearLayout> (Resource.Id.scrollerInner), "va-coupons");
 					foreach(GenericModule mod in modules)
 					{
 						((CouponModule)mod).RefreshDisplay();
@@ -1158,7 +1158,7 @@ namespace folio_android.Activities
 						{
 							foreach(string sID in sIDs)
 							{
-								((Cymetra.Caching.DataCache<List<Norralor.Services.PunchCount>>)Norralor.Data.PunchcardPunches.ForModule(sID)).Update(true, (bRefresh)=>{
+								Norralor.Data.PunchcardPunches.ForModule(sID).Update(true, (bRefresh)=>{
 									if(bRefresh)
 									{
 										PunchcardModule module = (PunchcardModule)ModuleHelper.FindLayoutModuleByID(scroller, sID);
@@ -1220,7 +1220,7 @@ namespace folio_android.Activities
 			else if(requestCode == LocationSelectionRequestCode)
 			{
 				m_bLocationPopupDisplayed = false;
-				((LinearLayout)FindViewById<LinearLayout> (Resource.Id.scrollerInner)).RemoveAllViews();
+				FindViewById<LinearLayout> (Resource.Id.scrollerInner).RemoveAllViews();
 				folio_android.Controls.WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				m_drawerList.Adapter = new FlyoutAdapter (this);
 				if(!Cymetra.Settings.GetBool("help", false))
