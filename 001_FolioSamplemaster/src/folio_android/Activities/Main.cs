@@ -685,9 +685,8 @@ namespace folio_android.Activities
 					Android.Webkit.WebView webView = FindViewById<WebView> (Resource.Id.top_webView);
 					if(webView != null)
 					{
-                        Android.Webkit.WebView webView1 = webView;
                         int currentNotificationCount =  Norralor.Globals.Notifications.Where(n => !n.DateAcknowledged.HasValue).Count();
-                        webView1.LoadUrl("javascript:setNotificationNumber(" + currentNotificationCount + ")");
+                        webView.LoadUrl("javascript:setNotificationNumber(" + currentNotificationCount + ")");
 					}
 				}
 			}
