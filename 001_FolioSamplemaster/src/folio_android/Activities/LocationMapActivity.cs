@@ -178,7 +178,7 @@ namespace folio_android.Activities {
                 Settings.SetBool ("FirstLocationPicked", true);
                 Android.Content.Intent intent = new Android.Content.Intent (this, typeof (LocationMapActivity));
                 intent.PutExtra ("CanExit", true);
-                StartActivityForResult (intent, 991);
+                StartActivityForResult (intent, (int)ModuleReturnID.LocationMap);
             }
         }
 
@@ -263,7 +263,7 @@ namespace folio_android.Activities {
         private void tvAnotherLocation_Click (object sender, EventArgs e) {
             Android.Content.Intent intent = new Android.Content.Intent (this, typeof(LocationMapActivity));
             intent.PutExtra ("CanExit", true);
-            StartActivityForResult (intent, 991);
+            StartActivityForResult (intent, (int)ModuleReturnID.LocationMap);
         }
 
 
@@ -274,12 +274,12 @@ namespace folio_android.Activities {
 
             Android.Content.Intent intent = new Android.Content.Intent (this, typeof(LocationMapActivity));
             intent.PutExtra ("CanExit", true);
-            StartActivityForResult (intent, 991);
+            StartActivityForResult (intent, (int)ModuleReturnID.LocationMap);
         }
 
         protected override void OnActivityResult (int requestCode, Result resultCode, Android.Content.Intent data) {
             base.OnActivityResult (requestCode, resultCode, data);
-            if (requestCode == 991 && resultCode == Android.App.Result.Ok) {
+            if (requestCode == (int)ModuleReturnID.LocationMap && resultCode == Android.App.Result.Ok) {
                 int iOrdinal = data.Extras.GetInt ("ordinal");
                 m_iOrdinal = iOrdinal;
                 DisplayCurrentLocation (true, iOrdinal);
