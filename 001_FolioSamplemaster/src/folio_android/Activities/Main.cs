@@ -43,8 +43,6 @@ namespace folio_android.Activities
 	[Activity (Label = "Main", Theme="@style/Theme.Splash", ScreenOrientation = ScreenOrientation.Portrait)]			
 	public class Main : BaseActivity, ISectionController
 	{		
-		const int LocationSelectionRequestCode = 991;
-		
 		bool m_bLocationPopupDisplayed;
 		bool m_bCloserLocationWarningDisplayed;
 		bool m_bDisplayingGCMMessage;
@@ -168,7 +166,7 @@ namespace folio_android.Activities
 				}
 				if (mod != null) {
 					ModuleViewController modVC = ModuleViewController.CreateFromModule (this, mod);
-					modVC.PushActivityForResult (this, LocationSelectionRequestCode);
+					modVC.PushActivityForResult (this, (int)ModuleReturnID.LocationMap);
 				}
 			} else {
 				
@@ -1216,7 +1214,7 @@ namespace folio_android.Activities
 					}
 				}
 			}
-			else if(requestCode == LocationSelectionRequestCode)
+			else if(requestCode == (int)ModuleReturnID.LocationMap)
 			{
 				m_bLocationPopupDisplayed = false;
 				FindViewById<LinearLayout> (Resource.Id.scrollerInner).RemoveAllViews();
