@@ -282,28 +282,28 @@ namespace folio_android.Activities
 							    {
 
 								    bool bRegistered = false;
-								    string value1 = this.Resources.GetString(Resource.String.googleAppId);
-								    string value4 = this.Resources.GetString(Resource.String.google_api_key);
-								    string value2 = this.Resources.GetString(Resource.String.gcm_defaultSenderId);
-								    string value3 = this.Resources.GetString(Resource.String.fire_URISCHEME);
-								    string value5 = this.Resources.GetString(Resource.String.google_storage_bucket);
-								    if(!string.IsNullOrEmpty(value1) && !string.IsNullOrEmpty(value4) && !string.IsNullOrEmpty(value2) && !string.IsNullOrEmpty(value3) && !string.IsNullOrEmpty(value5))
+								    string sGoogleAppId = this.Resources.GetString(Resource.String.googleAppId);
+								    string sGoogleApiKey = this.Resources.GetString(Resource.String.google_api_key);
+								    string sGcmSenderId = this.Resources.GetString(Resource.String.gcm_defaultSenderId);
+								    string sDatabaseUrl = this.Resources.GetString(Resource.String.fire_URISCHEME);
+								    string sStorageBucket = this.Resources.GetString(Resource.String.google_storage_bucket);
+								    if(!string.IsNullOrEmpty(sGoogleAppId) && !string.IsNullOrEmpty(sGoogleApiKey) && !string.IsNullOrEmpty(sGcmSenderId) && !string.IsNullOrEmpty(sDatabaseUrl) && !string.IsNullOrEmpty(sStorageBucket))
 								    {
-									    if(!value2.Equals("GCMGCMGCMGCMGCMGCM") && !value3.Equals("FDUFDUFDUFDUFDUFDU") && !value5.Equals("GSBGSBGSBGSBGSBGSB") && !value1.Equals("GAIGAIGAIGAIGAIGAI") && !value4.Equals("GAKGAKGAKGAKGAKGAK"))
+									    if(!sGcmSenderId.Equals("GCMGCMGCMGCMGCMGCM") && !sDatabaseUrl.Equals("FDUFDUFDUFDUFDUFDU") && !sStorageBucket.Equals("GSBGSBGSBGSBGSBGSB") && !sGoogleAppId.Equals("GAIGAIGAIGAIGAIGAI") && !sGoogleApiKey.Equals("GAKGAKGAKGAKGAKGAK"))
 									    {
                                             Utils.DebugOut("FIREBASE DATA STRINGS FOLLOW:");
-                                            Utils.DebugOut("GCMSenderID: " + value2);
-                                            Utils.DebugOut("DatabaseURL: " + value3);
-                                            Utils.DebugOut("StorageBucket: " + value5);
-                                            Utils.DebugOut("GoogleAppID: " + value1);
+                                            Utils.DebugOut("GCMSenderID: " + sGcmSenderId);
+                                            Utils.DebugOut("DatabaseURL: " + sDatabaseUrl);
+                                            Utils.DebugOut("StorageBucket: " + sStorageBucket);
+                                            Utils.DebugOut("GoogleAppID: " + sGoogleAppId);
                                             Utils.DebugOut("GoogleAPIKey: <hidden>");
 
                                             var options = new FirebaseOptions.Builder()
-											    .SetApplicationId(value1)
-											    .SetApiKey(value4)
-											    .SetGcmSenderId(value2)
-											    .SetDatabaseUrl(value3)
-											    .SetStorageBucket(value5)
+											    .SetApplicationId(sGoogleAppId)
+											    .SetApiKey(sGoogleApiKey)
+											    .SetGcmSenderId(sGcmSenderId)
+											    .SetDatabaseUrl(sDatabaseUrl)
+											    .SetStorageBucket(sStorageBucket)
 											    .Build();
 										    bool isFound = false;
 										    IList<FirebaseApp> apps = FirebaseApp.GetApps(this.ApplicationContext);
