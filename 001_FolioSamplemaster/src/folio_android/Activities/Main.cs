@@ -824,22 +824,22 @@ namespace folio_android.Activities
 		
 		public void GetLayoutType()
 		{
-			LinearLayout rootLayout1 = FindViewById<LinearLayout> (Resource.Id.title);
-			if (rootLayout1 != null) {
-				string layoutTag1 = (string)rootLayout1.Tag;
+			LinearLayout titleLayout = FindViewById<LinearLayout> (Resource.Id.title);
+			if (titleLayout != null) {
+				string layoutTag = (string)titleLayout.Tag;
 			
-				if (layoutTag1 != null) {
-					if (layoutTag1.Equals ("layout-small")) 
+				if (layoutTag != null) {
+					if (layoutTag.Equals ("layout-small")) 
 					{
 						((MyApp)Android.App.Application.Context).m_layoutType = MyApp.LayoutType.Small;
 						((MyApp)Android.App.Application.Context).m_fLayoutMultiplier = 0.75f;
 					}
-					else if (layoutTag1.Equals ("layout-large")) 
+					else if (layoutTag.Equals ("layout-large")) 
 					{
 						((MyApp)Android.App.Application.Context).m_layoutType = MyApp.LayoutType.Large;
 						((MyApp)Android.App.Application.Context).m_fLayoutMultiplier = 2;
 					}
-					else if (layoutTag1.Equals ("layout-xlarge")) 
+					else if (layoutTag.Equals ("layout-xlarge")) 
 					{
 						((MyApp)Android.App.Application.Context).m_layoutType = MyApp.LayoutType.XLarge;
 						((MyApp)Android.App.Application.Context).m_fLayoutMultiplier = 2;
