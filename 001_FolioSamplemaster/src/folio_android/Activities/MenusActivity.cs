@@ -609,7 +609,7 @@ namespace folio_android.Activities
 
 			// Handle Split Button 
 
-			((TextView)this.FindViewById<Button> (Resource.Id.btnBottomSubMenu1)).Text = "All";
+			this.FindViewById<Button> (Resource.Id.btnBottomSubMenu1).Text = "All";
 
 			// Populate StickyListView
 			AddMenuItemsToListView ();
@@ -618,7 +618,7 @@ namespace folio_android.Activities
 			this.FindViewById<ListView> (Resource.Id.lstSubMenus).Adapter = new SubMenuListAdapter (this, selectedItem);
 
 			// Set Menu title
-			((TextView)this.FindViewById<Button> (Resource.Id.btnBottomMenu1)).Text = selectedItem.Name;
+			this.FindViewById<Button> (Resource.Id.btnBottomMenu1).Text = selectedItem.Name;
 		}
 
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -644,7 +644,7 @@ namespace folio_android.Activities
 			((SubMenuListAdapter)(this.FindViewById<ListView> (Resource.Id.lstSubMenus)).Adapter).Checkmark = e.Position;
 
 			// Set Button Title
-			((TextView)this.FindViewById<Button> (Resource.Id.btnBottomSubMenu1)).Text = sTag.Split (new Char[]{ '~' })[0];
+			this.FindViewById<Button> (Resource.Id.btnBottomSubMenu1).Text = sTag.Split (new Char[]{ '~' })[0];
 
 			this.FindViewById (Resource.Id.lstSubMenus).Tag = sTag;
 			AddMenuItemsToListView ();
