@@ -664,28 +664,28 @@ namespace folio_android.Activities
 				return;
 			}
 
-			var lv = selectedItem.FirstOrDefault ();
+			var menu = selectedItem.FirstOrDefault ();
 
-			if (lv != null) {
+			if (menu != null) {
 
-				this.FindViewById (Resource.Id.btnBottomMenu1).Tag = lv.Name + "~" + lv.Uid;
+				this.FindViewById (Resource.Id.btnBottomMenu1).Tag = menu.Name + "~" + menu.Uid;
 
 				var itemList = new List<MyMenuItem>();
 
 				var iSection = 0;
 
-				if (lv.Groups != null) {
+				if (menu.Groups != null) {
 
-					foreach (var sections in lv.Groups) {
+					foreach (var sections in menu.Groups) {
 
 						if (sMenuGroup.Equals ("All") || sections.Name + "~" + sections.Uid == sMenuGroup) {
 
 							if (sections.Items.Count > 0) {
 								itemList.Add (new MyMenuItem (sections.Name, sections.Description));
 
-								var numItems1 = sections.Items.Count;
+								var numItems = sections.Items.Count;
 
-								for (var i = 0; i < numItems1; i++) {
+								for (var i = 0; i < numItems; i++) {
 									itemList.Add (new MyMenuItem (sections.Items [i], iSection));
 								}
 							}
@@ -786,13 +786,13 @@ namespace folio_android.Activities
 					var bmp1 = BitmapFactory.DecodeFile (sFilePathName, options2);
 
 					if (bmp1 != null) {
-						var b = Bitmap.CreateScaledBitmap (bmp1, imageWidth, imageHeight, false);
+						var scaledBmp = Bitmap.CreateScaledBitmap (bmp1, imageWidth, imageHeight, false);
 						bmp1.Recycle ();
 
-						if (b != null) {
+						if (scaledBmp != null) {
 							var imgPhoto = FindViewById<ImageView> (Resource.Id.img_photo);
-							imgPhoto.SetImageBitmap (b);
-							b.Dispose ();
+							imgPhoto.SetImageBitmap (scaledBmp);
+							scaledBmp.Dispose ();
 						}
 					}
 
