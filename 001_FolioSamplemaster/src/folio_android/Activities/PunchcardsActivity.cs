@@ -519,7 +519,7 @@ namespace folio_android.Activities
                                     try
                                     {
                                         // grab the first one...
-                                        nextCard = ((PunchcardAdapter)((OneScrollGallery)FindViewById<OneScrollGallery> (Resource.Id.punchcards_gallery)).Adapter)[0];
+                                        nextCard = ((PunchcardAdapter)FindViewById<OneScrollGallery> (Resource.Id.punchcards_gallery).Adapter)[0];
                                     }
                                     catch (Exception)
                                     {
@@ -533,9 +533,9 @@ namespace folio_android.Activities
                                 }
                                 
                                 // we do need to update the "punches" attribute to reflect the new current number
-                                ((ModuleItem)card).Options.Set("punches", card.LastPunchCount.ToString ());
+                                card.Options.Set("punches", card.LastPunchCount.ToString ());
                                 
-                                string jscript = String.Format("initCard(\"{0}\",\"{1}\");", card.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""), ((ModuleItem)card).Options.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""));
+                                string jscript = String.Format("initCard(\"{0}\",\"{1}\");", card.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""), card.Options.ToJSON(Norralor.Resources.ColorCaption).Replace ("\\", "\\\\").Replace ("\"", "\\\""));
                                 
                                 var item = FindViewById<OneScrollGallery> (Resource.Id.punchcards_gallery).SelectedView;
                                 if (item != null)
