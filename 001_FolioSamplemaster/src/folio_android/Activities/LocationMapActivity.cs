@@ -371,10 +371,10 @@ namespace folio_android.Activities {
             if (l != null && !l.HideLocation) {              
                  folio_android.Utility.ReflectionUtil.SetSoftwareLayer (FindViewById (Resource.Id.wLocationMap));
                 FindViewById<WebView> (Resource.Id.wLocationMap).SetWebViewClient (new WebViewClient ());
-                m_client = new MyWebChromeClient ((Activity)this);
+                m_client = new MyWebChromeClient (this);
                 FindViewById<WebView> (Resource.Id.wLocationMap).SetWebChromeClient (m_client);
                 FindViewById<WebView> (Resource.Id.wLocationMap).Settings.JavaScriptEnabled = true;
-                FindViewById<WebView> (Resource.Id.wLocationMap).AddJavascriptInterface (new JSLocationClass ((Activity)this, FindViewById<TextView> (Resource.Id.tvMapStatus), m_iOrdinal), "JSLocationClass");
+                FindViewById<WebView> (Resource.Id.wLocationMap).AddJavascriptInterface (new JSLocationClass (this, FindViewById<TextView> (Resource.Id.tvMapStatus), m_iOrdinal), "JSLocationClass");
             }
 
             if (l == null) {
