@@ -151,14 +151,12 @@ namespace folio_android.Activities
 
 		private double DegreesToRadians(double degrees)
         {
-            double radians = (degrees * 3.14159265) / 180.0;
-            return radians;
+            return (degrees * 3.14159265) / 180.0;
         }
 
         private double RadiansToDegrees(double radians)
         {
-            double degrees = (radians * 180.0) / 3.14159265;
-            return degrees;
+            return (radians * 180.0) / 3.14159265;
         }
 
 		[Export("doneloading")]
