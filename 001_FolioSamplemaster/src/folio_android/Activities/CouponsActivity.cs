@@ -40,9 +40,9 @@ namespace folio_android.Activities
             };
             this.FindViewById<ImageView>(Resource.Id.mkImage_ViewAction1).Click += RefreshCoupons_Click;
 
-            WebView wv = this.FindViewById<WebView>(Resource.Id.VY3ATn7SOUezZy16cXf);
+            WebView wv = this.FindViewById<WebView>(Resource.Id.wvCoupons);
             wv.Settings.JavaScriptEnabled = true;
-            folio_android.Utility.ReflectionUtil.SetSoftwareLayer(this.FindViewById(Resource.Id.VY3ATn7SOUezZy16cXf));
+            folio_android.Utility.ReflectionUtil.SetSoftwareLayer(this.FindViewById(Resource.Id.wvCoupons));
             
             if (!AppManager.Users.CurrentUser.HasValue("email"))
             {
@@ -93,12 +93,12 @@ namespace folio_android.Activities
                 {
                     if (bSuccess)
                     {
-                        this.FindViewById<WebView>(Resource.Id.VY3ATn7SOUezZy16cXf).Reload();
+                        this.FindViewById<WebView>(Resource.Id.wvCoupons).Reload();
                     }
                 }, null);
                 return;
             }
-            this.FindViewById<WebView>(Resource.Id.VY3ATn7SOUezZy16cXf).Reload();
+            this.FindViewById<WebView>(Resource.Id.wvCoupons).Reload();
         }
 
         public override void OnLoadItems()
@@ -106,7 +106,7 @@ namespace folio_android.Activities
             if (AppManager.Users.CurrentUser.HasValue("email"))
             {
                 String sURL = Factory.CreateCouponsUrl();
-                WebView wv = this.FindViewById<WebView>(Resource.Id.VY3ATn7SOUezZy16cXf);
+                WebView wv = this.FindViewById<WebView>(Resource.Id.wvCoupons);
                 wv.Settings.JavaScriptEnabled = true;
                 m_pd = new ProgressDialog(this);
                 m_pd.SetMessage("Retrieving your coupons...");
