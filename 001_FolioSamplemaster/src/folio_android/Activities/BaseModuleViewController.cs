@@ -32,7 +32,7 @@ namespace folio_android.Activities
 
             if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
             {
-                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(0x00000006 | 0x00001000);
+                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);
             }
         }
 
@@ -41,7 +41,7 @@ namespace folio_android.Activities
             base.OnWindowFocusChanged(hasFocus);
             if (hasFocus && (int)Android.OS.Build.VERSION.SdkInt >= 19)
             {
-                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(0x00000004 | 0x00000002 | 0x00000400 | 0x00001000 | 0x00000200);
+                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.ImmersiveSticky | SystemUiFlags.LayoutHideNavigation);
             }
         }
 
