@@ -40,7 +40,7 @@ namespace folio_android.Activities
 			base.OnCreate(savedInstanceState);
 
 			// Switch color scheme and configure fullscreen
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				View decor = Window.DecorView;
 				SystemUiFlags flags = SystemUiFlags.ImmersiveSticky | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation;
@@ -83,7 +83,7 @@ namespace folio_android.Activities
 		{
 			base.OnWindowFocusChanged(hasFocus);
 
-			if (hasFocus && (int)Android.OS.Build.VERSION.SdkInt >= 19)
+			if (hasFocus && Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				View decor = this.Window.DecorView;
 				SystemUiFlags flags = SystemUiFlags.ImmersiveSticky | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation;

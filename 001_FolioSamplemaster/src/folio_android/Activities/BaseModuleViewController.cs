@@ -30,7 +30,7 @@ namespace folio_android.Activities
             App.CurrentActivity = this;
             base.OnCreate(savedInstanceState);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);
             }
@@ -39,7 +39,7 @@ namespace folio_android.Activities
         public override void OnWindowFocusChanged(bool hasFocus)
         {
             base.OnWindowFocusChanged(hasFocus);
-            if (hasFocus && (int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (hasFocus && Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.ImmersiveSticky | SystemUiFlags.LayoutHideNavigation);
             }
