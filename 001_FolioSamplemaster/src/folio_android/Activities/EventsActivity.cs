@@ -62,7 +62,7 @@ namespace folio_android.Activities
 			};
 
 			m_lv = new StickyListHeadersListView ( this );
-			RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams((int)RelativeLayout.LayoutParams.MatchParent, (int)RelativeLayout.LayoutParams.MatchParent);
+			RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
 			m_lv.LayoutParameters = lp;
 			m_lv.SetBackgroundColor (Color.White);
 			m_lv.CacheColorHint = Color.Transparent;
@@ -351,7 +351,7 @@ namespace folio_android.Activities
 			for( int ii = 0; ii < 12; ii++ ) {
 				MyCalendarView calView = new MyCalendarView ( this );
 				int iHeight = (int)(300.0f * ((MyApp)Application).m_metrics.Density);
-				var lp = new LinearLayout.LayoutParams ( (int)LinearLayout.LayoutParams.MatchParent, iHeight);
+				var lp = new LinearLayout.LayoutParams ( LinearLayout.LayoutParams.MatchParent, iHeight);
 				lp.TopMargin = 12;
 				calView.LayoutParameters = lp;
 				calView.SetMonth ( dateTime );
@@ -414,7 +414,7 @@ namespace folio_android.Activities
 		{
 			ToggleEventMenu( null, null );
 			FindViewById<PopupMenuList> (Resource.Id.eventDropdownContainer).Checkmark = iPosition;
-			(FindViewById<Button>(Resource.Id.headerEventButton) as TextView).Text = sItemText;
+			FindViewById<Button>(Resource.Id.headerEventButton).Text = sItemText;
 
 			if (iPosition == 0) {
 				m_events = new List<Norralor.Models.Event> ();

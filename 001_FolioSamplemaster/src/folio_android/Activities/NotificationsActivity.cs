@@ -118,7 +118,7 @@ namespace folio_android.Activities
 
 			//Mark Notification As Read/Seen
 			Norralor.Globals.Notifications[iPosition].DateAcknowledged = DateTime.Now;
-			Norralor.Globals.AckNotification((long)notification.DeviceSendLogId);
+			Norralor.Globals.AckNotification(notification.DeviceSendLogId);
 			var adapter = (NotificationsListAdapter)FindViewById<ListView>(Resource.Id.lstNotifications).Adapter;
 			adapter.Update(Norralor.Globals.Notifications);
 			adapter.NotifyDataSetChanged();
@@ -280,7 +280,7 @@ namespace folio_android.Activities
 			if (Norralor.Globals.Notifications == null || iID >= Norralor.Globals.Notifications.Count())
 				return;
 
-			Norralor.Globals.DismissNotification((long)Norralor.Globals.Notifications[iID].DeviceSendLogId, () =>
+			Norralor.Globals.DismissNotification(Norralor.Globals.Notifications[iID].DeviceSendLogId, () =>
 				{
 					RunOnUiThread(new Action(() =>
 							{

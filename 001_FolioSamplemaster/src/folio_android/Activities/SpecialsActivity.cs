@@ -172,7 +172,7 @@ namespace folio_android.Activities
 			FindViewById (Resource.Id.SpecialsPopupMenu).Visibility = ViewStates.Gone;
 			FindViewById<PopupMenuList>(Resource.Id.SpecialsPopupMenu).Checkmark = iPosition;
 
-			((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text = sItemText;
+			FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text = sItemText;
 
 			List<MenuListing> specials = CreateSpecialList(sItemText);
 			if (specials == null) {
@@ -234,7 +234,7 @@ namespace folio_android.Activities
 		{
 			CreateMenuListing(0);
 
-			string currentPrices = ((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text;
+			string currentPrices = FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text;
 			
 			List<MenuListing> specials = CreateSpecialList(currentPrices);
 			if (specials != null) {
@@ -291,7 +291,7 @@ namespace folio_android.Activities
 				menuList.Add(group.Name);
 			}
 
-			((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text = "All";
+			FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text = "All";
 
 			Module module = AppManager.Content.Shell.Modules.Where(o => o.Type.Equals("va-menu")).FirstOrDefault();
 			if (module != null) {
@@ -313,7 +313,7 @@ namespace folio_android.Activities
 		public void DisplayItemDetail() {
 
 			int iPosition = FindViewById<Gallery>(Resource.Id.SpecialsGallery).SelectedItemPosition;
-			MenuListing detail = ((SpecialsAdapter)((Gallery)FindViewById<Gallery>(Resource.Id.SpecialsGallery)).Adapter)[iPosition];
+			MenuListing detail = ((SpecialsAdapter)FindViewById<Gallery>(Resource.Id.SpecialsGallery).Adapter)[iPosition];
 			LinearLayout root = FindViewById<LinearLayout>(Resource.Id.SpecialsDescrPanel);
 
 			ImageUrl imageUrl = detail.FindImage(ImageUrlType.Full);
