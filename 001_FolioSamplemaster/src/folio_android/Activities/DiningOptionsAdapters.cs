@@ -59,7 +59,6 @@ namespace folio_android.Activities {
 	int m_iCheckIndex;
 	public ServiceListAdapter(Activity context, List<Norralor.Models.Service> items) {
 		m_context = context;
-		var u = new Norralor.Models.Service();
 		m_service = items.ToArray();
 	}
 	public override long GetItemId(int position) {

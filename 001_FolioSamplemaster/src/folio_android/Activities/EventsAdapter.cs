@@ -156,7 +156,6 @@ namespace folio_android.Activities
 				else
 				{
 					uint unique_id = ((uint) item.eventItem.When.Ticks) + ((uint) item.eventItem.Title.StableHashCode ());
-					unique_id.ToString ();
 
 					if (m_sEvents.Contains(unique_id.ToString ()))
 					{

@@ -312,8 +312,6 @@ namespace folio_android.Activities
 		{
 			View view = convertView; // re-use an existing view, if one is available
 
-			string test = m_items[position].ThumbPath;
-
 			if (view == null) // otherwise create a new one
 			{
 

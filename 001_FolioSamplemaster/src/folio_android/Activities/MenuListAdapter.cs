@@ -30,7 +30,6 @@ namespace folio_android.Activities
 		public MenuListAdapter(Activity context, List<Norralor.Models.Menu> items)
 		{
 			m_context = context;
-			new Norralor.Models.Menu();
 			m_menu = items.ToArray();
 		}
 
