@@ -188,17 +188,17 @@ namespace folio_android.Activities
             //Handle the update check delay button
             FindViewById<Button>(Resource.Id.btnUpdateDelay).Click += (a, c) =>
             {
-                var checkTim = Cymetra.Settings.GetInt("UpdateDelay", 30);
-                if (checkTim == 1)
+                var checkTime = Cymetra.Settings.GetInt("UpdateDelay", 30);
+                if (checkTime == 1)
                 {
-                    checkTim = 30;
+                    checkTime = 30;
                 }
                 else
                 {
-                    checkTim = 1;
+                    checkTime = 1;
                 }
-                Cymetra.Settings.SetInt("UpdateDelay", checkTim);
-                Toast.MakeText(this, "Update check will occur every " + checkTim.ToString() + " minute" + (checkTim == 1 ? "" : "s"), ToastLength.Short).Show();
+                Cymetra.Settings.SetInt("UpdateDelay", checkTime);
+                Toast.MakeText(this, "Update check will occur every " + checkTime.ToString() + " minute" + (checkTime == 1 ? "" : "s"), ToastLength.Short).Show();
             };
 
             //Get the last update date
@@ -389,9 +389,9 @@ namespace folio_android.Activities
 				}, delegate(bool bChangePush)
 				{
 
-					var brgistered = Settings.GetBool("mgpush", false);
-					brgistered = !brgistered;
-					Settings.SetBool("mgpush", brgistered);
+					var bRegistered = Settings.GetBool("mgpush", false);
+					bRegistered = !bRegistered;
+					Settings.SetBool("mgpush", bRegistered);
 
 					AlertDialog.Builder alert = new AlertDialog.Builder(this);
 					alert.SetMessage("Registration will be sent to the alt server");
