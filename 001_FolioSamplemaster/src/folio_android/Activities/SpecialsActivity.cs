@@ -234,9 +234,9 @@ namespace folio_android.Activities
 		{
 			CreateMenuListing(0);
 
-			string currentPrices = FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text;
+			string currentGroup = FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text;
 			
-			List<MenuListing> specials = CreateSpecialList(currentPrices);
+			List<MenuListing> specials = CreateSpecialList(currentGroup);
 			if (specials != null) {
 				FindViewById<Gallery>(Resource.Id.SpecialsGallery).Adapter = new SpecialsAdapter(this, specials, new Action(this.DisplayItemDetail));		
 				
@@ -330,10 +330,10 @@ namespace folio_android.Activities
 					BitmapFactory.DecodeFile(sPath, options);
 					
 					int reqHeight = (int)(((MyApp)Application).ScreenHeight * 0.667f);
-					float heightRatio = (float)options.OutWidth / (float)((MyApp)Application).ScreenWidth;
-					float widthRatio = (float)options.OutHeight / (float)reqHeight;
+					float widthRatio = (float)options.OutWidth / (float)((MyApp)Application).ScreenWidth;
+					float heightRatio = (float)options.OutHeight / (float)reqHeight;
 					
-					float ratio = Math.Max(heightRatio, widthRatio);
+					float ratio = Math.Max(widthRatio, heightRatio);
 					int sampledWidth = (int)((float)options.OutWidth / ratio);
 					int sampledHeight = (int)((float)options.OutHeight / ratio);
 					
