@@ -434,11 +434,11 @@ namespace folio_android.Activities
 					BitmapFactory.DecodeFile (path, options);
 
 					int maxHeight = (int)(((MyApp)Application).ScreenHeight*0.667f);
-					float si = ((float)options.OutWidth) / ((MyApp)Application).ScreenWidth;
-					float sj = ((float)options.OutHeight) / maxHeight;
-					float s = Math.Max(si, sj);
-					int newWidth = (int) (options.OutWidth / s);
-					int newHeight = (int) (options.OutHeight / s);
+					float widthScale = ((float)options.OutWidth) / ((MyApp)Application).ScreenWidth;
+					float heightScale = ((float)options.OutHeight) / maxHeight;
+					float scale = Math.Max(widthScale, heightScale);
+					int newWidth = (int) (options.OutWidth / scale);
+					int newHeight = (int) (options.OutHeight / scale);
 
 					int heightRatio = (int)((float) options.OutHeight / (float) newHeight) + 1;
 					int widthRatio = (int)((float) options.OutWidth / (float) newWidth) + 1;
