@@ -147,10 +147,10 @@ namespace folio_android.Activities
 				dialog.FindViewById(Resource.Id.tvNotificationDate).LayoutParameters = paramsRL;
 
 
-				var sLocation = Norralor.Globals.Locations.GetByBusinessID(notification.BusinessLocationID.ToString());
-				if (sLocation != null)
+				var location = Norralor.Globals.Locations.GetByBusinessID(notification.BusinessLocationID.ToString());
+				if (location != null)
 				{
-					dialog.FindViewById<TextView>(Resource.Id.tvNotificationLocation).Text = "Location: " + sLocation.Title;
+					dialog.FindViewById<TextView>(Resource.Id.tvNotificationLocation).Text = "Location: " + location.Title;
 				}
 			}
 
