@@ -40,9 +40,9 @@ namespace folio_android.Activities
 				eventItem = noItems,
 				sHeaderText =null,
 					               sStrippedDescription = noItems.Description };
-			List<EventListItem> still = new List<EventListItem>();
-			still.Add(itemRow);
-			m_items = still.ToArray();
+			List<EventListItem> noItemsList = new List<EventListItem>();
+			noItemsList.Add(itemRow);
+			m_items = noItemsList.ToArray();
 		    }
 		    else
 		    {
