@@ -343,11 +343,11 @@ namespace folio_android.Activities
 			// Initilaize the m_lv StickyListHeadersListView and add it to the layout.
 			m_lv = new StickyListHeadersListView(this);
 
-			RelativeLayout.LayoutParams so = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
-			so.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
-			so.AddRule(LayoutRules.Above, Resource.Id.llBottomCategoryMenu) ;
+			RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
+			layoutParams.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
+			layoutParams.AddRule(LayoutRules.Above, Resource.Id.llBottomCategoryMenu) ;
 
-			m_lv.LayoutParameters = so;
+			m_lv.LayoutParameters = layoutParams;
 			m_lv.SetBackgroundColor ( Color.White );
 
 			m_lv.CacheColorHint = Color.Transparent;
@@ -440,17 +440,17 @@ namespace folio_android.Activities
 		{
 			if ( FindViewById ( Resource.Id.llStationsListing).Visibility == ViewStates.Gone)
 			{
-				RelativeLayout.LayoutParams so = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
-				so.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
-				so.AddRule(LayoutRules.Above, Resource.Id.llBottomCategoryMenu) ;
-				FindViewById ( Resource.Id.llBottomLeftCategoryMenu).LayoutParameters = so ;
+				RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
+				layoutParams.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
+				layoutParams.AddRule(LayoutRules.Above, Resource.Id.llBottomCategoryMenu) ;
+				FindViewById ( Resource.Id.llBottomLeftCategoryMenu).LayoutParameters = layoutParams ;
 			}
 			else
 			{
-				RelativeLayout.LayoutParams so = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent );
-				so.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
-				so.AddRule(LayoutRules.AlignParentBottom);
-				FindViewById ( Resource.Id.llBottomLeftCategoryMenu).LayoutParameters = so ;
+				RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent );
+				layoutParams.AddRule(LayoutRules.Below, Resource.Id.btnBackToCategory);
+				layoutParams.AddRule(LayoutRules.AlignParentBottom);
+				FindViewById ( Resource.Id.llBottomLeftCategoryMenu).LayoutParameters = layoutParams ;
 			}
 		}
 
@@ -620,24 +620,24 @@ namespace folio_android.Activities
 				{
 					string imageFile = new Java.IO.File( Globals.ContentPath, vOrderImage.Url).AbsolutePath.Replace("\\", "/");
 
-					BitmapFactory.Options o2 = new BitmapFactory.Options();
-					o2.InJustDecodeBounds = true ;
-					BitmapFactory.DecodeFile( imageFile, o2);
+					BitmapFactory.Options options = new BitmapFactory.Options();
+					options.InJustDecodeBounds = true ;
+					BitmapFactory.DecodeFile( imageFile, options);
 					int iTotalHeight = ( int ) ( ( ( MyApp ) Application ).ScreenHeight * 0.667f );
-					float widthRatio = ( float ) o2.OutWidth / ( float ) ( ( MyApp ) Application ).ScreenWidth;
-					float heightRatio = ( float ) o2.OutHeight / ( float ) iTotalHeight;
+					float widthRatio = ( float ) options.OutWidth / ( float ) ( ( MyApp ) Application ).ScreenWidth;
+					float heightRatio = ( float ) options.OutHeight / ( float ) iTotalHeight;
 
 					float fMax = Math.Max ( widthRatio, heightRatio ) ;
-					int iWidth = ( int ) ( o2.OutWidth / fMax ) ;
-					int iHeight = ( int ) ( o2.OutHeight / fMax ) ;
+					int iWidth = ( int ) ( options.OutWidth / fMax ) ;
+					int iHeight = ( int ) ( options.OutHeight / fMax ) ;
 
-					var heightRatio2 = ( int ) ( ( float ) o2.OutHeight / ( float ) iHeight ) + 1 ;
-					var widthRatio2 = ( int ) ( ( float ) o2.OutWidth / ( float ) iWidth ) + 1 ;
+					var heightSampleSize = ( int ) ( ( float ) options.OutHeight / ( float ) iHeight ) + 1 ;
+					var widthSampleSize = ( int ) ( ( float ) options.OutWidth / ( float ) iWidth ) + 1 ;
 
-					o2 = new BitmapFactory.Options();
-					o2.InSampleSize = Math.Max(heightRatio2, widthRatio2);
+					options = new BitmapFactory.Options();
+					options.InSampleSize = Math.Max(heightSampleSize, widthSampleSize);
 
-					var scaledBitmap = BitmapFactory.DecodeFile( imageFile, o2);
+					var scaledBitmap = BitmapFactory.DecodeFile( imageFile, options);
 					if ( scaledBitmap != null )
 					{
 						Bitmap vBitmap = Bitmap.CreateScaledBitmap(scaledBitmap, iWidth, iHeight, false);
