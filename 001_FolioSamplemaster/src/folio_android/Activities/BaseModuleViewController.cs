@@ -30,18 +30,18 @@ namespace folio_android.Activities
             App.CurrentActivity = this;
             base.OnCreate(savedInstanceState);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
-                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(0x00000006 | 0x00001000);
+                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);
             }
         }
 
         public override void OnWindowFocusChanged(bool hasFocus)
         {
             base.OnWindowFocusChanged(hasFocus);
-            if (hasFocus && (int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (hasFocus && Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
-                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(0x00000004 | 0x00000002 | 0x00000400 | 0x00001000 | 0x00000200);
+                this.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.ImmersiveSticky | SystemUiFlags.LayoutHideNavigation);
             }
         }
 

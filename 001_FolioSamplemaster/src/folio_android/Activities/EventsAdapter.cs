@@ -40,9 +40,9 @@ namespace folio_android.Activities
 				eventItem = noItems,
 				sHeaderText =null,
 					               sStrippedDescription = noItems.Description };
-			List<EventListItem> still = new List<EventListItem>();
-			still.Add(itemRow);
-			m_items = still.ToArray();
+			List<EventListItem> noItemsList = new List<EventListItem>();
+			noItemsList.Add(itemRow);
+			m_items = noItemsList.ToArray();
 		    }
 		    else
 		    {
@@ -156,7 +156,6 @@ namespace folio_android.Activities
 				else
 				{
 					uint unique_id = ((uint) item.eventItem.When.Ticks) + ((uint) item.eventItem.Title.StableHashCode ());
-					unique_id.ToString ();
 
 					if (m_sEvents.Contains(unique_id.ToString ()))
 					{

@@ -118,7 +118,7 @@ namespace folio_android.Activities
 
 			//Mark Notification As Read/Seen
 			Norralor.Globals.Notifications[iPosition].DateAcknowledged = DateTime.Now;
-			Norralor.Globals.AckNotification((long)notification.DeviceSendLogId);
+			Norralor.Globals.AckNotification(notification.DeviceSendLogId);
 			var adapter = (NotificationsListAdapter)FindViewById<ListView>(Resource.Id.lstNotifications).Adapter;
 			adapter.Update(Norralor.Globals.Notifications);
 			adapter.NotifyDataSetChanged();
@@ -147,10 +147,10 @@ namespace folio_android.Activities
 				dialog.FindViewById(Resource.Id.tvNotificationDate).LayoutParameters = paramsRL;
 
 
-				var sLocation = Norralor.Globals.Locations.GetByBusinessID(notification.BusinessLocationID.ToString());
-				if (sLocation != null)
+				var location = Norralor.Globals.Locations.GetByBusinessID(notification.BusinessLocationID.ToString());
+				if (location != null)
 				{
-					dialog.FindViewById<TextView>(Resource.Id.tvNotificationLocation).Text = "Location: " + sLocation.Title;
+					dialog.FindViewById<TextView>(Resource.Id.tvNotificationLocation).Text = "Location: " + location.Title;
 				}
 			}
 
@@ -280,7 +280,7 @@ namespace folio_android.Activities
 			if (Norralor.Globals.Notifications == null || iID >= Norralor.Globals.Notifications.Count())
 				return;
 
-			Norralor.Globals.DismissNotification((long)Norralor.Globals.Notifications[iID].DeviceSendLogId, () =>
+			Norralor.Globals.DismissNotification(Norralor.Globals.Notifications[iID].DeviceSendLogId, () =>
 				{
 					RunOnUiThread(new Action(() =>
 							{

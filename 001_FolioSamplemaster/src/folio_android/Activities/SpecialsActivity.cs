@@ -172,7 +172,7 @@ namespace folio_android.Activities
 			FindViewById (Resource.Id.SpecialsPopupMenu).Visibility = ViewStates.Gone;
 			FindViewById<PopupMenuList>(Resource.Id.SpecialsPopupMenu).Checkmark = iPosition;
 
-			((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text = sItemText;
+			FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text = sItemText;
 
 			List<MenuListing> specials = CreateSpecialList(sItemText);
 			if (specials == null) {
@@ -234,9 +234,9 @@ namespace folio_android.Activities
 		{
 			CreateMenuListing(0);
 
-			string currentPrices = ((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text;
+			string currentGroup = FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text;
 			
-			List<MenuListing> specials = CreateSpecialList(currentPrices);
+			List<MenuListing> specials = CreateSpecialList(currentGroup);
 			if (specials != null) {
 				FindViewById<Gallery>(Resource.Id.SpecialsGallery).Adapter = new SpecialsAdapter(this, specials, new Action(this.DisplayItemDetail));		
 				
@@ -291,7 +291,7 @@ namespace folio_android.Activities
 				menuList.Add(group.Name);
 			}
 
-			((TextView)FindViewById<Button>(Resource.Id.SpecialsMenuLabel)).Text = "All";
+			FindViewById<Button>(Resource.Id.SpecialsMenuLabel).Text = "All";
 
 			Module module = AppManager.Content.Shell.Modules.Where(o => o.Type.Equals("va-menu")).FirstOrDefault();
 			if (module != null) {
@@ -313,7 +313,7 @@ namespace folio_android.Activities
 		public void DisplayItemDetail() {
 
 			int iPosition = FindViewById<Gallery>(Resource.Id.SpecialsGallery).SelectedItemPosition;
-			MenuListing detail = ((SpecialsAdapter)((Gallery)FindViewById<Gallery>(Resource.Id.SpecialsGallery)).Adapter)[iPosition];
+			MenuListing detail = ((SpecialsAdapter)FindViewById<Gallery>(Resource.Id.SpecialsGallery).Adapter)[iPosition];
 			LinearLayout root = FindViewById<LinearLayout>(Resource.Id.SpecialsDescrPanel);
 
 			ImageUrl imageUrl = detail.FindImage(ImageUrlType.Full);
@@ -330,10 +330,10 @@ namespace folio_android.Activities
 					BitmapFactory.DecodeFile(sPath, options);
 					
 					int reqHeight = (int)(((MyApp)Application).ScreenHeight * 0.667f);
-					float heightRatio = (float)options.OutWidth / (float)((MyApp)Application).ScreenWidth;
-					float widthRatio = (float)options.OutHeight / (float)reqHeight;
+					float widthRatio = (float)options.OutWidth / (float)((MyApp)Application).ScreenWidth;
+					float heightRatio = (float)options.OutHeight / (float)reqHeight;
 					
-					float ratio = Math.Max(heightRatio, widthRatio);
+					float ratio = Math.Max(widthRatio, heightRatio);
 					int sampledWidth = (int)((float)options.OutWidth / ratio);
 					int sampledHeight = (int)((float)options.OutHeight / ratio);
 					
