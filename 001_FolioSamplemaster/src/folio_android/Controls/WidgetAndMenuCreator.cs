@@ -601,27 +601,27 @@ namespace folio_android.Controls
 
 			ModuleViewController mvc = ModuleViewController.CreateFromModule(a, m);
 			if (m.Type.Equals("va-specials")) {
-				mvc.PushActivityForResult(a, 993);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Specials);
 				return true;
 			}
 			if (m.Type.Equals("va-menu")) {
-				mvc.PushActivityForResult(a, 994);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Menus);
 				return true;
 			}
 			if (m.Type.Equals("va-locations")) {
-				mvc.PushActivityForResult(a, 999);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Locations);
 				return true;
 			}
 			if (m.Type.Equals("va-coupons")) {
-				mvc.PushActivityForResult(a, 997);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Coupons);
 				return true;
 			}
 			if (m.Type.Equals("va-punchcards")) {
-				mvc.PushActivityForResult(a, 998);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Punchcards);
 				return true;
 			}
 			if (m.Type.Equals("va-locations")) {
-				mvc.PushActivityForResult(a, 999);
+				mvc.PushActivityForResult(a, (int)ModuleReturnID.Locations);
 				return true;
 			}
 			mvc.PushActivity();
@@ -684,7 +684,7 @@ namespace folio_android.Controls
 						}
 						if(sModuleId.StartsWith("notifications")) {
 							Threading.InvokeOnMainThread(new Action(() => {
-								m_activity.StartActivityForResult(typeof(folio_android.Activities.NotificationsActivity), 992);
+								m_activity.StartActivityForResult(typeof(folio_android.Activities.NotificationsActivity), (int)ModuleReturnID.Notifications);
 							}));
 							return true;
 						}
