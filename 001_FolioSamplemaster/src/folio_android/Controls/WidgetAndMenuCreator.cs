@@ -106,7 +106,7 @@ namespace folio_android.Controls
 					((MyApp) context.ApplicationContext)._bShowLoyalTreeButtons = bShowLoyalTreeSignupButton;
 				}
 
-				string LTSignupMsg = ((Cyvetix.Folio.Api.ModuleItem) Globals.Shell).Options.GetAsString("LoyalTreeSignupMessage", "");
+				string LTSignupMsg = Globals.Shell.Options.GetAsString("LoyalTreeSignupMessage", "");
 				if(LTSignupMsg == null) LTSignupMsg = "";
 
 				string js = Globals.Dashboard.Metadata.ToJSON(Norralor.Resources.ColorCaption).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace(((char) 0xFF).ToString(), "\\\\\\\"");
@@ -295,7 +295,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.orange_g);
 										MenuModule mm = new MenuModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(mm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(mm);
 
 										increment = 160;
 									} else {
@@ -310,7 +310,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Shopping_Bag_White);
 										ProductsModule pm = new ProductsModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(pm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
 										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
 										if (twidth != 0)
@@ -330,7 +330,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Shopping_Bag_White);
 										ServicesModule pm = new ServicesModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(pm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
 										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
 										if (twidth != 0)
@@ -350,7 +350,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Calendar_White);
 										EventModule em = new EventModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(em);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(em);
 
 										increment = 200;							
 									} else {
@@ -367,7 +367,7 @@ namespace folio_android.Controls
 								if (module.Items != null) {
 									container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Location_White);
 									LocationModule lm = new LocationModule(context, module);
-									((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(lm);
+									container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(lm);
 
 									increment = 180;							
 								}
@@ -380,7 +380,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Featured_White);
 										SpecialsModule sm = new SpecialsModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(sm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(sm);
 
 										increment = 160;							
 									} else {
@@ -396,7 +396,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Shopping_Bag_White);
 										CouponModule cm = new CouponModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(cm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(cm);
 
 										increment = 180;							
 									} else {
@@ -412,7 +412,7 @@ namespace folio_android.Controls
 									if(module.Items != null) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Punchcard);
 										PunchcardModule pm = new PunchcardModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(pm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
 										increment = 160;							
 									} else {
@@ -427,7 +427,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.Color);
 										PictureModule pm = new PictureModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(pm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
 										increment = 280;								
 									} else {
@@ -442,7 +442,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.IconList);
 										ListModule lm = new ListModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(lm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(lm);
 
 										increment = 200;
 									} else {
@@ -462,7 +462,7 @@ namespace folio_android.Controls
 										if (module.Items.Count != 0) {
 											container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.WhiteCode);
 											HtmlWidgetModule msm = new HtmlWidgetModule(context, module);
-											((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(msm);
+											container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(msm);
 
 											int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
 											if (twidth != 0)
@@ -484,7 +484,7 @@ namespace folio_android.Controls
 									if (module.Items.Count != 0) {
 										container.FindViewById<ImageView>(Resource.Id.widgetImage).SetImageResource(Resource.Drawable.WhiteCode);
 										UrlWidgetModule uwm = new UrlWidgetModule(context, module);
-										((LinearLayout)container.FindViewById<LinearLayout>(Resource.Id.widget_content)).AddView(uwm);
+										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(uwm);
 
 										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
 										if (twidth != 0)
@@ -505,12 +505,12 @@ namespace folio_android.Controls
 									lp = new LinearLayout.LayoutParams (ViewGroup.LayoutParams.MatchParent, increment);
 								}
 								if (i > 0)
-									((ViewGroup.MarginLayoutParams) lp).TopMargin = 24;
+									lp.TopMargin = 24;
 								container.LayoutParameters = lp;
 
 								container.Click += delegate (object o, EventArgs s) {
 									string classA0 = ((string)((View) o).Tag).Split (new char[] { '#' })[0];
-									LinearLayout wlContentA = (LinearLayout) ((View) o).FindViewById<LinearLayout> (Resource.Id.widget_content);
+									LinearLayout wlContentA = ((View) o).FindViewById<LinearLayout> (Resource.Id.widget_content);
 									if(wlContentA.ChildCount > 0) {
 										Module moduleItemA = (wlContentA.GetChildAt(0) as GenericModule).Module;
 										StartModule(context, moduleItemA);
@@ -531,10 +531,10 @@ namespace folio_android.Controls
 				convertView.SetBackgroundColor(Norralor.Resources.ColorWidgetBackground);
 
 				convertView.FindViewById<TextView>(Resource.Id.widgetText).Text = widget.Title;
-				increment = ((int) widget.Height != 0) ? (int)(((float) widget.Height * ((MyApp) Android.App.Application.Context).m_fLayoutMultiplier) * ((MyApp) context.Application).m_metrics.Density) : (int)(200f * ((MyApp) Android.App.Application.Context).m_fLayoutMultiplier * ((MyApp) context.Application).m_metrics.Density);
+				increment = ((int) widget.Height != 0) ? (int)((widget.Height * ((MyApp) Android.App.Application.Context).m_fLayoutMultiplier) * ((MyApp) context.Application).m_metrics.Density) : (int)(200f * ((MyApp) Android.App.Application.Context).m_fLayoutMultiplier * ((MyApp) context.Application).m_metrics.Density);
 				lp = new LinearLayout.LayoutParams (ViewGroup.LayoutParams.MatchParent, increment);
 				if (i > 0)
-					((ViewGroup.MarginLayoutParams) lp).TopMargin = 24;
+					lp.TopMargin = 24;
 				convertView.LayoutParameters = lp;
 
 				// Adding WebView
@@ -822,7 +822,7 @@ namespace folio_android.Controls
 						items.Add("\"platform\":\"android\"");
 						items.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release.ToString() + "\"");
 						items.Add("\"displayScale\":\"" + ((MyApp) m_activity.Application).m_metrics.Density + "\"");
-						var mpr = ((Cyvetix.Ios.PackageManager) AppManager.Packages).Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
+						var mpr = AppManager.Packages.Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
 						if (mpr != null)
 							items.Add ("\"dataversion\":\"" + mpr.Version.ToString () + "\"");
 						else
@@ -1053,9 +1053,9 @@ namespace folio_android.Controls
 						items.Add("\"param\":\"" + Settings.GetString("htmlmodparam", "") + "\"");
 						items.Add("\"currentLocationID\":\"" + Norralor.Globals.Locations.Current.Id + "\"");
 						// Need to pass LT information
-						string LTcolorFont = ((Cyvetix.Folio.Api.ModuleItem) Norralor.Globals.Shell).Options.GetAsString("LoyalTreeFontColor", "");
-						string LTcolorBtn =((Cyvetix.Folio.Api.ModuleItem) Norralor.Globals.Shell).Options.GetAsString("LoyalTreeButtonColor", "");
-						string LTcolorBG = ((Cyvetix.Folio.Api.ModuleItem) Norralor.Globals.Shell).Options.GetAsString("LoyalTreeBackgroundColor", "");
+						string LTcolorFont = Norralor.Globals.Shell.Options.GetAsString("LoyalTreeFontColor", "");
+						string LTcolorBtn =Norralor.Globals.Shell.Options.GetAsString("LoyalTreeButtonColor", "");
+						string LTcolorBG = Norralor.Globals.Shell.Options.GetAsString("LoyalTreeBackgroundColor", "");
 						items.Add("\"backgroundColor\":\"" + LTcolorBG + "\"");
 						items.Add("\"textColor\":\"" + LTcolorFont+ "\"");
 						items.Add("\"buttonBackground\":\"" + LTcolorBtn + "\"");
@@ -1070,7 +1070,7 @@ namespace folio_android.Controls
 						features.Add("\"platform\":\"android\"");
 						features.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release.ToString() + "\"");
 						features.Add("\"displayScale\":\"" + ((MyApp) m_activity.Application).m_metrics.Density + "\"");
-						var mpr = ((Cyvetix.Ios.PackageManager) AppManager.Packages).Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
+						var mpr = AppManager.Packages.Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
 						if (mpr != null)
 							features.Add ("\"dataversion\":\"" + mpr.Version.ToString () + "\"");
 						else
