@@ -312,9 +312,9 @@ namespace folio_android.Controls
 										ProductsModule pm = new ProductsModule(context, module);
 										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
-										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
-										if (twidth != 0)
-											increment = twidth;
+										int iHeight = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
+										if (iHeight != 0)
+											increment = iHeight;
 										else
 											increment = 240;
 									} else {
@@ -332,9 +332,9 @@ namespace folio_android.Controls
 										ServicesModule pm = new ServicesModule(context, module);
 										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(pm);
 
-										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
-										if (twidth != 0)
-											increment = twidth;
+										int iHeight = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
+										if (iHeight != 0)
+											increment = iHeight;
 										else
 											increment = 240;
 									} else {
@@ -464,9 +464,9 @@ namespace folio_android.Controls
 											HtmlWidgetModule msm = new HtmlWidgetModule(context, module);
 											container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(msm);
 
-											int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
-											if (twidth != 0)
-												increment = twidth;
+											int iHeight = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
+											if (iHeight != 0)
+												increment = iHeight;
 											else
 												increment = 240;
 
@@ -486,9 +486,9 @@ namespace folio_android.Controls
 										UrlWidgetModule uwm = new UrlWidgetModule(context, module);
 										container.FindViewById<LinearLayout>(Resource.Id.widget_content).AddView(uwm);
 
-										int twidth = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
-										if (twidth != 0)
-											increment = twidth;
+										int iHeight = folio_android.Utility.ImageInfo.GetWidgetHeightForBitmap (module, ((MyApp) context.Application).ScreenWidth - 16);
+										if (iHeight != 0)
+											increment = iHeight;
 										else
 											increment = 240;
 									} else {
@@ -509,11 +509,11 @@ namespace folio_android.Controls
 								container.LayoutParameters = lp;
 
 								container.Click += delegate (object o, EventArgs s) {
-									string classA0 = ((string)((View) o).Tag).Split (new char[] { '#' })[0];
-									LinearLayout wlContentA = ((View) o).FindViewById<LinearLayout> (Resource.Id.widget_content);
-									if(wlContentA.ChildCount > 0) {
-										Module moduleItemA = (wlContentA.GetChildAt(0) as GenericModule).Module;
-										StartModule(context, moduleItemA);
+									string sModuleType = ((string)((View) o).Tag).Split (new char[] { '#' })[0];
+									LinearLayout wlContent = ((View) o).FindViewById<LinearLayout> (Resource.Id.widget_content);
+									if(wlContent.ChildCount > 0) {
+										Module moduleItem = (wlContent.GetChildAt(0) as GenericModule).Module;
+										StartModule(context, moduleItem);
 									}
 								};
 								p.AddView(container);
