@@ -101,7 +101,7 @@ namespace folio_android.Controls
 		{
 			var jsCode = "javascript: " + "var allLinks = document.getElementsByTagName('a'); " + "if (allLinks) {" + "var i;" + "for (i=0; i<allLinks.length; i++) {" + "var link = allLinks[i];" + "var target = link.getAttribute('target'); " + "if (target && target == '_blank') {" + "link.setAttribute('target','_self');" + "link.href = 'newtab:'+link.href;" + "}" + "}" + "}";
 
-			if((int) Build.VERSION.SdkInt >= 19)
+			if(Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				view.EvaluateJavascript(jsCode, null);
 			}
