@@ -148,18 +148,18 @@ namespace folio_android.Controls
             }
             if (canonicalUrl.StartsWith("folio:"))
             {
-                var sModuleId = canonicalUrl.Substring(8).Split('/');
-                if (sModuleId.Length > 1 && sModuleId[0].Equals("modules"))
+                var sParts = canonicalUrl.Substring(8).Split('/');
+                if (sParts.Length > 1 && sParts[0].Equals("modules"))
                 {
-                    string temp = sModuleId[1];
-                    if (temp.StartsWith("location"))
+                    string sModuleId = sParts[1];
+                    if (sModuleId.StartsWith("location"))
                     {
-                        temp = "va-locations1";
+                        sModuleId = "va-locations1";
                     }
-                    Cyvetix.Folio.Api.Module m = Cyvetix.Folio.AppManager.Content.Shell.Modules.FirstOrDefault(p => p.Id.Equals(temp.ToLower()));
+                    Cyvetix.Folio.Api.Module m = Cyvetix.Folio.AppManager.Content.Shell.Modules.FirstOrDefault(p => p.Id.Equals(sModuleId.ToLower()));
                     if (m == null)
                     {
-                        m = Cyvetix.Folio.AppManager.Content.Shell.Modules.FirstOrDefault(p => p.Type.Equals(temp.ToLower()));
+                        m = Cyvetix.Folio.AppManager.Content.Shell.Modules.FirstOrDefault(p => p.Type.Equals(sModuleId.ToLower()));
                     }
                     if (m != null)
                     {
