@@ -94,13 +94,13 @@ namespace folio_android.Controls
                 return;
             m_bAnimating = true;
 
-            float f1 = ((MyApp)m_context.ApplicationContext).ScreenWidth;
+            float fScreenWidth = ((MyApp)m_context.ApplicationContext).ScreenWidth;
 
             TranslateAnimation ta = null;
             if(m_bDisplayed == true)
-                ta = new TranslateAnimation(0, -f1, 0, 0);
+                ta = new TranslateAnimation(0, -fScreenWidth, 0, 0);
             else
-                ta = new TranslateAnimation(-f1, 0, 0, 0);
+                ta = new TranslateAnimation(-fScreenWidth, 0, 0, 0);
             ta.Duration = 500;
             ta.FillAfter = true;
             ta.AnimationEnd += delegate(Object o, Animation.AnimationEndEventArgs s)
