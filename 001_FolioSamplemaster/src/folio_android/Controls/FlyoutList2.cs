@@ -118,7 +118,7 @@ namespace folio_android.Controls
 
             if (m_bDisplayed == false)
             {
-                RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(-1, -1);
+                RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
                 lp.AddRule(LayoutRules.Below, Resource.Id.rlHeader);
                 this.LayoutParameters = lp;
             }
