@@ -40,10 +40,10 @@ namespace folio_android.Controls
             m_pushCallback = pushCallback;
             View v = m_activity.LayoutInflater.Inflate(Resource.Layout.email_dialog, null);
 
-            AlertDialog.Builder a = new AlertDialog.Builder(m_activity);
-            a.SetView(v);
-            a.SetCancelable(false);
-            m_dlg = a.Create();
+            AlertDialog.Builder builder = new AlertDialog.Builder(m_activity);
+            builder.SetView(v);
+            builder.SetCancelable(false);
+            m_dlg = builder.Create();
 
             v.FindViewById<TextView>(Resource.Id.tvTitle).Text = sTitle;
             v.FindViewById<TextView>(Resource.Id.tvPrompt).Text = sPrompt;
@@ -56,7 +56,7 @@ namespace folio_android.Controls
             sp = Html.FromHtml("<u>View Ad Choices</u>");
             v.FindViewById<Button>(Resource.Id.btnAdChoices).TextFormatted = sp;
 
-            v.FindViewById<Button>(Resource.Id.btnMorePrivacy).Click += (object a1, EventArgs a2) =>
+            v.FindViewById<Button>(Resource.Id.btnMorePrivacy).Click += (object sender, EventArgs e) =>
             {
                 if (v.FindViewById(Resource.Id.btnPrivacyPolicy).Visibility == ViewStates.Gone)
                 {
@@ -94,14 +94,14 @@ namespace folio_android.Controls
                 }
                 return;
             };
-            v.FindViewById<Button>(Resource.Id.btnPrivacyPolicy).Click += delegate(object a3, EventArgs a4)
+            v.FindViewById<Button>(Resource.Id.btnPrivacyPolicy).Click += delegate(object sender, EventArgs e)
             {
                 Android.Net.Uri privacy = Android.Net.Uri.Parse("https://www.offers-site.example/privacypolicy");
                 var intent = new Android.Content.Intent(Intent.ActionView, privacy);
                 m_activity.StartActivity(intent);
                 return;
             };
-            v.FindViewById<Button>(Resource.Id.btnAdChoices).Click += delegate(object a5, EventArgs a6)
+            v.FindViewById<Button>(Resource.Id.btnAdChoices).Click += delegate(object sender, EventArgs e)
             {
                 Android.Net.Uri advertise = Android.Net.Uri.Parse("https://www.offers-site.example/privacypolicy#adchoices");
                 var intent = new Android.Content.Intent(Intent.ActionView, advertise);
