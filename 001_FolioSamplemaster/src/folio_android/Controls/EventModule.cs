@@ -88,10 +88,10 @@ namespace folio_android.Controls
                             SetItemDate(m_items[m_iItemCounter], m_rlRoot.FindViewById<TextView>(Resource.Id.tvDate));
 
                             m_rlRoot.FindViewById<TextView>(Resource.Id.tvTitle).Text = m_items[m_iItemCounter].Title;
-                            string s1 = System.Text.RegularExpressions.Regex.Replace(m_items[m_iItemCounter].Description, "<br>", "\r\n");
-                            s1 = System.Text.RegularExpressions.Regex.Replace(s1, "<br />", "\r\n");
-                            s1 = System.Text.RegularExpressions.Regex.Replace(s1, "<.*?>", string.Empty);
-                            m_rlRoot.FindViewById<TextView>(Resource.Id.tvDescription).Text = s1;
+                            string sDescription = System.Text.RegularExpressions.Regex.Replace(m_items[m_iItemCounter].Description, "<br>", "\r\n");
+                            sDescription = System.Text.RegularExpressions.Regex.Replace(sDescription, "<br />", "\r\n");
+                            sDescription = System.Text.RegularExpressions.Regex.Replace(sDescription, "<.*?>", string.Empty);
+                            m_rlRoot.FindViewById<TextView>(Resource.Id.tvDescription).Text = sDescription;
                         }
                         else
                             m_iItemCounter = 0;
