@@ -113,9 +113,9 @@ namespace folio_android.Controls
 
 				string locCurr = l.ToJSON().Replace("\"", "\\\"");
 
-				string js2 = string.Format("initDashboard(\"{0}\", \"{1}\", " + (bIsLoyaltyTree ? "true" : "false") + ", " + (bShowLoyalTreeSignupButton ? "true" : "false") + ", \"{2}\");", js, locCurr, LTSignupMsg);
+				string sJSONCall = string.Format("initDashboard(\"{0}\", \"{1}\", " + (bIsLoyaltyTree ? "true" : "false") + ", " + (bShowLoyalTreeSignupButton ? "true" : "false") + ", \"{2}\");", js, locCurr, LTSignupMsg);
 
-				wv.SetWebViewClient(new TitleWebViewClient(context, js2));
+				wv.SetWebViewClient(new TitleWebViewClient(context, sJSONCall));
 				wv.SetWebChromeClient(new MainWebChromeClient());
 			}
 			else
