@@ -102,11 +102,11 @@ namespace folio_android.Activities
 			values.Add ("\"uname\":\"" + AppManager.Users.CurrentUser.GetValue ("uname") + "\"");
 			values.Add ("\"currentCountry\":\"" + AppManager.Users.CurrentUser.GetValue ("currentCountry") + "\"");
 			values.Add ("\"param\":\"" + Settings.GetString ("htmlmodparam", "") + "\"");
-			values.Add ("\"currentLocationID\":\"" + ((Cyvetix.Folio.Api.ModuleItem)Globals.Locations.Current).Id + "\"");
+			values.Add ("\"currentLocationID\":\"" + Globals.Locations.Current.Id + "\"");
 
-			string fontColor = ((Cyvetix.Folio.Api.ModuleItem)Globals.Shell).Options.GetAsString("LoyalTreeFontColor", "");
-			string buttonBackground = ((Cyvetix.Folio.Api.ModuleItem)Globals.Shell).Options.GetAsString("LoyalTreeButtonColor", "");
-			string backgroundColor = ((Cyvetix.Folio.Api.ModuleItem)Globals.Shell).Options.GetAsString("LoyalTreeBackgroundColor", "");
+			string fontColor = Globals.Shell.Options.GetAsString("LoyalTreeFontColor", "");
+			string buttonBackground = Globals.Shell.Options.GetAsString("LoyalTreeButtonColor", "");
+			string backgroundColor = Globals.Shell.Options.GetAsString("LoyalTreeBackgroundColor", "");
 
 			values.Add ("\"backgroundColor\":\"" + backgroundColor + "\"");
 			values.Add ("\"textColor\":\"" + fontColor + "\"");
@@ -123,7 +123,7 @@ namespace folio_android.Activities
 			features.Add ("\"systemVersion\":\"" + Build.VERSION.Release + "\"");
 			features.Add ("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
 
-			var package = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
+			var package = Cyvetix.Folio.AppManager.Packages.Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
 
 			if (package != null) {
 				features.Add ("\"dataversion\":\"" + package.Version + "\"");
@@ -155,7 +155,7 @@ namespace folio_android.Activities
 			features.Add ("\"systemVersion\":\"" + Build.VERSION.Release + "\"");
 			features.Add ("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
 
-			var package = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
+			var package = Cyvetix.Folio.AppManager.Packages.Installed.Where (p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault ();
 
 			if (package != null) {
 				features.Add ("\"dataversion\":\"" + package.Version + "\"");
