@@ -392,8 +392,7 @@ namespace folio_android.Activities
 		}
 
 		public async void DoScanner(WebView view, string sFunction){
-			MobileBarcodeScanningOptions otp = new MobileBarcodeScanningOptions ();
-			MobileBarcodeScanningOptions opt = otp;
+			MobileBarcodeScanningOptions opt = new MobileBarcodeScanningOptions ();
 
 			opt.PossibleFormats = new List<BarcodeFormat> {
 				BarcodeFormat.QR_CODE
@@ -403,7 +402,7 @@ namespace folio_android.Activities
 				,BarcodeFormat.UPC_E
 			};
 
-			otp.AutoRotate = false;
+			opt.AutoRotate = false;
 
 			MobileBarcodeScanner scanner = new MobileBarcodeScanner();
 			scanner.UseCustomOverlay = true;
@@ -441,7 +440,7 @@ namespace folio_android.Activities
 			};
 			timer.Start();
 
-			var result = await scanner.Scan(otp);
+			var result = await scanner.Scan(opt);
 			timer.Stop();
 			MobileBarcodeScanner.Uninitialize (m_a.Application);
 			if (m_bScannerIsRunning) {
