@@ -153,11 +153,11 @@ namespace folio_android.Activities
 				string baseUrl = "file:/" + Path.Combine(Globals.ContentPath, "contents", "files", "HTMLfiles") + "/";
 								
 				// Parse replacement tags.
-				string s2 = sb.ToString();
+				string sHtml = sb.ToString();
 
-				if(s2.IndexOf("{base}") != -1)
+				if(sHtml.IndexOf("{base}") != -1)
 				{
-					s2 = s2.Replace("{base}", baseUrl);
+					sHtml = sHtml.Replace("{base}", baseUrl);
 				}
 
 				string sdkValue = Android.OS.Build.VERSION.Sdk;
@@ -188,48 +188,48 @@ namespace folio_android.Activities
 										DirectoryCopy(Path.Combine(Globals.ContentPath, "contents", "files", "HTMLfiles"), strFilesPath, true);
 									}
 									
-									if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
+									if(sHtml.IndexOf("<html") == -1 && sHtml.IndexOf("<base") == -1)
 									{
-										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", s2, "text/html", "UTF-8", null);
+										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", sHtml, "text/html", "UTF-8", null);
 									}
 									else
 									{
-										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, s2, "text/html", "UTF-8", null);
+										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, sHtml, "text/html", "UTF-8", null);
 									}
 								}
 								catch(Exception)
 								{
-									if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
+									if(sHtml.IndexOf("<html") == -1 && sHtml.IndexOf("<base") == -1)
 									{
-										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, s2, "text/html", "UTF-8", null);
+										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, sHtml, "text/html", "UTF-8", null);
 									}
 									else
 									{
-										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, s2, "text/html", "UTF-8", null);
+										FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, sHtml, "text/html", "UTF-8", null);
 									}
 								}
 							}
 							else
 							{
-								if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
+								if(sHtml.IndexOf("<html") == -1 && sHtml.IndexOf("<base") == -1)
 								{
-									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", s2, "text/html", "UTF-8", null);
+									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL("file://" + strFilesPath + "/", sHtml, "text/html", "UTF-8", null);
 								}
 								else
 								{
-									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, s2, "text/html", "UTF-8", null);
+									FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, sHtml, "text/html", "UTF-8", null);
 								}
 							}
 						}
 						else
 						{
-							if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
+							if(sHtml.IndexOf("<html") == -1 && sHtml.IndexOf("<base") == -1)
 							{
-								FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, s2, "text/html", "UTF-8", null);
+								FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, sHtml, "text/html", "UTF-8", null);
 							}
 							else
 							{
-								FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, s2, "text/html", "UTF-8", null);
+								FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, sHtml, "text/html", "UTF-8", null);
 							}
 						}
 					}
@@ -240,13 +240,13 @@ namespace folio_android.Activities
 				}
 				else
 				{
-					if(s2.IndexOf("<html") == -1 && s2.IndexOf("<base") == -1)
+					if(sHtml.IndexOf("<html") == -1 && sHtml.IndexOf("<base") == -1)
 					{
-						FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, s2, "text/html", "UTF-8", null);
+						FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(baseUrl, sHtml, "text/html", "UTF-8", null);
 					}
 					else
 					{
-						FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, s2, "text/html", "UTF-8", null);
+						FindViewById<WebView>(Resource.Id.webview).LoadDataWithBaseURL(null, sHtml, "text/html", "UTF-8", null);
 					}
 				}
 			}
