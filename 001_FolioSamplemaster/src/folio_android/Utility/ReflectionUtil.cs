@@ -12,7 +12,7 @@ namespace folio_android.Utility
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt >= 19)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                     view.SetLayerType(LayerType.Hardware, null);
                 else
                     view.SetLayerType(LayerType.Software, null);
