@@ -117,7 +117,7 @@ namespace folio_android.Utility
 					string sCardType = obj[0];
 					if (sCardType != null && sCardType.Equals(sType))
 					{
-						LinearLayout llMain = (LinearLayout)child.FindViewById<LinearLayout>(Resource.Id.widget_container);
+						LinearLayout llMain = child.FindViewById<LinearLayout>(Resource.Id.widget_container);
 
 						if (llMain.ChildCount > 0)
 						{
@@ -144,7 +144,7 @@ namespace folio_android.Utility
 					{
 						if (obj[1].Equals(sModuleID))
 						{
-							LinearLayout llMain = (LinearLayout)child.FindViewById<LinearLayout>(Resource.Id.widget_container);
+							LinearLayout llMain = child.FindViewById<LinearLayout>(Resource.Id.widget_container);
 							if (llMain.ChildCount > 0)
 							{
 								GenericModule view = (GenericModule)llMain.GetChildAt(0);
