@@ -113,8 +113,8 @@ namespace folio_android.Utility
 
 				if(child.Tag != null)
 				{
-					var obj = ((string)child.Tag).Split('~');
-					string sCardType = obj[0];
+					var tagParts = ((string)child.Tag).Split('~');
+					string sCardType = tagParts[0];
 					if (sCardType != null && sCardType.Equals(sType))
 					{
 						LinearLayout llMain = child.FindViewById<LinearLayout>(Resource.Id.widget_container);
@@ -136,13 +136,13 @@ namespace folio_android.Utility
 			for (int i = 0; i < llWidgets.ChildCount; i++)
 			{
 				View child = llWidgets.GetChildAt(i);
-				string sCardType = (string)child.Tag;
-				if (sCardType != null)
+				string sTag = (string)child.Tag;
+				if (sTag != null)
 				{
-					var obj = sCardType.Split('~');
-					if(obj != null && obj.Length == 2)
+					var tagParts = sTag.Split('~');
+					if(tagParts != null && tagParts.Length == 2)
 					{
-						if (obj[1].Equals(sModuleID))
+						if (tagParts[1].Equals(sModuleID))
 						{
 							LinearLayout llMain = child.FindViewById<LinearLayout>(Resource.Id.widget_container);
 							if (llMain.ChildCount > 0)
