@@ -184,7 +184,7 @@ namespace folio_android.Adapters
 				paint.AntiAlias = true;
 				paint.SetStyle(Paint.Style.FillAndStroke);
 				paint.StrokeWidth = 1;
-				paint.TextSize = (float)(int)(16 * ((MyApp)m_context.ApplicationContext).m_metrics.Density);
+				paint.TextSize = (int)(16 * ((MyApp)m_context.ApplicationContext).m_metrics.Density);
 
 				float fWidth = paint.MeasureText(sNum);
 				cnv.DrawText(sNum, (iSize - (int)fWidth) / 2, 18 * ((MyApp)m_context.ApplicationContext).m_metrics.Density, paint);
