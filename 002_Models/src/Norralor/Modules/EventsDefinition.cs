@@ -35,7 +35,7 @@ namespace Norralor.Modules
 
         public override ModuleViewController LoadPresentationViewController(PresentationModule module)
         {
-            return LoadViewController((Module)module);
+            return LoadViewController(module);
         }
 
         public override ModuleItemRepository LoadItemRepository()
