@@ -388,7 +388,7 @@ namespace folio_android.Activities {
                 }
             }
 
-			if (l.Info.Amenitites.DisplayAmenities == true) {
+			if (l.Info.Amenities.DisplayAmenities == true) {
                 FindViewById (Resource.Id.btnInfo).Visibility = ViewStates.Visible;
             } else {
                 FindViewById (Resource.Id.btnInfo).Visibility = ViewStates.Gone;
@@ -453,20 +453,20 @@ namespace folio_android.Activities {
             // Info
 			if (m_currentInfo == CurrentInfo.Info) {
 				vInfo = inflater.Inflate ( Resource.Layout.ViewInfoInfo, null);
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoDressCode).Text = l.Info.Amenitites.DressCode;
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoDressCode).Text = l.Info.Amenities.DressCode;
                 vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoDressCode).Selected = true;
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoParking).Text = l.Info.Amenitites.Parking;
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoParking).Text = l.Info.Amenities.Parking;
                 vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoParking).Selected = true;
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoAgeLevelPreference).Text = l.Info.Amenitites.AgeLevelPreference;
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoSeatingQuantity).Text = (l.Info.Amenitites.SeatingQuantity == 0) ? "" : l.Info.Amenitites.SeatingQuantity.ToString ();
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoMaxGroupSize).Text = (l.Info.Amenitites.MaxGroupSize == 0) ? "" : l.Info.Amenitites.MaxGroupSize.ToString ();
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoSmokingAllowed).Text = (l.Info.Amenitites.SmokingAllowed) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoDeliveryAvailable).Text = (l.Info.Amenitites.DeliveryAvailable) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoTakeoutAvailable).Text = (l.Info.Amenitites.TakeoutAvailable) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoReservationsAvailable).Text = (l.Info.Amenitites.ReservationsAvailable) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoCateringAvailable).Text = (l.Info.Amenitites.CateringAvailable) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoPetsAllowed).Text = (l.Info.Amenitites.PetsAllowed) ? "Yes" : "No";
-				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoWheelchairAccessible).Text = (l.Info.Amenitites.WheelchairAccessible) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoAgeLevelPreference).Text = l.Info.Amenities.AgeLevelPreference;
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoSeatingQuantity).Text = (l.Info.Amenities.SeatingQuantity == 0) ? "" : l.Info.Amenities.SeatingQuantity.ToString ();
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoMaxGroupSize).Text = (l.Info.Amenities.MaxGroupSize == 0) ? "" : l.Info.Amenities.MaxGroupSize.ToString ();
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoSmokingAllowed).Text = (l.Info.Amenities.SmokingAllowed) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoDeliveryAvailable).Text = (l.Info.Amenities.DeliveryAvailable) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoTakeoutAvailable).Text = (l.Info.Amenities.TakeoutAvailable) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoReservationsAvailable).Text = (l.Info.Amenities.ReservationsAvailable) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoCateringAvailable).Text = (l.Info.Amenities.CateringAvailable) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoPetsAllowed).Text = (l.Info.Amenities.PetsAllowed) ? "Yes" : "No";
+				vInfo.FindViewById<TextView> (Resource.Id.tvInfoInfoWheelchairAccessible).Text = (l.Info.Amenities.WheelchairAccessible) ? "Yes" : "No";
 
 				FindViewById (Resource.Id.btnInfo).SetBackgroundColor (Android.Graphics.Color.Argb (64, 0, 0, 0));
 			}

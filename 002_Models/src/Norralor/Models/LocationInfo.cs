@@ -6,14 +6,14 @@ namespace Norralor.Models
 	{
 		public LocationAddress Address { get; set; }
 		public LocationContact Contact { get; set; }
-		public LocationAmenities Amenitites { get; set; }
+		public LocationAmenities Amenities { get; set; }
 		public List<InfoOperatingTime> OperatingTimes { get; set; }
 
 		public LocationInfo()
 		{
 			Address = new LocationAddress ();
 			Contact = new LocationContact ();
-			Amenitites = new LocationAmenities ();
+			Amenities = new LocationAmenities ();
 			OperatingTimes = new List<InfoOperatingTime> ();
 		}
 	}

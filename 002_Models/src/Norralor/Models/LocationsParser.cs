@@ -59,7 +59,7 @@ namespace Norralor.Models
 					});
 				}
 
-				LocationAmenities a = info.Amenitites;
+				LocationAmenities a = info.Amenities;
 				a.DisplayAmenities = ParseBool(LoadChildValue(e, "display_amenities", false, "true"));
 				a.CuisineTypePrimary = LoadChildValue(e, "cuisine_type_primary", false);
 				a.CuisineTypeSecondary = LoadChildValue(e, "cuisine_type_secondary", false);
