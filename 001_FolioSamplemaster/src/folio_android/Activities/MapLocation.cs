@@ -317,7 +317,7 @@ namespace folio_android.Activities
 
 		public void CheckLocationPermissions()
 		{
-			if((int)Android.OS.Build.VERSION.SdkInt > (int)Android.OS.BuildVersionCodes.LollipopMr1)
+			if(Android.OS.Build.VERSION.SdkInt > Android.OS.BuildVersionCodes.LollipopMr1)
 			{
 				string[] perms =
 				{

@@ -139,7 +139,7 @@ namespace folio_android.Activities
 					"link.href = 'newtab:'+link.href;" +
 					"}}}";
 
-				if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 				{
 					_webView.EvaluateJavascript(js, null);
 				}
