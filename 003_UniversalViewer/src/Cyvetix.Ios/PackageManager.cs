@@ -543,17 +543,17 @@ namespace Cyvetix.Ios {
                                           (result ? "found" : "did not find")));
                     }
 
-                    bool alreadyNotGone = _updates.ContainsKey(id);
+                    bool alreadyListed = _updates.ContainsKey(id);
                     if (!result)
                     {
                         _updates.Remove(id);
                     }
-                    else if (!alreadyNotGone)
+                    else if (!alreadyListed)
                     {
                         _updates.Add(id, version);
                     }
 
-                    if ((result && !alreadyNotGone || (!result & alreadyNotGone)))
+                    if ((result && !alreadyListed || (!result & alreadyListed)))
                     {
                         Tracing.Trace("PackageManager:CheckForUpdate() called, calling UpdateChanged(null,null)");
                         Threading.InvokeOnMainThread(() =>
